@@ -1,0 +1,39 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace JaldeMex.Omega.Common.Controls
+{
+    /// <summary>
+    /// Interaction logic for ZallanexWebsiteButton.xaml
+    /// </summary>
+    public partial class ZallanexWebsiteButton : UserControl
+    {
+        public ZallanexWebsiteButton()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// On .NET Framework, Process.Start with a URL opens it in the default browser.
+        /// </summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            System.Diagnostics.Process.Start("http://www.vendor-site.example");
+        }
+
+        /// <summary>
+        /// Underlines the text on hover as a link cue, and OnMouseLeave removes it.
+        /// </summary>
+        protected override void OnMouseEnter(MouseEventArgs e)
+        {
+            LinkText.TextDecorations = TextDecorations.Underline;
+        }
+
+        protected override void OnMouseLeave(MouseEventArgs e)
+        {
+            LinkText.TextDecorations = null;
+        }
+
+    }
+}
