@@ -1,5 +1,5 @@
-using Sirlan.Omega.Core.Design;
-using Sirlan.Omega.Core.Model;
+using Welsaria.Omega.Core.Design;
+using Welsaria.Omega.Core.Model;
 using JaldeMex.Omega.CommonProtocol;
 
 namespace JaldeMex.Omega.KNX

@@ -2,7 +2,6 @@ using NLog;
 using JaldeMex.Omega.Common.Controls.Resources;
 using System;
 using System.Collections.Generic;
-using System.Security;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;

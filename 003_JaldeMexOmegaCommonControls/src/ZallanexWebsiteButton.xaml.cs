@@ -15,11 +15,11 @@ namespace JaldeMex.Omega.Common.Controls
         }
 
         /// <summary>
-        /// On .NET Framework, Process.Start with a URL opens it in the default browser.
+        /// Process.Start with a URL and UseShellExecute opens it in the default browser.
         /// </summary>
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://www.vendor-site.example");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.vendor-site.example") { UseShellExecute = true });
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.IO;
-using Microsoft.Win32.SafeHandles;
 using System.Globalization;
 
 namespace HidLib

@@ -1,6 +1,6 @@
-using Sirlan.Omega.Core.Design;
-using Sirlan.Omega.Core.Library.Catalog;
-using Sirlan.Omega.Core.Model;
+using Welsaria.Omega.Core.Design;
+using Welsaria.Omega.Core.Library.Catalog;
+using Welsaria.Omega.Core.Model;
 
 namespace JaldeMex.Omega.CommonProtocol
 {

@@ -1,4 +1,4 @@
-using Sirlan.Omega.Core.Model;
+using Welsaria.Omega.Core.Model;
 
 namespace JaldeMex.Omega.CommonProtocol
 {

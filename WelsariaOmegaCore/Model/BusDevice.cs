@@ -1,0 +1,17 @@
+using Welsaria.Omega.Core.Library.Catalog;
+using Welsaria.Omega.Core.Library.Products;
+
+namespace Welsaria.Omega.Core.Model
+{
+	/// <summary>
+	/// A device on a bus, made from a catalog product. What is specific to its bus (line and
+	/// individual address, master of an extension, ...) is held by its PhysicalDevice.
+	/// </summary>
+	public class BusDevice : AbstractDevice
+	{
+		public CatalogProduct CatalogProduct { get; set; }
+		public string ProductId { get; set; }
+		public BusType BusType { get; set; }
+		public PhysicalDevice PhysicalDevice { get; set; }
+	}
+}
