@@ -69,12 +69,10 @@ namespace Knx.Bus.Common.KnxIp
 	/// </summary>
 	public class DiscoveryClient
 	{
+		/// <summary>The simulated interfaces answer on any adapter.</summary>
 		public DiscoveryClient(AdapterTypes adapterTypes)
 		{
-			AdapterTypes = adapterTypes;
 		}
-
-		public AdapterTypes AdapterTypes { get; }
 
 		public IAsyncResult BeginDiscover(TimeSpan timeout, Action<DiscoveryProgress> progress)
 		{

@@ -77,7 +77,7 @@ namespace Knx.Falcon.Sdk
 			{
 				throw new NoResponseReceivedException("No device answers at " + address);
 			}
-			return new Device(bus, address, mode);
+			return new Device(bus, address);
 		}
 
 		internal SimulatedBus ConnectedBus()

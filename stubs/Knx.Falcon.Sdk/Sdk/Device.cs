@@ -12,14 +12,11 @@ namespace Knx.Falcon.Sdk
 		private readonly IndividualAddress address;
 		private bool disposed;
 
-		internal Device(SimulatedBus bus, IndividualAddress address, ConnectionModes mode)
+		internal Device(SimulatedBus bus, IndividualAddress address)
 		{
 			this.bus = bus;
 			this.address = address;
-			Mode = mode;
 		}
-
-		public ConnectionModes Mode { get; }
 
 		public ushort MaskVersion => Bus().GetMaskVersion(address);
 

@@ -16,8 +16,8 @@ namespace Welsaria.Omega.Core.Configuration.Ets.Launcher
     public class EtsLauncher
     {
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();
-        public const string BusInterfaceSettingsFile = "BusInterface.json";
-        public const string UserSettingsVariable = "ETS_USER_SETTINGS";
+        private const string BusInterfaceSettingsFile = "BusInterface.json";
+        private const string UserSettingsVariable = "ETS_USER_SETTINGS";
         private static readonly TimeSpan ReadyTimeout = TimeSpan.FromSeconds(5);
         private static readonly TimeSpan StopTimeout = TimeSpan.FromSeconds(5);
 
@@ -39,9 +39,9 @@ namespace Welsaria.Omega.Core.Configuration.Ets.Launcher
 
         public Process Process { get; private set; }
 
-        public EtsBusInterface BusInterface { get; private set; }
+        internal EtsBusInterface BusInterface { get; private set; }
 
-        public string ProjectName { get; private set; }
+        internal string ProjectName { get; private set; }
 
         internal bool IsRunning => Process != null && !Process.HasExited;
 
