@@ -45,7 +45,7 @@ namespace JaldeMex.Omega.Services.Standalone.Helper
                 return false;
             }
 
-            return mh <= KnxMaxArea && ml <= KnxMaxLine && dl <= KnxMaxIa && dl >= KnxMinIa;
+            return mh <= KnxMaxArea && ml <= KnxMaxLine && dl <= KnxMaxIa && dl > KnxMinIa;
         }
 
         /// <summary>

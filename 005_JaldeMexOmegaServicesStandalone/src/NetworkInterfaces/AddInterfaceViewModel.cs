@@ -210,7 +210,7 @@ namespace JaldeMex.Omega.Services.Standalone.NetworkInterfaces
                 {
                     ModalDialogWindow.ShowModalDialog(
                         Application.Current.MainWindow,
-                        Resources_StandAlone.txtInterfaceDnsResolutionError,
+                        string.Format(Resources_StandAlone.txtInterfaceDnsResolutionError, Server),
                         true,
                         Resources_StandAlone.errorModalTitle,
                         DialogButtons.OK,

@@ -189,7 +189,7 @@ namespace JaldeMex.Omega.Services.Standalone.NetworkInterfaces
             var addInterfaceControl = new AddInterfaceControl();
             var addInterfaceViewModel = new AddInterfaceViewModel();
             var dialog = new ModalDialogWindow(Application.Current.MainWindow, addInterfaceControl, true,
-               Resources_StandAlone.txtInterfaceEditTitle, DialogButtons.None, DialogIcon.None, "", "", true, true, false);
+               Resources_StandAlone.txtInterfaceAddTitle, DialogButtons.None, DialogIcon.None, "", "", true, true, false);
             addInterfaceControl.DataContext = addInterfaceViewModel;
             addInterfaceViewModel.CloseModal = dialog.Close;
             dialog.ShowDialog(true);
@@ -289,7 +289,7 @@ namespace JaldeMex.Omega.Services.Standalone.NetworkInterfaces
         {
             var blobId = BlobIdentifiers.GetUserInterfacesBlobId();
 
-            IEnumerable<UserInterfaceDto> userInterfaces = ProjectManagerService
+            IEnumerable<UserInterfaceDto> userInterfaces = (IEnumerable<UserInterfaceDto>)ProjectManagerService
                 .GetBlob<IEnumerable<UserInterfaceDto>>(installation, blobId);
 
             // Null means the project has no saved user interfaces yet.
