@@ -726,9 +726,11 @@ namespace JaldeMex.Omega.UI.Design
                         }
                     }
 
-                    // A failed zone returns before any devices or links are pasted.
+                    // A failed zone ends the paste (cursor and paste mode reset) before any
+                    // devices or links are pasted.
                     if (!noErrorWhenPastingZone)
                     {
+                        EndPaste();
                         return;
                     }
                 }

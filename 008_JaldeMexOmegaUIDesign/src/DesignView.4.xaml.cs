@@ -35,7 +35,7 @@ namespace JaldeMex.Omega.UI.Design
 	/// <summary>
 	///     This partial class contains the drag'n drop, link creation and selection related code.
 	/// </summary>
-	public partial class DesignView : global::System.Windows.Controls.UserControl, JaldeMex.Omega.Common.Toolkit.IDragDropAdornerSupport, global::System.Windows.Markup.IComponentConnector, global::System.Windows.Markup.IStyleConnector
+	public partial class DesignView : global::System.Windows.Controls.UserControl, JaldeMex.Omega.Common.Toolkit.IDragDropAdornerSupport
 	{
 
 		#region Public Methods
