@@ -91,7 +91,7 @@ namespace JaldeMex.Omega.UI.Design
             // give the same warning.
             if (pastedItem == null)
             {
-                toasterWindow.NewToast(Criticity.WARNING, Resources.Resources_Design.txtMovementZoneExplanation, Resources.Resources_Design.titleCannotPasteCopiedItems);
+                toasterWindow.NewToast(Criticity.WARNING, Resources_Design.txtMovementZoneExplanation, Resources_Design.titleCannotPasteCopiedItems);
                 return false;
             }
 
@@ -172,7 +172,7 @@ namespace JaldeMex.Omega.UI.Design
                             // it is dropped.
                             if(solution.GhostRectWidth > Backdrop.ActualWidth || solution.GhostRectHeight > Backdrop.ActualHeight)
                             {
-                                toasterWindow.NewToast(Criticity.WARNING, Resources.Resources_Design.txtSolutionBiggerThanFloorPlan, Resources.Resources_Design.titleCannotInsertSolution);
+                                toasterWindow.NewToast(Criticity.WARNING, Resources_Design.txtSolutionBiggerThanFloorPlan, Resources_Design.titleCannotInsertSolution);
                                 return;
                     }
 
@@ -184,7 +184,7 @@ namespace JaldeMex.Omega.UI.Design
                             if (e.GetPosition(DesignCanvas).Y - Canvas.GetTop(Backdrop) + solution.GhostRectHeight > Backdrop.ActualHeight ||
                                 e.GetPosition(DesignCanvas).X - Canvas.GetLeft(Backdrop) + solution.GhostRectWidth > Backdrop.ActualWidth)
                             {
-                                toasterWindow.NewToast(Criticity.WARNING, Resources.Resources_Design.txtSolutionOutOfFloorPlan, Resources.Resources_Design.titleCannotInsertSolution);
+                                toasterWindow.NewToast(Criticity.WARNING, Resources_Design.txtSolutionOutOfFloorPlan, Resources_Design.titleCannotInsertSolution);
                                 return;
                 }
 
@@ -218,7 +218,7 @@ namespace JaldeMex.Omega.UI.Design
                         if (!string.IsNullOrEmpty((string)errMsg))
                     {
                             ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
-                        errMsg, true, Resources.Resources_Design.errorModalTitle);
+                        errMsg, true, Resources_Design.errorModalTitle);
                     }
                 }
                     // else if the device is not null, then we need to update device new coordinates
@@ -235,8 +235,8 @@ namespace JaldeMex.Omega.UI.Design
             catch (Exception ex)
             {
                 logger.Error(ex, "Error when dropping an item on canvas: {0}", ex);
-                string msg = Resources.Resources_Design.msgErrorCanvasDrop;
-                ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, msg, true, Resources.Resources_Design.errorModalTitle);
+                string msg = Resources_Design.msgErrorCanvasDrop;
+                ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, msg, true, Resources_Design.errorModalTitle);
             }
         }
 
@@ -722,12 +722,12 @@ namespace JaldeMex.Omega.UI.Design
                     // both can appear.
                     if (!string.IsNullOrEmpty(errorMsg))
                     {
-                        toasterWindow.NewToast(JaldeMex.Omega.Common.Controls.Toaster.Criticity.WARNING, errorMsg, Resources.Resources_Design.titleWarning);
+                        toasterWindow.NewToast(JaldeMex.Omega.Common.Controls.Toaster.Criticity.WARNING, errorMsg, Resources_Design.titleWarning);
                     }
 
                     if (status == LinkCreationStatus.NotCompatible)
                     {
-                        toasterWindow.NewToast(JaldeMex.Omega.Common.Controls.Toaster.Criticity.WARNING, Resources.Resources_Design.txtLinkError, Resources.Resources_Design.errorIncompatibleLink);
+                        toasterWindow.NewToast(JaldeMex.Omega.Common.Controls.Toaster.Criticity.WARNING, Resources_Design.txtLinkError, Resources_Design.errorIncompatibleLink);
                     }
 
                     //// finally remove the line
@@ -744,8 +744,8 @@ namespace JaldeMex.Omega.UI.Design
                 DesignCanvas.Children.Remove(newLine);
                 newLine = null;
                 firstMember = null;
-                string msg = Resources.Resources_Design.msgErrorCreateLink;
-                ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, msg, true, Resources.Resources_Design.errorModalTitle);
+                string msg = Resources_Design.msgErrorCreateLink;
+                ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, msg, true, Resources_Design.errorModalTitle);
             }
         }
 

@@ -381,9 +381,9 @@ namespace JaldeMex.Omega.UI.Design.Domains
                 {
                     logger.Error(e);
                     ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
-                                                      Resources_Design.tittleDatabaseExtractionError,
-                                                      true,
                                                       Resources_Design.msgDatabaseExtractionFloorError,
+                                                      true,
+                                                      Resources_Design.tittleDatabaseExtractionError,
                                                       DialogButtons.Ok,
                                                       DialogIcon.Error);
                 }

@@ -53,7 +53,7 @@ namespace JaldeMex.Omega.UI.Design.Scene
 
                     // Check if the channel is in central command
                     channel.IsInCentralCommand = scenes.Any(s => s.Members.Contains(channel));
-                    channel.IsInScene = selectedScene.Scene != null;
+                    channel.IsInScene = scenes.Any(s => s.Scene != null && s.Members.Contains(channel));
 
                     // Only bus channels leaving a real scene are reset. Central commands and loads
                     // keep their parameters.
@@ -93,7 +93,7 @@ namespace JaldeMex.Omega.UI.Design.Scene
                             // If no preset is compatible, the user may fall back to every preset
                             // of the channel type. Any other answer leaves the list empty, and the
                             // channel is not added.
-                            if (presets.Count == 0 && ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, Resources_Design.NoCompatiblePreset) == DialogButtonResult.Yes)
+                            if (presets.Count == 0 && ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, Resources_Design.NoCompatiblePreset, buttons: DialogButtons.YesNo) == DialogButtonResult.Yes)
                             {
                                 presets = functionToAdd.Channel.Type.Presets;
                             }
@@ -125,7 +125,7 @@ namespace JaldeMex.Omega.UI.Design.Scene
                             // least one sensor can link to the new destination.
                             if (sensors.Count > 0 && !sensors.Any(sensor => functionToAdd.IsLinkable(sensor.Function)))
                             {
-                                enableAdding = ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, Resources_Design.NotCompatibleForCentralCommand) == DialogButtonResult.Yes;
+                                enableAdding = ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, Resources_Design.NotCompatibleForCentralCommand, buttons: DialogButtons.YesNo) == DialogButtonResult.Yes;
                             }
                         }
                     }
@@ -456,8 +456,11 @@ namespace JaldeMex.Omega.UI.Design.Scene
                         // Add channel to scene 
                         CheckAndAddOrRemoveChannelToScene(channelToAdd, selectedScene, scenes, floor, false);
 
-                        // Set the scene parameter
-                        if (type == SceneValueType.FloatValue)
+                        // Set the scene parameter (central commands have no scene to hold values)
+                        if (selectedScene.Scene == null)
+                        {
+                        }
+                        else if (type == SceneValueType.FloatValue)
                         {
                             // The value written depends on the type: "3" for float values, "0" for
                             // switches and dimmers, "1" for the rest.
