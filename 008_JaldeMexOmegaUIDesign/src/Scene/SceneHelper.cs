@@ -459,8 +459,10 @@ namespace JaldeMex.Omega.UI.Design.Scene
                         // Set the scene parameter (central commands have no scene to hold values)
                         if (selectedScene.Scene == null)
                         {
+                            continue;
                         }
-                        else if (type == SceneValueType.FloatValue)
+
+                        if (type == SceneValueType.FloatValue)
                         {
                             // The value written depends on the type: "3" for float values, "0" for
                             // switches and dimmers, "1" for the rest.
