@@ -14,10 +14,13 @@ using JaldeMex.Omega.UI.Design.Domains;
 using JaldeMex.Omega.UI.Design.HardwareIdentification;
 using JaldeMex.Omega.UI.Design.OmegaProduct;
 using JaldeMex.Omega.UI.Design.Report;
+using JaldeMex.Omega.UI.Design.Scene;
+using JaldeMex.Omega.UI.Design.Scene.Catalog;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Drawing.Printing;
 using System.Linq;
 using System.Net.Mail;
@@ -471,6 +474,375 @@ namespace JaldeMex.Omega.UI.Design
             // gone.
             UnloadFloorProductsAndLinks();
         }
+
+        #region Zoom, offsets and workspace input
+
+        /// <summary>
+        /// Sizes the plan and the canvas to the current zoom. Zones, products and links scale
+        /// themselves from the inherited DesignOptions.
+        /// </summary>
+        private void ApplyZoom()
+        {
+            double zoom = DesignOptions.Zoom;
+            if (designViewModel?.SelectedFloor?.Plan == null)
+            {
+                DesignCanvas.Width = DefaultCanvasWidth * zoom;
+                DesignCanvas.Height = DefaultCanvasHeight * zoom;
+                return;
+            }
+
+            Backdrop.Width = FloorPlanWidth * zoom;
+            Backdrop.Height = FloorPlanHeight * zoom;
+            DesignCanvas.Width = Canvas.GetLeft(Backdrop) + Backdrop.Width;
+            DesignCanvas.Height = Canvas.GetTop(Backdrop) + Backdrop.Height;
+
+            if (previewPolygonImageFilled && previewPolygonPoints != null)
+            {
+                ApplyZoomToPreviewPolygon();
+            }
+        }
+
+        /// <summary>
+        /// Computes the zoom at which the whole plan fits the workspace (MinimumZoom) and shows the
+        /// selected floor at its stored zoom, never below that minimum.
+        /// </summary>
+        private void ApplyDisplay()
+        {
+            FloorViewModel floor = designViewModel.SelectedFloor;
+            if (floor?.Plan == null || FloorPlanWidth <= 0 || FloorPlanHeight <= 0)
+            {
+                ApplyZoom();
+                return;
+            }
+
+            double viewportWidth = Workspace.ViewportWidth > 0 ? Workspace.ViewportWidth : Workspace.ActualWidth;
+            double viewportHeight = Workspace.ViewportHeight > 0 ? Workspace.ViewportHeight : Workspace.ActualHeight;
+            if (viewportWidth > 0 && viewportHeight > 0)
+            {
+                designViewModel.MinimumZoom = Math.Min(viewportWidth / FloorPlanWidth, viewportHeight / FloorPlanHeight);
+            }
+
+            double zoom = floor.Zoom;
+            if (zoom <= 0 || zoom < designViewModel.MinimumZoom)
+            {
+                zoom = designViewModel.MinimumZoom > 0 ? designViewModel.MinimumZoom : 1;
+            }
+
+            if (DesignOptions.Zoom != zoom)
+            {
+                // OnZoomChanged applies it and stores it into the floor.
+                DesignOptions.Zoom = zoom;
+            }
+            else
+            {
+                ApplyZoom();
+            }
+        }
+
+        /// <summary>
+        /// Scrolls the workspace back to the offsets stored for the selected floor.
+        /// </summary>
+        private void ApplyWorkspaceOffset()
+        {
+            FloorViewModel floor = designViewModel?.SelectedFloor;
+            if (floor == null)
+            {
+                return;
+            }
+
+            Workspace.UpdateLayout();
+            Workspace.ScrollToHorizontalOffset(floor.HorizontalOffset);
+            Workspace.ScrollToVerticalOffset(floor.VerticalOffset);
+        }
+
+        /// <summary>
+        /// Scrolls so that the centre of the plan is in the centre of the workspace.
+        /// </summary>
+        private void CenterViewToImageCenter()
+        {
+            Workspace.UpdateLayout();
+            double centerX = Canvas.GetLeft(Backdrop) + Backdrop.Width / 2;
+            double centerY = Canvas.GetTop(Backdrop) + Backdrop.Height / 2;
+            if (double.IsNaN(centerX) || double.IsNaN(centerY))
+            {
+                return;
+            }
+
+            Workspace.ScrollToHorizontalOffset(centerX - Workspace.ViewportWidth / 2);
+            Workspace.ScrollToVerticalOffset(centerY - Workspace.ViewportHeight / 2);
+            Workspace.UpdateLayout();
+        }
+
+        /// <summary>
+        /// Applies a new zoom. The plan point under the mouse (wheel zoom) or in the middle of the
+        /// workspace stays where it is; the zoom is stored into the selected floor.
+        /// </summary>
+        private void OnZoomChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            double oldZoom = e.OldValue is double o && o > 0 ? o : 1;
+            double newZoom = (double)e.NewValue;
+
+            Point anchor = isZoomChangeCausedByMousewheel
+                ? Mouse.GetPosition(Workspace)
+                : new Point(Workspace.ViewportWidth / 2, Workspace.ViewportHeight / 2);
+            double planX = (Workspace.HorizontalOffset + anchor.X) / oldZoom;
+            double planY = (Workspace.VerticalOffset + anchor.Y) / oldZoom;
+
+            ApplyZoom();
+            Workspace.UpdateLayout();
+            Workspace.ScrollToHorizontalOffset(planX * newZoom - anchor.X);
+            Workspace.ScrollToVerticalOffset(planY * newZoom - anchor.Y);
+            isZoomChangeCausedByMousewheel = false;
+
+            if (designViewModel?.SelectedFloor != null)
+            {
+                designViewModel.SelectedFloor.Zoom = newZoom;
+            }
+        }
+
+        /// <summary>
+        /// Ctrl + wheel zooms in or out by multiplicativeZoomIncrement, never below the zoom at which
+        /// the plan fits; the wheel alone scrolls.
+        /// </summary>
+        private void Workspace_OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            if ((Keyboard.Modifiers & ModifierKeys.Control) == 0 || designViewModel.SelectedFloor == null)
+            {
+                return;
+            }
+
+            double zoom = e.Delta > 0
+                ? DesignOptions.Zoom * multiplicativeZoomIncrement
+                : DesignOptions.Zoom / multiplicativeZoomIncrement;
+            if (designViewModel.MinimumZoom > 0 && zoom < designViewModel.MinimumZoom)
+            {
+                zoom = designViewModel.MinimumZoom;
+            }
+
+            isZoomChangeCausedByMousewheel = true;
+            DesignOptions.Zoom = zoom;
+            isZoomChangeCausedByMousewheel = false;
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// Keyboard shortcuts of the plan: Escape stops the current tool, Ctrl+C/Ctrl+V copy and
+        /// paste, Ctrl+A selects everything, Delete removes the selection. In solution mode Enter
+        /// confirms the inserted solution and Delete discards it.
+        /// </summary>
+        private void Workspace_OnKeyDown(object sender, KeyEventArgs e)
+        {
+            // Typing in a text field (search, parameters) is not a plan shortcut.
+            if (e.OriginalSource is TextBox || designViewModel.SelectedFloor == null)
+            {
+                return;
+            }
+
+            bool ctrl = (Keyboard.Modifiers & ModifierKeys.Control) != 0;
+            if (DesignOptions.SolutionMode)
+            {
+                if (e.Key == Key.Enter) { ValidateSelectionResize(); e.Handled = true; }
+                else if (e.Key == Key.Delete) { CancelSelectionResize(); e.Handled = true; }
+                return;
+            }
+
+            switch (e.Key)
+            {
+                case Key.Escape:
+                    AbortEverything();
+                    e.Handled = true;
+                    break;
+                case Key.C when ctrl && !DesignOptions.SceneMode:
+                    CopyObjects();
+                    e.Handled = true;
+                    break;
+                case Key.V when ctrl && !DesignOptions.SceneMode:
+                    if (!pasteInProgress)
+                    {
+                        PasteObjects();
+                    }
+                    e.Handled = true;
+                    break;
+                case Key.A when ctrl && !DesignOptions.SceneMode:
+                    SelectEverythingOnCanvas();
+                    e.Handled = true;
+                    break;
+                case Key.Delete when !DesignOptions.SceneMode && !DesignOptions.CanDraw:
+                    if (designViewModel.SelectedFloor.SelectedItems.Any())
+                    {
+                        designViewModel.DeleteItems(designViewModel.SelectedFloor.SelectedItems.ToList(), true);
+                        UpdateSelectedItem(null, null, null);
+                    }
+                    e.Handled = true;
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// A press on the bare plan (no tool active) clears the selection and starts panning the
+        /// workspace with the mouse. Detached while a paste waits for its click.
+        /// </summary>
+        private void Workspace_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            Keyboard.Focus(this);
+            if (DesignOptions.CanDraw || DesignOptions.SolutionMode || SelectionButton.IsChecked == true || newLine != null)
+            {
+                return;
+            }
+
+            if (e.OriginalSource != Backdrop && e.OriginalSource != DesignCanvas)
+            {
+                return;
+            }
+
+            if (!DesignOptions.SceneMode)
+            {
+                UpdateSelectedItem(null, null, null);
+            }
+
+            lastDragPoint = e.GetPosition(Workspace);
+            Workspace.CaptureMouse();
+            Workspace.MouseMove += Workspace_PanMouseMove;
+            Workspace.PreviewMouseLeftButtonUp += Workspace_PanMouseUp;
+        }
+
+        private void Workspace_PanMouseMove(object sender, MouseEventArgs e)
+        {
+            if (lastDragPoint == null)
+            {
+                return;
+            }
+
+            Point position = e.GetPosition(Workspace);
+            Workspace.ScrollToHorizontalOffset(Workspace.HorizontalOffset - (position.X - lastDragPoint.Value.X));
+            Workspace.ScrollToVerticalOffset(Workspace.VerticalOffset - (position.Y - lastDragPoint.Value.Y));
+            lastDragPoint = position;
+        }
+
+        private void Workspace_PanMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            Workspace.MouseMove -= Workspace_PanMouseMove;
+            Workspace.PreviewMouseLeftButtonUp -= Workspace_PanMouseUp;
+            Workspace.ReleaseMouseCapture();
+            lastDragPoint = null;
+        }
+
+        /// <summary>
+        /// A resized workspace changes the zoom at which the plan fits.
+        /// </summary>
+        private void Workspace_Resize(object sender, SizeChangedEventArgs e)
+        {
+            if (workspaceLoaded && !designViewModel.IsFloorLoading)
+            {
+                ApplyDisplay();
+            }
+        }
+
+        /// <summary>
+        /// Another floor chosen: pending tools are stopped, the selection is cleared and the floor
+        /// is shown at its own zoom and offsets. Scrolling during the switch is not stored.
+        /// </summary>
+        private void BuildingComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (!workspaceLoaded || designViewModel.SelectedFloor == null)
+            {
+                return;
+            }
+
+            Workspace.ScrollChanged -= SetFloorOffset;
+            try
+            {
+                // A multi-floor link in progress switches floors itself and keeps its line.
+                if (!ProductChannelControl.MultifloorLinkCreationMode && firstMember == null)
+                {
+                    FloorViewModel_OnEmptyAndCloseParametersPanel();
+                }
+                ApplyDisplay();
+                ApplyWorkspaceOffset();
+            }
+            finally
+            {
+                Workspace.ScrollChanged += SetFloorOffset;
+            }
+        }
+
+        #endregion
+
+        #region Scene mode
+
+        /// <summary>
+        /// The parameters of the selected scene changed: the parameters panel shows the scene.
+        /// </summary>
+        private void DesignViewModel_NotifySceneParamChanged(object sender, EventArgs e)
+        {
+            if (!DesignOptions.SceneMode)
+            {
+                return;
+            }
+
+            ParametersContent.Content = designViewModel.SelectedScene;
+            ParametersMenuButton.IsChecked = designViewModel.SelectedScene != null;
+        }
+
+        /// <summary>
+        /// A scene or central command picked in the scene catalog becomes the selected scene; the
+        /// channels on every floor show whether they belong to it.
+        /// </summary>
+        private void SceneCatalog_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != nameof(SceneCatalogViewModel.SelectedCatalogItem))
+            {
+                return;
+            }
+
+            designViewModel.SelectSceneFromCatalog();
+            DesignViewModel_NotifySceneParamChanged(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// In scene mode a channel click adds the channel to the selected scene or removes it.
+        /// </summary>
+        private void HandleChannelClickedSceneMode(object sender, RoutedEventArgs e)
+        {
+            if (!DesignOptions.SceneMode)
+            {
+                return;
+            }
+
+            var channel = (e.OriginalSource as FrameworkElement)?.DataContext as ChannelViewModel;
+            if (channel == null || designViewModel.SelectedScene == null)
+            {
+                return;
+            }
+
+            SceneHelper.CheckAndAddOrRemoveChannelToScene(channel, designViewModel.SelectedScene, designViewModel.Scenes,
+                designViewModel.SelectedFloor, true);
+            DesignViewModel_NotifySceneParamChanged(this, EventArgs.Empty);
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// Outside scene, drawing and link modes a channel click selects its product and opens
+        /// the parameters of that channel.
+        /// </summary>
+        private void HandleChannelClickToSeeParams(object sender, RoutedEventArgs e)
+        {
+            if (DesignOptions.SceneMode || DesignOptions.CanDraw || DesignOptions.SolutionMode
+                || ProductChannelControl.MultifloorLinkCreationMode || newLine != null)
+            {
+                return;
+            }
+
+            var channel = (e.OriginalSource as FrameworkElement)?.DataContext as ChannelViewModel;
+            if (channel?.ParentDevice == null || channel is MultifloorChannelViewModel)
+            {
+                return;
+            }
+
+            UpdateSelectedItem(channel.ParentDevice, null, channel);
+        }
+
+        #endregion
 
         #endregion
 

@@ -315,11 +315,11 @@ namespace JaldeMex.Omega.UI.Design.Floor
 			try
 			{
 				var floorPlanFile = Import.SelectFloorPlan();
-				// An empty path, as from a cancelled picker, sets only Plan back to the default.
-				// The preview and thumbnail are left as they are.
+				// An empty path, as from a cancelled picker, leaves plan, preview and thumbnail as
+				// they are.
 				if (string.IsNullOrEmpty(floorPlanFile))
 				{
-					Plan = defaultPlan;
+					return;
 				}
 				else
 				{
@@ -401,7 +401,6 @@ namespace JaldeMex.Omega.UI.Design.Floor
             // The thumbnail sits beside the project file under the same name, so "Site.prj" gives
             // "Site.jpg" and any earlier one is overwritten.
             var imagePath = Path.ChangeExtension(currentProjectPath, "jpg");
-            planImage.Save(imagePath); 
             if (!Import.IsFileLocked(imagePath))
                 planImage.Save(imagePath, System.Drawing.Imaging.ImageFormat.Jpeg);
 
