@@ -2523,9 +2523,8 @@ namespace JaldeMex.Omega.UI.Design.Domains
                     }
                     else if (multipleFloorLink && parentLink.Members.Count(c =>
                     {
-                        // A member's floor is read from its load when it has one, otherwise from
-                        // its bus device.
-                        return c.ParentDevice.Load != null ? c.ParentDevice.Load.Domain.Id == floor.Id : c.ParentDevice.Device.Domain.Id == floor.Id;
+                        // A member's floor is the floor above its device's domain (zones included).
+                        return LinkHelper.GetFloorDomain(c).Id == floor.Id;
                     }) == 0)
                     {
                         Links.Remove(parentLink);

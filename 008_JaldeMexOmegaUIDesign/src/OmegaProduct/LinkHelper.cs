@@ -925,8 +925,8 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
             if (link == null)
                 return;
 
-            // Set the data of the node on the second floor
-            LinkDesigner.SetMap(link.CoreLink, destFloor.Floor, secondFloorPoint.X, secondFloorPoint.Y);
+            // Set the data of the node on the floor the link joins
+            LinkDesigner.SetMap(link.CoreLink, destFloor.Floor, destFloorPoint.X, destFloorPoint.Y);
 
             // we need to add the second floor in the floor link collection
             var floors = link.Members.Select(GetFloorDomain).Distinct().ToList();
