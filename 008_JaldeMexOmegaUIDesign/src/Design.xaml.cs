@@ -3,36 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 
-using NLog;
 
-using JaldeMex.Omega.Common.Controls.Catalog;
-using JaldeMex.Omega.Common.Controls.InspectorControls;
-using JaldeMex.Omega.Common.Controls.Localisation;
 using JaldeMex.Omega.Common.Toolkit;
-using JaldeMex.Omega.Services;
-using JaldeMex.Omega.Services.Errors;
-using JaldeMex.Omega.Services.ProductCatalog;
-using JaldeMex.Omega.Services.ProjectManagement;
 using JaldeMex.Omega.UI.Design.Domains;
-using JaldeMex.Omega.UI.Design.Exceptions;
-using JaldeMex.Omega.UI.Design.Export;
 using JaldeMex.Omega.UI.Design.Geometry;
 using JaldeMex.Omega.UI.Design.Controls;
-using JaldeMex.Omega.UI.Design.OmegaProduct;
-using Common.Controls.InspectorControls;
 
-using System.Windows.Documents;
 using JaldeMex.Omega.Common.Controls.Toaster;
 using JaldeMex.Omega.UI.Design.Resources;
-using JaldeMex.Omega.Services.Interfaces;
-using JaldeMex.Omega.Services.Bundles;
-using JaldeMex.Omega.UI.Design.Controls.PropertiesPanel;
 
 namespace JaldeMex.Omega.UI.Design
 {
