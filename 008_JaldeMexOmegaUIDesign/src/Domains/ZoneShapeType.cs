@@ -1,0 +1,8 @@
+namespace JaldeMex.Omega.UI.Design.Domains
+{
+	public enum ZoneShapeType
+	{
+		Rectangle,
+		Polygon
+	}
+}
