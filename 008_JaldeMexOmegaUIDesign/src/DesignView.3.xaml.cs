@@ -1,62 +1,23 @@
-using NLog;
-using JaldeMex.Omega.AppPreferences;
 using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Common.Controls.Adorners;
 using JaldeMex.Omega.Common.Controls.Catalog;
-using JaldeMex.Omega.Common.Controls.ModalDialog;
-using JaldeMex.Omega.Common.Controls.OmegaProduct;
-using JaldeMex.Omega.Common.Controls.SideDialog;
 using JaldeMex.Omega.Common.Controls.Toaster;
 using JaldeMex.Omega.Common.Toolkit;
-using JaldeMex.Omega.Configuration;
-using JaldeMex.Omega.Services;
 using JaldeMex.Omega.Services.Events;
 using JaldeMex.Omega.UI.Design.Controls;
-using JaldeMex.Omega.UI.Design.ContextualMenu;
 using JaldeMex.Omega.UI.Design.Domains;
-using JaldeMex.Omega.UI.Design.Menus;
-using JaldeMex.Omega.UI.Design.NamingTool;
 using JaldeMex.Omega.UI.Design.OmegaProduct;
 using JaldeMex.Omega.UI.Design.Resources;
-using JaldeMex.Omega.UI.Design.Reviewmode;
 using JaldeMex.Omega.UI.Design.Solution;
-using JaldeMex.Omega.UI.Design.Spotmode;
-using JaldeMex.Omega.UI.Design.StandardsHelp;
-using JaldeMex.Omega.UI.Design.SwitchboardWizard;
-using JaldeMex.Omega.UI.Design.SwitchboardWizard.Generation;
-using JaldeMex.Omega.UI.Design.SwitchboardWizard.Views;
-using JaldeMex.Omega.UI.Design.TC;
-using JaldeMex.Omega.UI.Design.TC.Profile.CommentaryColumn;
-using JaldeMex.Omega.UI.Design.TC.Profile.CommercialReferenceColumn;
-using JaldeMex.Omega.UI.Design.TC.Profile.ProfileEditor;
-using JaldeMex.Omega.UI.Design.TC.Profile.ProfileSelector;
-using JaldeMex.Omega.UI.Design.TC.SpareParts;
-using JaldeMex.Omega.UI.Design.TC.Title;
-using JaldeMex.Omega.UI.Design.TCRPanelTool;
-using JaldeMex.Omega.UI.Design.ThreeLineDiagram;
-using JaldeMex.Omega.UI.Design.UpdateMode;
-using JaldeMex.Omega.UI.Design.Utilities;
-using JaldeMex.Omega.UI.Design.Validation;
-using JaldeMex.Omega.UI.Design.ViewModels;
-using JaldeMex.Omega.UI.Design.ViewModels.BatchLinking;
 using System;
 using System.Collections.Generic;
-using System.IO.Packaging;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Input;
-using System.Windows.Markup;
 using System.Windows.Media;
-using System.Windows.Media.Media3D;
 using System.Windows.Shapes;
-using static JaldeMex.Omega.Services.Events.UpdateButtonsState;
 using System.Windows.Threading;
-using JaldeMex.Omega.UI.Design.Config;
-using static JaldeMex.Omega.Services.Events.LoadThreeLineDiagramModeMessage;
-using JaldeMex.Omega.UI.Design.Filters;
-using System.ComponentModel;
 
 namespace JaldeMex.Omega.UI.Design
 {
@@ -91,7 +52,7 @@ namespace JaldeMex.Omega.UI.Design
             // give the same warning.
             if (pastedItem == null)
             {
-                toasterWindow.NewToast(Criticity.WARNING, Resources.Resources_Design.txtMovementZoneExplanation, Resources.Resources_Design.titleCannotPasteCopiedItems);
+                toasterWindow.NewToast(Criticity.WARNING, Resources_Design.txtMovementZoneExplanation, Resources_Design.titleCannotPasteCopiedItems);
                 return false;
             }
 
@@ -172,7 +133,7 @@ namespace JaldeMex.Omega.UI.Design
                             // it is dropped.
                             if(solution.GhostRectWidth > Backdrop.ActualWidth || solution.GhostRectHeight > Backdrop.ActualHeight)
                             {
-                                toasterWindow.NewToast(Criticity.WARNING, Resources.Resources_Design.txtSolutionBiggerThanFloorPlan, Resources.Resources_Design.titleCannotInsertSolution);
+                                toasterWindow.NewToast(Criticity.WARNING, Resources_Design.txtSolutionBiggerThanFloorPlan, Resources_Design.titleCannotInsertSolution);
                                 return;
                     }
 
@@ -184,7 +145,7 @@ namespace JaldeMex.Omega.UI.Design
                             if (e.GetPosition(DesignCanvas).Y - Canvas.GetTop(Backdrop) + solution.GhostRectHeight > Backdrop.ActualHeight ||
                                 e.GetPosition(DesignCanvas).X - Canvas.GetLeft(Backdrop) + solution.GhostRectWidth > Backdrop.ActualWidth)
                             {
-                                toasterWindow.NewToast(Criticity.WARNING, Resources.Resources_Design.txtSolutionOutOfFloorPlan, Resources.Resources_Design.titleCannotInsertSolution);
+                                toasterWindow.NewToast(Criticity.WARNING, Resources_Design.txtSolutionOutOfFloorPlan, Resources_Design.titleCannotInsertSolution);
                                 return;
                 }
 
@@ -218,7 +179,7 @@ namespace JaldeMex.Omega.UI.Design
                         if (!string.IsNullOrEmpty((string)errMsg))
                     {
                             ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
-                        errMsg, true, Resources.Resources_Design.errorModalTitle);
+                        errMsg, true, Resources_Design.errorModalTitle);
                     }
                 }
                     // else if the device is not null, then we need to update device new coordinates
@@ -235,8 +196,8 @@ namespace JaldeMex.Omega.UI.Design
             catch (Exception ex)
             {
                 logger.Error(ex, "Error when dropping an item on canvas: {0}", ex);
-                string msg = Resources.Resources_Design.msgErrorCanvasDrop;
-                ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, msg, true, Resources.Resources_Design.errorModalTitle);
+                string msg = Resources_Design.msgErrorCanvasDrop;
+                ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, msg, true, Resources_Design.errorModalTitle);
             }
         }
 
@@ -722,12 +683,12 @@ namespace JaldeMex.Omega.UI.Design
                     // both can appear.
                     if (!string.IsNullOrEmpty(errorMsg))
                     {
-                        toasterWindow.NewToast(JaldeMex.Omega.Common.Controls.Toaster.Criticity.WARNING, errorMsg, Resources.Resources_Design.titleWarning);
+                        toasterWindow.NewToast(JaldeMex.Omega.Common.Controls.Toaster.Criticity.WARNING, errorMsg, Resources_Design.titleWarning);
                     }
 
                     if (status == LinkCreationStatus.NotCompatible)
                     {
-                        toasterWindow.NewToast(JaldeMex.Omega.Common.Controls.Toaster.Criticity.WARNING, Resources.Resources_Design.txtLinkError, Resources.Resources_Design.errorIncompatibleLink);
+                        toasterWindow.NewToast(JaldeMex.Omega.Common.Controls.Toaster.Criticity.WARNING, Resources_Design.txtLinkError, Resources_Design.errorIncompatibleLink);
                     }
 
                     //// finally remove the line
@@ -744,8 +705,8 @@ namespace JaldeMex.Omega.UI.Design
                 DesignCanvas.Children.Remove(newLine);
                 newLine = null;
                 firstMember = null;
-                string msg = Resources.Resources_Design.msgErrorCreateLink;
-                ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, msg, true, Resources.Resources_Design.errorModalTitle);
+                string msg = Resources_Design.msgErrorCreateLink;
+                ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, msg, true, Resources_Design.errorModalTitle);
             }
         }
 
