@@ -521,7 +521,7 @@ namespace JaldeMex.Omega.UI.Commissioning
 
                             if (projectController.ModbusConfiguration.DuplexMode != modbusDuplexMode)
                             {
-                                projectController.ModbusConfiguration.DuplexMode = ModbusDuplex.Half;
+                                projectController.ModbusConfiguration.DuplexMode = modbusDuplexMode;
                                 if (controllerBusDevice != null)
                                 {
                                     BusDeviceDesigner.SetBusState(controllerBusDevice, BusDeviceBusState.InstallationVerification);
@@ -542,6 +542,16 @@ namespace JaldeMex.Omega.UI.Commissioning
             this.ComputeLinks();
             this.GetAllDroppedLoadsInCurrentInstallation();
             SelectedDevices = new ObservableCollection<DeviceViewModel>();
+        }
+
+        /// <summary>
+        /// Brings the installation's links (their group addresses and members) up to date before
+        /// the devices are read, so commissioning downloads the current links. Progress is only
+        /// kept per step by SyncProgress; the run is synchronous.
+        /// </summary>
+        private void ComputeLinks()
+        {
+            LinkComputation.Compute(this.installation, new SyncProgress());
         }
 
         /// <summary>
@@ -830,7 +840,7 @@ namespace JaldeMex.Omega.UI.Commissioning
             // so the progress dialog below opens while commissioning proceeds.
             // !MultipleCommissionings and !addressOnly are inverted on purpose to match the
             // helper's parameters.
-            KnxDeviceHelper.CommissionDeviceAsync(this, SelectedDeviceToCommission, this.installation, !addressOnly, true, forTesting, forUnload, !MultipleCommissionings, etsTask, appOnly: appOnly);
+            KnxDeviceHelper.CommissionDeviceAsync(this, SelectedDeviceToCommission, this.installation, !addressOnly, true, forTesting, forUnload, !MultipleCommissionings, etsTask, justApp: appOnly);
 
             NbOfConfiguredDevicesInSelectedList = SelectedDevices.Count(selDev => selDev.IsCommissioned);
 

@@ -106,7 +106,7 @@ namespace JaldeMex.Omega.UI.Commissioning
                 if (this.modelLabel != value)
                 {
                     this.modelLabel = value;
-                    this.OnPropertyChanged("Model");
+                    this.OnPropertyChanged("ModelLabel");
                 }
             }
         }

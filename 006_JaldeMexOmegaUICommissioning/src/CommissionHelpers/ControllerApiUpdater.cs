@@ -83,7 +83,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             request.Headers.TryAddWithoutValidation("X-Requested-With", "XMLHttpRequest");
             //add auth headers.
             string value = _userName + ":" + _userPassword;
-            Byte[] asciiBytes = Encoding.ASCII.GetBytes(value);
+            Byte[] asciiBytes = Encoding.UTF8.GetBytes(value);
             string base64 = Convert.ToBase64String(asciiBytes);
 
             request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", base64);
