@@ -81,18 +81,16 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                 password = device.ControllerData.Password;
             }
 
-            ServicePointManager.ServerCertificateValidationCallback =
-
-                //Required for network configuration only
-
-                (s, certificate, chain, sslPolicyErrors) => true;
-
-
             try
             {
                 #region Controller API
 
-                HttpClientHandler handler = new HttpClientHandler();
+                // The controller serves a self-signed certificate: every call made through this
+                // client (the REST API and the raw requests below) accepts it.
+                HttpClientHandler handler = new HttpClientHandler
+                {
+                    ServerCertificateCustomValidationCallback = (s, certificate, chain, sslPolicyErrors) => true
+                };
                 var httpClient = new HttpClient(handler);
 
                 var api = new NSwagg.Client(httpClient);
@@ -216,7 +214,8 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                         CommonFunctionsHelper.UpdateActionText(device, Resources_Commissioning.justReset, "", "");
 
-                        // Wait for the api to be ready
+                        // Wait for the api to be ready: the limits are checked and the wait
+                        // done before each attempt, so failed attempts end too.
                         var retries = 0;
                         var waitLoops = 0;
                         var statusCode = 0;
@@ -224,8 +223,6 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                         {
                             try
                             {
-                                apiResponse = await deviceApi.DeviceConfigApiGetAsync();
-
                                 if (retries > 5)
                                     throw new TimeoutException("Api could not be used.");
 
@@ -238,6 +235,8 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                                 await Task.Delay(500);
 
                                 waitLoops += 1;
+
+                                apiResponse = await deviceApi.DeviceConfigApiGetAsync();
 
                                 statusCode = 200;
                             }
@@ -619,6 +618,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                             {
                                 logger.Info($"Replacing controller Touch Configuration...");
                                 await touchApi.AppsTouchConfigPutAsync(appConfig);
+                                report.ReportAddSuccess(Resources_Commissioning.txtWidgetSet);
                             }
                             else if(controllerFirmwareSupportsTouchUpdate)
                             {
@@ -627,6 +627,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                                 floors = currentControllerconfiguration.Floors.ToList();
                                 currentControllerconfiguration.Floors = TouchConfigHelper.Update(floors, appConfig.Floors);
                                 await touchApi.AppsTouchConfigPutAsync(currentControllerconfiguration);
+                                report.ReportAddSuccess(Resources_Commissioning.txtWidgetSet);
                             }
                             else
                             {
@@ -635,8 +636,6 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                                 report.ReportAddError(Resources_Commissioning.txtWidgetSet, message);
                                 errorUsingAPi = true;
                             }
-
-                            report.ReportAddSuccess(Resources_Commissioning.txtWidgetSet);
                         }
                         catch (NSwagg.ApiException ex)
                         {
@@ -888,6 +887,11 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                                         degradedMode = $"User account \"{account.UserName}\" already exists!";
                                         continue;
                                     }
+
+                                    // Any other refusal is an error too, not a success.
+                                    logger.Error($"User account: {account.UserName} {ex}");
+                                    creationError = true;
+                                    degradedMode = $"User account \"{account.UserName}\": {ex.Message}";
                                 }
                                 catch (Exception ex)
                                 {
@@ -1057,8 +1061,6 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             }
             finally
             {
-                ServicePointManager.ServerCertificateValidationCallback = null;
-
                 device.Actions.Clear();
                 device.IsBeingCommissioned = false;
             }
