@@ -859,18 +859,18 @@ namespace JaldeMex.Omega.UI.Commissioning
             // ShowDialog blocks until the dialog closes. The Closed handler then cancels whatever
             // is still running for the current device.
             AddressingModal.Closed += AddressingModal_Closed;
-            AddressingModal.ShowDialog(modal: true);
+            AddressingModal.ShowDialog(isModal: true);
         }
 
         private DialogButtonResult ShowInterfaceSelectionModal()
         {
             InterfaceModal interfaceSelector = new InterfaceModal();
-            var interfaceModal = new ModalDialogWindow(Application.Current.MainWindow, interfaceSelector, title: Resources.Resources_Commissioning.titleSelectInterface);
+            var interfaceModal = new ModalDialogWindow(Application.Current.MainWindow, interfaceSelector, true, title: Resources.Resources_Commissioning.titleSelectInterface);
             // The button click closes the dialog. The result is read after ShowDialog returns, and
             // only Ok stores the interface, both here and in InterfaceHelper, so later runs reuse
             // it.
             interfaceSelector.interfaceModalViewModel.OnButtonClicked += interfaceModal.OnRequestClose;
-            interfaceModal.ShowDialog(modal: true);
+            interfaceModal.ShowDialog(isModal: true);
             DialogButtonResult result = interfaceSelector.interfaceModalViewModel.DialogResult;
             if (result == DialogButtonResult.Ok)
             {

@@ -1,9 +1,7 @@
 using Welsaria.Omega.Core.Configuration.Controller;
 using Welsaria.Omega.Core.Configuration.Modbus;
 using Welsaria.Omega.Core.Configuration.SMode;
-using Welsaria.Omega.Core.Exception;
 using NLog;
-using JaldeMex.Omega.Common.UIServices;
 using JaldeMex.Omega.UI.Commissioning.Resources;
 using System.Linq;
 using System.Windows;

@@ -1,26 +1,23 @@
 using NLog;
-using Sirlan.Omega.Core.Configuration.Modbus;
-using Sirlan.Omega.Core.Configuration.SMode;
-using Sirlan.Omega.Core.Design;
-using Sirlan.Omega.Core.Library.Catalog;
-using Sirlan.Omega.Core.Library.Products;
-using Sirlan.Omega.Core.Model;
+using Welsaria.Omega.Core.Configuration.Modbus;
+using Welsaria.Omega.Core.Configuration.SMode;
+using Welsaria.Omega.Core.Design;
+using Welsaria.Omega.Core.Library.Catalog;
+using Welsaria.Omega.Core.Library.Products;
+using Welsaria.Omega.Core.Model;
 using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Common.Toolkit;
-using JaldeMex.Omega.Services;
 using JaldeMex.Omega.Services.Controllers;
 using JaldeMex.Omega.Services.Standalone;
 using JaldeMex.Omega.Services.Standalone.EtsManagement;
 using JaldeMex.Omega.UI.Commissioning.Resources;
-using JaldeMex.Omega.UI.Commissioning.ViewModel;
-using JaldeMex.Omega.UI.Design;
 using System;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media;
-using Sirlan.Omega.Core.Configuration.Ets;
+using Welsaria.Omega.Core.Configuration.Ets;
 using Application = System.Windows.Application;
 
 namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
@@ -42,7 +39,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
         /// <summary>
         /// Commissions a device asynchronously.
         /// </summary>
-        public static async Task CommissionDeviceAsync(CommissioningViewModel commissioningVM, DeviceViewModel device, Sirlan.Omega.Core.Model.Installation installation, bool withParameters, bool multipleCommissioning, bool forTesting, bool forUnload, bool clearProject = true, Task etsLaunch = null, bool justApp = false)
+        public static async Task CommissionDeviceAsync(CommissioningViewModel commissioningVM, DeviceViewModel device, Welsaria.Omega.Core.Model.Installation installation, bool withParameters, bool multipleCommissioning, bool forTesting, bool forUnload, bool clearProject = true, Task etsLaunch = null, bool justApp = false)
         {
             device.HyperlinkVisible = false;
             if (device.Actions.Count > 0)
@@ -56,30 +53,30 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             // this one.
             device.CancellationToken = new CancellationTokenSource();
 
-            if (device.SirlanDevice != null && device.SirlanDevice.Name != null && device.SirlanDevice.Reference != null)
+            if (device.WelsariaDevice != null && device.WelsariaDevice.Name != null && device.WelsariaDevice.Reference != null)
             {
                 // Logged only when the name and the reference are both present.
-                logger.Info("CommissionDevice - device: " + device.SirlanDevice.Name + "Reference: " + device.SirlanDevice.Reference?.ToString());
+                logger.Info("CommissionDevice - device: " + device.WelsariaDevice.Name + "Reference: " + device.WelsariaDevice.Reference?.ToString());
             }
             SModeConfigurator smodeConfigurator = null;
             ModbusConfigurator modbusConfigurator = null;
 
             bool withIndividualAddress = false;
 
-            if (device.SirlanDevice?.BusType == BusType.KNX)
+            if (device.WelsariaDevice?.BusType == BusType.KNX)
             {
                 // The individual address is programmed only for KNX devices that are still
                 // unaddressed, and never when justApp is set.
-                if (!justApp && device.SirlanDevice.BusState == BusDeviceBusState.Unaddressed)
+                if (!justApp && device.WelsariaDevice.BusState == BusDeviceBusState.Unaddressed)
                 {
                     withIndividualAddress = true;
                 }
 
-                smodeConfigurator = new SModeConfigurator(device.SirlanDevice);
+                smodeConfigurator = new SModeConfigurator(device.WelsariaDevice);
             }
-            else if (device.SirlanDevice?.BusType == BusType.MODBUS)
+            else if (device.WelsariaDevice?.BusType == BusType.MODBUS)
             {
-                modbusConfigurator = new ModbusConfigurator(device.SirlanDevice);
+                modbusConfigurator = new ModbusConfigurator(device.WelsariaDevice);
             }
 
             // Test runs and Modbus devices skip both the launch wait and the readiness poll.
@@ -207,7 +204,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
         /// <summary>
         /// Performs the actual commissioning process.
         /// </summary>
-        private static async Task Commission(CommissioningViewModel commissioningVM, DeviceViewModel device, Sirlan.Omega.Core.Model.Installation installation, SModeConfigurator smodeConfigurator, ModbusConfigurator modbusConfigurator, bool withIndividualAddress, bool withParameters, bool forTesting, bool multipleCommissioning, bool clearProject, Task etsLaunch = null)
+        private static async Task Commission(CommissioningViewModel commissioningVM, DeviceViewModel device, Welsaria.Omega.Core.Model.Installation installation, SModeConfigurator smodeConfigurator, ModbusConfigurator modbusConfigurator, bool withIndividualAddress, bool withParameters, bool forTesting, bool multipleCommissioning, bool clearProject, Task etsLaunch = null)
         {
             try
             {
@@ -412,7 +409,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
         /// <summary>
         /// Unloads a device from the installation.
         /// </summary>
-        public static async Task Unload(CommissioningViewModel commissioningVM, DeviceViewModel device, Sirlan.Omega.Core.Model.Installation installation, SModeConfigurator conf, bool multipleCommissioning, bool isAbort = false)
+        public static async Task Unload(CommissioningViewModel commissioningVM, DeviceViewModel device, Welsaria.Omega.Core.Model.Installation installation, SModeConfigurator conf, bool multipleCommissioning, bool isAbort = false)
         {
             try
             {
@@ -530,7 +527,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
         /// <summary>
         /// Updates device properties from Sirlan Core.
         /// </summary>
-        public static void UpdateProductFromCore(Sirlan.Omega.Core.Model.Installation installation, DeviceViewModel device, BusDevice productToAdd, ProductType productType, Domain domain)
+        public static void UpdateProductFromCore(Welsaria.Omega.Core.Model.Installation installation, DeviceViewModel device, BusDevice productToAdd, ProductType productType, Domain domain)
         {
             try
             {
@@ -538,7 +535,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                 // product type leaves the view model untouched.
                 if (productType == ProductType.Load)
                 {
-                    device.SirlanDevice = productToAdd;
+                    device.WelsariaDevice = productToAdd;
                     device.DeviceModel = productToAdd.CatalogProduct;
                     device.LoadModel = productToAdd.Product;
                     device.DroppedLoadName = productToAdd.Name;
@@ -591,12 +588,12 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                     // When a reference is set, its Id replaces the catalog model label assigned
                     // above.
-                    if (device.SirlanDevice.Reference != null)
+                    if (device.WelsariaDevice.Reference != null)
                     {
-                        device.ModelLabel = device.SirlanDevice.Reference.Id;
-                        if (device.SirlanDevice.Reference.Image != null)
+                        device.ModelLabel = device.WelsariaDevice.Reference.Id;
+                        if (device.WelsariaDevice.Reference.Image != null)
                         {
-                            device.Icon = ProductImageHelper.LoadImage(device.SirlanDevice.Reference);
+                            device.Icon = ProductImageHelper.LoadImage(device.WelsariaDevice.Reference);
                         }
                     }
 

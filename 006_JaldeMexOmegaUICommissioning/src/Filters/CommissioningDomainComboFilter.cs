@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Welsaria.Omega.Core.Design;
-using Welsaria.Omega.Core.Library.ProductCategories;
 using Welsaria.Omega.Core.Model;
 using JaldeMex.Omega.Common.Controls.Catalog.Filters;
 using JaldeMex.Omega.UI.Commissioning.Resources;
-using JaldeMex.Omega.UI.Commissioning.Tree.DevicesToConfigure;
 
 namespace JaldeMex.Omega.UI.Commissioning.Filters
 {

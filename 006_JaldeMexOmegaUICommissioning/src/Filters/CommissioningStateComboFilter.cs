@@ -1,6 +1,4 @@
-using Welsaria.Omega.Core.Configuration.Installation;
 using Welsaria.Omega.Core.Model;
-using JaldeMex.Omega.Common.Configuration;
 using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Common.Controls.Catalog.Filters;
 using JaldeMex.Omega.UI.Commissioning.Resources;
