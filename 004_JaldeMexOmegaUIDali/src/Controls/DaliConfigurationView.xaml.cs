@@ -1,3 +1,4 @@
+using JaldeMex.Omega.Common.Controls.Themes;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -21,7 +22,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
 
         public DaliConfigurationView(Installation installation)
         {
-            ThemeHelper.InitializeDesignTimeResources(this);
+            ThemesHelper.InitializeDesignTimeResources(this);
 
             // The view model is the DataContext before InitializeComponent, so XAML bindings
             // resolve against it from the start.

@@ -1,3 +1,4 @@
+using JaldeMex.Omega.Common.Controls.Themes;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -22,7 +23,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
 
         public DaliDeviceDropZone()
         {
-            ThemeHelper.InitializeDesignTimeResources(this);
+            ThemesHelper.InitializeDesignTimeResources(this);
 
             InitializeComponent();
         }

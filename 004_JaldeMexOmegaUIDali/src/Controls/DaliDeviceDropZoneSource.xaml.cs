@@ -1,3 +1,4 @@
+using JaldeMex.Omega.Common.Controls.Themes;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -24,7 +25,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
 
         public DaliDeviceDropZoneSource()
         {
-            ThemeHelper.InitializeDesignTimeResources(this);
+            ThemesHelper.InitializeDesignTimeResources(this);
 
             this.InitializeComponent();
         }

@@ -1,3 +1,4 @@
+using JaldeMex.Omega.Common.Controls.Themes;
 using NLog;
 using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.UI.Dali.Resources;
@@ -16,7 +17,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
 
         public DaliDeviceGroupView()
         {
-            ThemeHelper.InitializeDesignTimeResources(this);
+            ThemesHelper.InitializeDesignTimeResources(this);
 
             InitializeComponent();
         }

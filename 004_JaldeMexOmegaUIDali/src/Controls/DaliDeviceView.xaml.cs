@@ -1,5 +1,4 @@
-using JaldeMex.Omega.Common.CommonServices;
-using JaldeMex.Omega.Common.Controls;
+using JaldeMex.Omega.Common.Controls.Themes;
 using JaldeMex.Omega.Common.Controls.Adorners;
 using JaldeMex.Omega.Common.Toolkit;
 using System.Windows;
@@ -21,7 +20,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 		public DaliDeviceView() {
 			// This runs before InitializeComponent so the XAML can find these resources while it
 			// loads.
-			ThemeHelper.InitializeDesignTimeResources(this);
+			ThemesHelper.InitializeDesignTimeResources(this);
 			InitializeComponent();
 		}
 

@@ -35,7 +35,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 
 				// There is no context menu while loading, saving, failed or awaiting a response.
 				// The menu is rebuilt on every read, so each state setter also raises Menu.
-				if (State == DaliDeviceState.Default || State == DaliDeviceState.Loading || State == DaliDeviceState.Saving) {
+				if (State == DaliDeviceState.Unknown || State == DaliDeviceState.Loading || State == DaliDeviceState.Saving) {
 					return null;
 				}
 

@@ -1,3 +1,4 @@
+using JaldeMex.Omega.Common.Controls.Themes;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -8,7 +9,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 	public partial class DaliGatewaySelectionView : UserControl {
 		public DaliGatewaySelectionView() {
 			// This runs before InitializeComponent so the XAML can resolve these resources.
-			ThemeHelper.InitializeDesignTimeResources(this);
+			ThemesHelper.InitializeDesignTimeResources(this);
 			InitializeComponent();
 		}
 	}

@@ -1,11 +1,6 @@
+using JaldeMex.Omega.Common.Controls.Themes;
 using NLog;
 using JaldeMex.Omega.Common.Controls;
-using JaldeMex.Omega.Common.Toolkit;
-using JaldeMex.Omega.Common.Toolkit.Commands;
-using JaldeMex.Omega.Common.Toolkit.Wpf.Services;
-using JaldeMex.Omega.Services.Core;
-using JaldeMex.Omega.Services.Core.Resources;
-using JaldeMex.Omega.Services.Standalone;
 using JaldeMex.Omega.UI.Dali.Resources;
 using System;
 using System.Collections.Generic;
@@ -26,7 +21,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
 
         public DaliGatewayView()
         {
-            ThemeHelper.InitializeDesignTimeResources(this);
+            ThemesHelper.InitializeDesignTimeResources(this);
             InitializeComponent();
         }
 
@@ -49,7 +44,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                 // A failed save undoes it below.
                 daliDevice.Container.Remove(daliDevice);
                 daliGateayViewModel.DevicesToConnect.Add(daliDevice);
-                await daliDevice.Save();
+                await daliDevice.Save(null);
                 // Container is reassigned only after Save succeeds, so the catch block can still
                 // use it to put the device back where it came from.
                 daliDevice.Container = daliGateayViewModel.DevicesToConnect;
@@ -63,7 +58,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
 
                 ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
                     string.Format("An error occured while saving device configuration! Please try again later."),
-                    isError: true, Resources_Panel.errTitleError, dialogButtons: DialogButtons.Ok, icon: DialogIcon.Error);
+                    withHeader: true, Resources_Panel.errTitleError, buttons: DialogButtons.Ok, icon: DialogIcon.Error);
             }
             finally
             {

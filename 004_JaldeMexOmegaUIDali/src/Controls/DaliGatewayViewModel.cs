@@ -420,7 +420,9 @@ namespace JaldeMex.Omega.UI.Dali.Controls
             foreach (var item in daliGroupsFromBus.Where(g2 => !this.DaliGatewayDeviceGroups.Any(g1 => g1.GroupId == g2.GroupId)).ToList())
                 this.DaliGatewayDeviceGroups.Add(item);
 
-            foreach (var item in daliGroupsFromBus.Where(g2 => !this.DaliGatewayDeviceGroups.Any(g1 => g1.PowerDeviceId == g2.PowerDeviceId)).ToList())
+            // Existing groups no longer read from the bus are removed; their lamps go back to the
+            // unassigned list.
+            foreach (var item in this.DaliGatewayDeviceGroups.Where(g1 => !daliGroupsFromBus.Any(g2 => g2.GroupId == g1.GroupId)).ToList())
             {
                 {
                     foreach (var device in item.DevicesConnected.ToList())

@@ -1,3 +1,4 @@
+using JaldeMex.Omega.Common.Controls.Themes;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -17,7 +18,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
         {
             // Runs before InitializeComponent, so anything it provides is in place while the XAML
             // is loaded.
-            ThemeHelper.InitializeDesignTimeResources(this);
+            ThemesHelper.InitializeDesignTimeResources(this);
             InitializeComponent();
         }
         #endregion

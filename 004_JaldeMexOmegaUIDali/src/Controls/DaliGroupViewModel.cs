@@ -1,4 +1,3 @@
-using Knx.Falcon.Sdk;
 using Welsaria.Omega.Core.Model;
 using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Common.Toolkit;

@@ -633,7 +633,7 @@ namespace JaldeMex.Omega.UI.Dali.Knx
         var max = result.Item2;
         // Element numbering starts at 1, so short address a is requested as element a + 1. With
         // min = 3 the read starts at element 4.
-        byte[] data = await ReadPropertyAsync(objectIndex, 205, (ushort)(min + 1), (ushort)(max + 1), (ushort)(5), progress, token);
+        byte[] data = await ReadPropertyAsync(objectIndex, 205, (ushort)(min + 1), (ushort)(max - min + 1), (ushort)(5), progress, token);
 
         for (int i = 0; i < data.Length / 5; i++)
         {
@@ -800,12 +800,14 @@ namespace JaldeMex.Omega.UI.Dali.Knx
     {
       byte[] request;
 
+      // As for a single lamp, the group number shares a byte with flag 0x40 (start) or 0x80
+      // (stop).
       if (enabled)
       {
         request = new byte[]
         {
           0x04,
-          groupNumber,
+          (byte)(0x40 | groupNumber),
           byte.MinValue
         };
       }
@@ -814,7 +816,7 @@ namespace JaldeMex.Omega.UI.Dali.Knx
         request = new byte[]
         {
           0x04,
-          groupNumber,
+          (byte)(0x80 | groupNumber),
           byte.MinValue
         };
       }
@@ -861,8 +863,8 @@ namespace JaldeMex.Omega.UI.Dali.Knx
       modal.ShowDialog(true);
 
       DialogButtonResult dialogButtonResult = content.interfaceModalViewModel.DialogResult;
-      // The selection is stored only when the dialog returns OK.
-      if (dialogButtonResult == DialogButtonResult.OK)
+      // The selection is stored when the dialog returns OK or the picker's Next.
+      if (dialogButtonResult == DialogButtonResult.OK || dialogButtonResult == DialogButtonResult.Next)
         InterfaceHelper.SelectedInterface = content.interfaceModalViewModel.SelectedInterface;
 
       return dialogButtonResult;
