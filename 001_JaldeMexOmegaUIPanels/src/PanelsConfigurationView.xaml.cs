@@ -12,7 +12,7 @@ using NLog;
 using JaldeMex.Omega.AppPreferences.AppSettings;
 using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Common.Toolkit;
-using JaldeMex.Omega.Services;
+using JaldeMex.Omega.Services.ProjectManagement;
 using JaldeMex.Omega.UI.Panels.Actuators;
 using JaldeMex.Omega.UI.Panels.Controllers;
 using JaldeMex.Omega.UI.Panels.Domains;
@@ -37,7 +37,7 @@ namespace JaldeMex.Omega.UI.Panels
         private ObservableCollection<Domains.Panel> panels;
         private readonly Domain defaultBuilding;
         private readonly int preferenceSpares;
-        private readonly ProjectManagement.ProjectTypeEnum projectType;
+        private readonly ProjectTypeEnum projectType;
         private int subnavigationTabDeselectedIndex;
 
         #region ViewModel
@@ -53,7 +53,7 @@ namespace JaldeMex.Omega.UI.Panels
         #region Ctor
 
         public PanelsConfigurationView(Installation installation, int preferenceSpares
-           , ProjectManagement.ProjectTypeEnum projectType
+           , ProjectTypeEnum projectType
             , EventHandler<EventArgs> tabChangedException)
         {
             this.installation = installation;
@@ -331,7 +331,7 @@ namespace JaldeMex.Omega.UI.Panels
             }
             if (tabHelp != null)
             {
-                var aboutwindow = new ModalDialogWindow(Application.Current.MainWindow, tabHelp, allowsTransparency: true, title: Resources_Panel.txtHelp, buttons: DialogButtons.Default, hasCloseButton: true, effect: false);
+                var aboutwindow = new ModalDialogWindow(Application.Current.MainWindow, tabHelp, withHeader: true, title: Resources_Panel.txtHelp, buttons: DialogButtons.Default, closeButtonEnabled: true);
                 aboutwindow.ShowDialog();
             }
         }

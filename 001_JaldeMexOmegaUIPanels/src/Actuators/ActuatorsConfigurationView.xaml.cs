@@ -52,7 +52,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
         /// <summary>
         /// Initializes a new instance of the ActuatorsConfigurationView class
         /// </summary>
-        public ActuatorsConfigurationView(Installation installation, Domain defaultBuilding, IList<OmegaFloor> floors, ObservableCollection<Panel> panels, int preferenceSpares)
+        public ActuatorsConfigurationView(Installation installation, Domain defaultBuilding, IList<OmegaFloor> floors, ObservableCollection<Domains.Panel> panels, int preferenceSpares)
         {
             // DataContext is set before InitializeComponent so the XAML bindings resolve against
             // the view model from the start.

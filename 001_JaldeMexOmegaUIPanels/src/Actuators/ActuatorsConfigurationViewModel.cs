@@ -467,12 +467,12 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             {
                 p.Actuators.Clear();
                 p.UpdatePanelFromCore(false);
-                foreach (var power in SelectedPanel.LoadsToConnect)
+                foreach (var power in p.LoadsToConnect)
                 {
                     PowerDesigner.SetPanel(power.Load, null);
                 }
 
-                SelectedPanel.LoadsToConnect.Clear();
+                p.LoadsToConnect.Clear();
             }
 
             LoadsCatalog.InitializeProducts();
@@ -575,7 +575,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             if (Panels.Any() &&
                 ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
                     Resources_Panel.txtDeletePanel, true, Resources_Panel.titleDeletePanel, DialogButtons.YesNo,
-                    DialogIcon.Info, "", "") == DialogButtonResult.Ok)
+                    DialogIcon.Info, "", "") == DialogButtonResult.Yes)
             {
                 // Power-supply devices and light-line or IP couplers are moved to the first
                 // building before the panel's devices are deleted. Doing it in this order keeps
@@ -625,7 +625,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
         {
             if (ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
                     Resources_Panel.txtResetAllPanels, true, Resources_Panel.titleResetAllPanels, DialogButtons.YesNo,
-                    DialogIcon.Info, "", "") == DialogButtonResult.Ok)
+                    DialogIcon.Info, "", "") == DialogButtonResult.Yes)
             {
                 foreach (var panel in Panels)
                 {
@@ -655,7 +655,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
         {
             foreach (var device in parent.GetBusDevices(BusType.Optimus).ToList()
                 .Concat(parent.GetBusDevices(BusType.Light).ToList()
-                        .Where(d => !d.IsLineCoupler() || !d.IsIpCoupler()))
+                        .Where(d => !d.IsLineCoupler() && !d.IsIpCoupler()))
                     .Where(device => device.GetExtensions().Count > 0))
             {
 #pragma warning disable SA1118
@@ -910,7 +910,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             {
                 if (ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
                     Resources_Panel.txtDeleteActuator, true, Resources_Panel.titleDeleteActuator, DialogButtons.YesNo,
-                    DialogIcon.Info, "", "") == DialogButtonResult.Ok)
+                    DialogIcon.Info, "", "") == DialogButtonResult.Yes)
                 {
                     // Loads wired to the actuator being deleted go back to the catalog and their
                     // connectors are removed before the device itself is deleted.
@@ -1245,7 +1245,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             // is needed.
             if (extensions.Count < 1)
             {
-                SelectedPanel.Actuators = mastersOrdered;
+                ReorderActuators(SelectedPanel.Actuators, mastersOrdered);
                 return;
             }
 
@@ -1283,7 +1283,23 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
                 }
             }
 
-            SelectedPanel.Actuators = unFlatOrdered;
+            ReorderActuators(SelectedPanel.Actuators, unFlatOrdered);
+        }
+
+        /// <summary>
+        /// Moves the panel's actuators into the sorted order in place, so the collection the
+        /// change handlers are attached to stays the panel's collection.
+        /// </summary>
+        private static void ReorderActuators(ObservableCollection<ActuatorViewModel> actuators, IList<ActuatorViewModel> ordered)
+        {
+            for (int i = 0; i < ordered.Count; i++)
+            {
+                int index = actuators.IndexOf(ordered[i]);
+                if (index != i)
+                {
+                    actuators.Move(index, i);
+                }
+            }
         }
 
         /// <summary>

@@ -214,7 +214,7 @@ namespace JaldeMex.Omega.UI.Panels.Domains
 
 			foreach (var actuatorViewModel in Actuators)
 			{
-				if (actuatorViewModel.Actuator.BusType == BusType.Link)
+				if (actuatorViewModel.Actuator.BusType == BusType.Extension)
 				{
 					// This is a direct cast, so a Link device whose physical device is not an
 					// ExtensionDevice throws here. Only a null physical device is skipped.
