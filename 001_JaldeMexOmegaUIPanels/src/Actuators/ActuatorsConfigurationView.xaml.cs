@@ -17,8 +17,6 @@ using JaldeMex.Omega.Common.Controls.Catalog;
 using JaldeMex.Omega.Common.Controls.Toaster;
 using JaldeMex.Omega.Common.Toolkit;
 using JaldeMex.Omega.Services.Events;
-using JaldeMex.Omega.Services.Services;
-using JaldeMex.Omega.UI.Panels.Projects;
 using JaldeMex.Omega.UI.Panels.Domains;
 using JaldeMex.Omega.UI.Panels.ActuatorCatalog;
 using JaldeMex.Omega.UI.Panels.Resources;
