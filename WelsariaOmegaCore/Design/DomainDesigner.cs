@@ -39,6 +39,46 @@ namespace Welsaria.Omega.Core.Design
 			return device;
 		}
 
+		/// <summary>
+		/// Creates a device of a product that needs no bus address (controller, power supply).
+		/// </summary>
+		public static BusDevice CreateBusDevice(Domain domain, CatalogProduct product, string name)
+		{
+			return NewBusDevice(domain, product, name);
+		}
+
+		/// <summary>
+		/// Removes the device from the domain, and with removeLinks its functions from the links
+		/// of the installation.
+		/// </summary>
+		public static void DeleteDevice(Domain domain, AbstractDevice device, bool removeLinks)
+		{
+			if (device == null)
+			{
+				return;
+			}
+			domain.Devices.Remove(device);
+			if (removeLinks)
+			{
+				foreach (Domain linkDomain in Flatten(domain.GetRoot()))
+				{
+					foreach (Link link in linkDomain.Links)
+					{
+						link.Members.RemoveAll(m => m.Function != null && m.Function.Device == device);
+					}
+				}
+			}
+			ModifyDomain(domain);
+		}
+
+		/// <summary>
+		/// Writes the domain's installation to its project file.
+		/// </summary>
+		public static void ModifyDomain(Domain domain)
+		{
+			(domain.GetRoot() as Installation)?.Save();
+		}
+
 		private static BusDevice NewBusDevice(Domain domain, CatalogProduct product, string name)
 		{
 			var device = new BusDevice

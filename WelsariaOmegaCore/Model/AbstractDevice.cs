@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace Welsaria.Omega.Core.Model
@@ -11,5 +13,28 @@ namespace Welsaria.Omega.Core.Model
 		public int Id { get; set; }
 		public string Name { get; set; }
 		public Domain Domain { get; set; }
+		public List<IFunction> Functions { get; set; } = new List<IFunction>();
+
+		public IReadOnlyCollection<IFunction> GetFunctions()
+		{
+			return Functions.ToList();
+		}
+
+		/// <summary>
+		/// Links of the whole installation that hold one of this device's functions.
+		/// </summary>
+		public IReadOnlyCollection<Link> GetLinks()
+		{
+			if (Domain == null)
+			{
+				return new List<Link>();
+			}
+			return Flatten(Domain.GetRoot()).SelectMany(d => d.Links).Where(l => l.Members.Any(m => m.Function != null && m.Function.Device == this)).ToList();
+		}
+
+		private static IEnumerable<Domain> Flatten(Domain domain)
+		{
+			return new[] { domain }.Concat(domain.Children.SelectMany(Flatten));
+		}
 	}
 }

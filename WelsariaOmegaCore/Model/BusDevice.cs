@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Welsaria.Omega.Core.Library.Catalog;
 using Welsaria.Omega.Core.Library.Products;
 
@@ -13,5 +14,9 @@ namespace Welsaria.Omega.Core.Model
 		public string ProductId { get; set; }
 		public BusType BusType { get; set; }
 		public PhysicalDevice PhysicalDevice { get; set; }
+		public BusDeviceBusState BusState { get; set; }
+
+		[JsonIgnore]
+		public CatalogProduct Product => CatalogProduct;
 	}
 }

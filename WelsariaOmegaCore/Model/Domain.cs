@@ -18,6 +18,20 @@ namespace Welsaria.Omega.Core.Model
 		public Domain Parent { get; set; }
 		public List<Domain> Children { get; set; } = new List<Domain>();
 		public List<AbstractDevice> Devices { get; set; } = new List<AbstractDevice>();
+		public List<Link> Links { get; set; } = new List<Link>();
+
+		public IReadOnlyCollection<Link> GetLinks()
+		{
+			return Links.ToList();
+		}
+
+		/// <summary>
+		/// Bus devices of this domain and its sub-domains on the bus; Undefined gives every bus.
+		/// </summary>
+		public IReadOnlyCollection<BusDevice> GetBusDevices(Welsaria.Omega.Core.Library.Products.BusType busType = Welsaria.Omega.Core.Library.Products.BusType.Undefined)
+		{
+			return GetAllDevices().OfType<BusDevice>().Where(d => busType == Welsaria.Omega.Core.Library.Products.BusType.Undefined || d.BusType == busType).ToList();
+		}
 
 		/// <summary>
 		/// Every device of this domain and of its sub-domains.

@@ -12,6 +12,7 @@ namespace Welsaria.Omega.Core.Model
 		Zone,
 		Area,
 		Line,
-		Panel
+		Panel,
+		ElectricalDistribution = Panel
 	}
 }

@@ -1,17 +1,22 @@
 namespace Welsaria.Omega.Core.Library.Products
 {
 	/// <summary>
-	/// Bus a product talks on.
+	/// Bus a product talks on. Undefined (None) asks for every bus where a filter takes one.
 	/// </summary>
 	public enum BusType
 	{
 		None,
+		Undefined = None,
 		Knx,
 		Extension,
 		Modbus,
 		Enocean,
 		KnxFreePolarAndAutoEmission,
 		ControlBus,
-		Link
+		Link,
+		PowerSupply,
+		Specific,
+		Controller,
+		CommunicationAdapter
 	}
 }

@@ -1,0 +1,51 @@
+using Welsaria.Omega.Core.Model;
+
+namespace Welsaria.Omega.Core.Design
+{
+	/// <summary>
+	/// Changes and questions about one bus device.
+	/// </summary>
+	public static class BusDeviceDesigner
+	{
+		private const string LineCouplerModel = "Line coupler";
+		private const string IpCouplerModel = "IP coupler";
+
+		public static bool IsLineCoupler(BusDevice device)
+		{
+			return device.CatalogProduct?.Model?.Contains(LineCouplerModel) == true;
+		}
+
+		public static bool IsIpCoupler(BusDevice device)
+		{
+			return device.CatalogProduct?.Model?.Contains(IpCouplerModel) == true;
+		}
+
+		/// <summary>
+		/// True once the device was configured on the bus and nothing changed since.
+		/// </summary>
+		public static bool IsConfigured(BusDevice device)
+		{
+			return device.BusState == BusDeviceBusState.Configured;
+		}
+
+		/// <summary>
+		/// Sets the bus state, written to the project file unless the caller saves later itself.
+		/// </summary>
+		public static void SetBusState(BusDevice device, BusDeviceBusState state, bool delaySave)
+		{
+			device.BusState = state;
+			if (!delaySave)
+			{
+				ModifyDevice(device);
+			}
+		}
+
+		/// <summary>
+		/// Writes the device's installation to its project file.
+		/// </summary>
+		public static void ModifyDevice(BusDevice device)
+		{
+			(device.Domain?.GetRoot() as Installation)?.Save();
+		}
+	}
+}
