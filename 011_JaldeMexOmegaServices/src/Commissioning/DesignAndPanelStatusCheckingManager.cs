@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NLog;
+using ParameterTypes = Welsaria.Omega.Core.Library.ParameterTypes;
 
 namespace JaldeMex.Omega.Services.Commissioning
 {

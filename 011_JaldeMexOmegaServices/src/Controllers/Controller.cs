@@ -25,6 +25,9 @@ using BusDeviceBusState = Welsaria.Omega.Core.Model.BusDeviceBusState;
 
 namespace JaldeMex.Omega.Services.Controllers
 {
+    // A bare AppSettings would bind to this part's own JaldeMex.Omega.Services.AppSettings.
+    using AppSettings = JaldeMex.Omega.AppPreferences.AppSettings;
+
     public class Controller : NotifyPropertyChangedBase, IDataErrorInfo
     {
         private readonly ObservableCollection<UserAccount> _userAccounts = new ObservableCollection<UserAccount>();

@@ -1,4 +1,3 @@
-using CommonProtocol;
 using Newtonsoft.Json;
 using Welsaria.Omega.Core.Design;
 using Welsaria.Omega.Core.Library.Products;

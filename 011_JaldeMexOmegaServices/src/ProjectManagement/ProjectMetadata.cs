@@ -2,10 +2,12 @@ using System;
 using System.IO;
 using System.Reflection;
 using Newtonsoft.Json;
-using JaldeMex.Omega.AppPreferences;
 
 namespace JaldeMex.Omega.Services.ProjectManagement
 {
+    // A bare AppSettings would bind to this part's own JaldeMex.Omega.Services.AppSettings.
+    using AppSettings = JaldeMex.Omega.AppPreferences.AppSettings;
+
     /// <summary>
     /// Saved and restored with Json.NET: members marked JsonProperty are written even with private
     /// setters, and JsonIgnore members are rebuilt from the file path instead.
