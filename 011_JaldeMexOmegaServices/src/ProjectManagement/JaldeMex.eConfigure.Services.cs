@@ -421,9 +421,11 @@ namespace JaldeMex.Omega.Services.ProjectManagement {
         /// and 3 lead to deletes for ids 0 and 2.
         /// </summary>
         private static void CleanBlobs(Welsaria.Omega.Core.Model.Installation installation) {
-            foreach (Welsaria.Omega.Core.Model.Domain panel in installation.GetPanels(0)) {
-                System.Collections.Generic.IReadOnlyCollection<Welsaria.Omega.Core.Model.BusDevice> devices = panel.GetBusDevices(Welsaria.Omega.Core.Library.Products.BusType.Knx);
-                // A panel without KNX devices uses 0, so only the blob for id 0 is deleted.
+            // Actuator ids are installation-wide, so the KNX devices of every panel are checked
+            // together; a blob is orphaned only when no panel holds its device.
+            {
+                System.Collections.Generic.List<Welsaria.Omega.Core.Model.BusDevice> devices = System.Linq.Enumerable.ToList(System.Linq.Enumerable.SelectMany(installation.GetPanels(0), panel => panel.GetBusDevices(Welsaria.Omega.Core.Library.Products.BusType.Knx)));
+                // Without KNX devices in panels 0 is used, so only the blob for id 0 is deleted.
                 int maxDeviceId = System.Linq.Enumerable.Any(devices) ? System.Linq.Enumerable.Max(devices, d => d.Id) : 0;
                 for (int actuatorId = 0; actuatorId <= maxDeviceId; actuatorId++) {
                     int currentId = actuatorId;
