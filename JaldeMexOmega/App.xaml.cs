@@ -1,11 +1,38 @@
+using System.Globalization;
+using System.IO;
+using System.Threading;
 using System.Windows;
+using NLog;
+using NLog.Config;
+using NLog.Targets;
+using JaldeMex.Omega.AppPreferences.AppSettings;
+using JaldeMex.Omega.Configuration;
+using Welsaria.Omega.Core.Library.Catalog;
 
 namespace JaldeMex.Omega
 {
 	/// <summary>
-	/// The program's start: opens the main window.
+	/// The program's start: makes the user's folders, writes the log there, takes the language of
+	/// the preferences, loads the catalog it ships, then opens the main window.
 	/// </summary>
 	public partial class App : Application
 	{
+		protected override void OnStartup(StartupEventArgs e)
+		{
+			ConfigSettings.CreateFolders();
+			var configuration = new LoggingConfiguration();
+			var file = new FileTarget("file") { FileName = Path.Combine(ConfigSettings.UserDataFolder, "Logs", "eConfigureLogs.txt") };
+			configuration.AddRule(LogLevel.Info, LogLevel.Fatal, file);
+			LogManager.Configuration = configuration;
+			string language = Preferences.Instance.Infos.Language;
+			if (!string.IsNullOrEmpty(language))
+			{
+				Thread.CurrentThread.CurrentCulture = new CultureInfo(language);
+				Thread.CurrentThread.CurrentUICulture = new CultureInfo(language);
+			}
+			LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
+			LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+			base.OnStartup(e);
+		}
 	}
 }

@@ -1,15 +1,132 @@
+using System;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using NLog;
+using JaldeMex.Omega.AppPreferences.AppSettings;
+using JaldeMex.Omega.Common.Controls;
+using JaldeMex.Omega.Services.AppSettings.PreferencesView;
+using JaldeMex.Omega.Services.ProjectManagement;
+using JaldeMex.Omega.Services.ProjectManagement.ProjectInformation;
 
 namespace JaldeMex.Omega
 {
 	/// <summary>
-	/// Main window: holds the screen of each part as a tab.
+	/// Main window: holds the screen of each part as a tab, and the project menu (new, open,
+	/// information, save, close) and the preferences. At start it opens the last project, or asks
+	/// for a new one when there is none.
 	/// </summary>
 	public partial class MainWindow : Window
 	{
+		private static readonly Logger logger = LogManager.GetCurrentClassLogger();
+
 		public MainWindow()
 		{
 			InitializeComponent();
+			Loaded += MainWindow_Loaded;
+			// Every key typed in the window goes to the admin code.
+			PreviewKeyDown += (sender, e) => KonamiCode.Instance.KeyPressed(e.Key.ToString());
+		}
+
+		private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+		{
+			OmegaProject project = null;
+			try
+			{
+				project = ProjectManagerService.OpenLastProject();
+			}
+			catch (Exception exception)
+			{
+				logger.Error(exception, "The last project could not be opened");
+			}
+			if (project == null)
+			{
+				ShowProjectInformation(null);
+			}
+			UpdateTitle();
+		}
+
+		/// <summary>
+		/// With null, the screen creates a project through ProjectManagerService.CreateProject;
+		/// otherwise it edits and saves the given one.
+		/// </summary>
+		private void ShowProjectInformation(OmegaProject project)
+		{
+			var view = new ProjectInformation(project);
+			var dialog = new ModalDialogWindow(this, view, true, project == null ? "New project" : "Project information");
+			view.ViewModel.OnCloseEditingView = closeApplicationMenu => dialog.Close();
+			dialog.ShowDialog();
+			UpdateTitle();
+		}
+
+		private void UpdateTitle()
+		{
+			OmegaProject project = ProjectManagerService.CurrentProject;
+			Title = "KNX installation configurator" + (project == null ? string.Empty : " - " + project.Project.ProjectName);
+		}
+
+		private void NewProject_Click(object sender, RoutedEventArgs e)
+		{
+			ShowProjectInformation(null);
+		}
+
+		private void ProjectInformation_Click(object sender, RoutedEventArgs e)
+		{
+			if (ProjectManagerService.CurrentProject != null)
+			{
+				ShowProjectInformation(ProjectManagerService.CurrentProject);
+			}
+		}
+
+		private void Save_Click(object sender, RoutedEventArgs e)
+		{
+			ProjectManagerService.SaveProject(ProjectManagerService.CurrentProject, true);
+		}
+
+		private void Close_Click(object sender, RoutedEventArgs e)
+		{
+			ProjectManagerService.SaveProject(ProjectManagerService.CurrentProject, true);
+			ProjectManagerService.CloseProject();
+			ProjectManagerService.CurrentProject = null;
+			UpdateTitle();
+		}
+
+		/// <summary>
+		/// Lists the projects, newest first, each opening its project.
+		/// </summary>
+		private void OpenMenu_SubmenuOpened(object sender, RoutedEventArgs e)
+		{
+			OpenMenu.Items.Clear();
+			foreach (ProjectMetadata metadata in ProjectManagerService.GetAllProjects(false))
+			{
+				var item = new MenuItem { Header = metadata.Name + "  (" + metadata.DisplayLastWriteDate + ")" };
+				item.Click += (s, args) => OpenProject(metadata);
+				OpenMenu.Items.Add(item);
+			}
+			if (OpenMenu.Items.Count == 0)
+			{
+				OpenMenu.Items.Add(new MenuItem { Header = "(none)", IsEnabled = false });
+			}
+		}
+
+		private void OpenProject(ProjectMetadata metadata)
+		{
+			ProjectManagerService.SaveProject(ProjectManagerService.CurrentProject, true);
+			try
+			{
+				ProjectManagerService.OpenProjectAndInitCatalog(metadata);
+			}
+			catch (Exception exception)
+			{
+				logger.Error(exception, "Project {0} could not be opened", metadata.Path);
+				ModalDialogWindow.ShowModalDialog(this, exception.Message, true, "Project error", DialogButtons.Ok, DialogIcon.Error);
+			}
+			UpdateTitle();
+		}
+
+		private void Preferences_Click(object sender, RoutedEventArgs e)
+		{
+			new ModalDialogWindow(this, new PreferencesView(), true, "Preferences").ShowDialog();
 		}
 	}
 }
