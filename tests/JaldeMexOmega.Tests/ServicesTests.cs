@@ -1,0 +1,143 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using JaldeMex.Omega.AppPreferences.AppSettings;
+using JaldeMex.Omega.Configuration;
+using JaldeMex.Omega.Modules.AESEncrypteDecrypte;
+using JaldeMex.Omega.Services.AppSettings;
+using JaldeMex.Omega.Services.Commissioning;
+using JaldeMex.Omega.Services.Controllers;
+using JaldeMex.Omega.Services.Helpers;
+using Welsaria.Omega.Core.Library.Catalog;
+using Welsaria.Omega.Core.Library.Products;
+using Welsaria.Omega.Core.Model;
+using Xunit;
+
+namespace JaldeMexOmega.Tests
+{
+	public class ServicesTests
+	{
+		[Fact]
+		public void InstallationAndBlobsSavedToTheProjectFileAreReadBack()
+		{
+			string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".opf");
+			File.Copy(Path.Combine(AppContext.BaseDirectory, "Database", "template.odb"), path);
+			try
+			{
+				DatabaseFactory.OpenCurrentDatabase(path);
+				Installation installation = DatabaseFactory.CurrentInstallation;
+				Domain building = installation.GetBuildings().Single();
+				building.Devices.Add(new PowerDevice { Id = 5, Name = "Light", Domain = building });
+				installation.SaveBlob("omega-project", new byte[] { 1, 2, 3 });
+				DatabaseFactory.CloseCurrentDatabase();
+
+				DatabaseFactory.OpenCurrentDatabase(path);
+				installation = DatabaseFactory.CurrentInstallation;
+				Assert.Equal(new byte[] { 1, 2, 3 }, installation.GetBlob("omega-project"));
+				AbstractDevice light = installation.GetDevices(DeviceType.Load).Single();
+				Assert.Equal("Light", light.Name);
+				Assert.Same(installation.GetBuildings().Single(), light.Domain);
+			}
+			finally
+			{
+				DatabaseFactory.CloseCurrentDatabase();
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void CountryCatalogShowsOnlyTheProductsOfTheCountry()
+		{
+			LibraryManager.Clear();
+			LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
+			LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+			CountryCatalog.ReloadCatalogFromFile(CountryCode.FR);
+
+			Assert.Equal("1.0.0", CountryCatalog.Instance.CatalogVersion);
+			Assert.Contains(CountryCatalog.Instance.CatalogDIN, p => p.ProductId == "36170-00.REG");
+			Assert.DoesNotContain(CountryCatalog.Instance.CatalogDIN, p => p.ProductId == "LSS100100");
+			Assert.Contains(CountryCatalog.Instance.CatalogAmbient, p => p.ProductId == "MTN617199");
+			CountryCatalog.Dispose();
+		}
+
+		[Fact]
+		public void UserAccountReportsShortNameShortPasswordAndMismatch()
+		{
+			var account = new UserAccount("12345", "a") { RepeatPassword = "54321" };
+
+			Assert.NotEmpty(account["UserName"]);
+			Assert.NotEmpty(account["Password"]);
+			Assert.NotEmpty(account["RepeatPassword"]);
+			Assert.Equal(3, account.Messages.Count);
+
+			account.UserName = "installer_1";
+			account.Password = "secret12";
+			account.RepeatPassword = "secret12";
+			Assert.Empty(account["UserName"] + account["Password"] + account["RepeatPassword"]);
+			Assert.Empty(account.Messages);
+		}
+
+		[Fact]
+		public void ControllerConfigurationChangeCarriesItsType()
+		{
+			var configuration = new EthernetConfiguration();
+			JaldeMex.Omega.Common.Toolkit.PropertyChangedExEventArgs change = null;
+			configuration.PropertyChanged += (s, e) => change = e as JaldeMex.Omega.Common.Toolkit.PropertyChangedExEventArgs;
+
+			configuration.IPAddress = EthernetConfiguration.DefaultIPAddress;
+			Assert.Null(change);
+			configuration.Protocol = EthernetProtocol.Dhcp;
+			Assert.Equal("Protocol", change.PropertyName);
+			Assert.Equal(typeof(EthernetConfiguration), change.PropertyType);
+		}
+
+		[Fact]
+		public void AdminPasswordNeedsLengthDigitAndBothCases()
+		{
+			var helper = new PasswordHelper();
+
+			Assert.Equal(PasswordValiationCode.InvalidLength, helper.AdminPasswordCheck("Ab1").ErrorCode);
+			Assert.Equal(PasswordValiationCode.MissingDigit, helper.AdminPasswordCheck("Abcdefgh").ErrorCode);
+			Assert.Equal(PasswordValiationCode.MissingUpperCaseLetter, helper.AdminPasswordCheck("abcdefg1").ErrorCode);
+			Assert.Equal(PasswordValiationCode.Ok, helper.AdminPasswordCheck("Abcdefg1").ErrorCode);
+		}
+
+		[Fact]
+		public void DesignChecksFindUnlinkedLoadAndIncompleteLink()
+		{
+			var installation = new Installation();
+			var building = new Domain { Id = 1, Name = "Building", DomainType = DomainType.Building, Parent = installation };
+			installation.Children.Add(building);
+			var load = new PowerDevice { Id = 2, Name = "Light", Domain = building };
+			var actuator = new BusDevice { Id = 3, Name = "Actuator", Domain = building, BusType = BusType.Knx, CatalogProduct = new CatalogProduct { ProductId = "MTN649204", Model = "MTN649204", BusType = BusType.Knx } };
+			var button = new BusDevice { Id = 4, Name = "Button", Domain = building, BusType = BusType.Knx, CatalogProduct = new CatalogProduct { ProductId = "MTN617199", Model = "MTN617199", BusType = BusType.Knx } };
+			var channel = new BusFunction { Id = 5, FunctionType = FunctionType.Channel, Dpt = "1.001", Device = actuator };
+			var input = new BusFunction { Id = 6, FunctionType = FunctionType.ObjectInput, Dpt = "1.001", Device = button };
+			actuator.Functions.Add(channel);
+			button.Functions.Add(input);
+			building.Devices.AddRange(new AbstractDevice[] { load, actuator, button });
+			load.ConnectedChannel = channel;
+			var onlyChannel = new Link { Id = 7, Domain = building, Members = { new LinkMember { Function = channel } } };
+			var onlyInput = new Link { Id = 8, Domain = building, Members = { new LinkMember { Function = input } } };
+			building.Links.AddRange(new[] { onlyChannel, onlyInput });
+
+			var devices = DesignAndPanelStatusCheckingManager.CheckDesignAndPanelsDevices(installation);
+			var links = DesignAndPanelStatusCheckingManager.CheckDesignAndPanelsLinks(installation);
+
+			Assert.Equal(new[] { Tuple.Create<AbstractDevice, DesignAndPanelError>(load, DesignAndPanelStatusCheckingManager.UnlinkedLoadError) }, devices);
+			Assert.Equal(new[] { onlyChannel }, building.Links);
+			Assert.Same(onlyChannel, links.Single().Item2);
+			Assert.Same(DesignAndPanelStatusCheckingManager.IncompleteLinkError, links.Single().Item3);
+		}
+
+		[Fact]
+		public void AesTextComesBackWithItsPasswordOnly()
+		{
+			string encrypted = AESEncrypteDecrypte.EncrypteStringWithPassword("{\"FR\":[\"MTN693003\"]}", "right");
+
+			Assert.Equal("{\"FR\":[\"MTN693003\"]}", AESEncrypteDecrypte.DecrypteStringWithPassword(encrypted, "right"));
+			Assert.Throws<CryptographicException>(() => AESEncrypteDecrypte.DecrypteStringWithPassword(encrypted, "wrong"));
+		}
+	}
+}
