@@ -1,0 +1,6 @@
+namespace JaldeMex.Omega.UI.Design.Bom.Report
+{
+	public static class ReportCreatorHelper
+	{
+	}
+}

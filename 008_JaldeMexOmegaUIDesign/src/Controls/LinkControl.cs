@@ -1,0 +1,6 @@
+namespace JaldeMex.Omega.UI.Design.Controls
+{
+	public class LinkControl : System.Windows.Controls.UserControl
+	{
+	}
+}

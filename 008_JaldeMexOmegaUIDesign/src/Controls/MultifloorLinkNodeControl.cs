@@ -1,0 +1,6 @@
+namespace JaldeMex.Omega.UI.Design.Controls
+{
+	public class MultifloorLinkNodeControl : System.Windows.Controls.UserControl
+	{
+	}
+}

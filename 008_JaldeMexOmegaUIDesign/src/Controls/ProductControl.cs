@@ -1,0 +1,6 @@
+namespace JaldeMex.Omega.UI.Design.Controls
+{
+	public static class ProductControl
+	{
+	}
+}

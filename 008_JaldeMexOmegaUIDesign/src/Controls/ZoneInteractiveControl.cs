@@ -1,0 +1,6 @@
+namespace JaldeMex.Omega.UI.Design.Controls
+{
+	public class ZoneInteractiveControl : System.Windows.Controls.UserControl
+	{
+	}
+}

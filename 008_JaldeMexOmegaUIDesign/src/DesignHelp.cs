@@ -1,0 +1,6 @@
+namespace JaldeMex.Omega.UI.Design
+{
+	public class DesignHelp : System.Windows.Controls.UserControl
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace JaldeMex.Omega.UI.Design.Parameters
+{
+	public class AdvancedDeviceParameterViewModel : JaldeMex.Omega.Common.Toolkit.NotifyPropertyChangedBase
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace JaldeMex.Omega.UI.Design.Parameters
+{
+	public class ProductParametersViewModel : JaldeMex.Omega.Common.Toolkit.NotifyPropertyChangedBase
+	{
+	}
+}

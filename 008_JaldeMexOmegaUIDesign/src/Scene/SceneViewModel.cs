@@ -1,0 +1,6 @@
+namespace JaldeMex.Omega.UI.Design.Scene
+{
+	public class SceneViewModel : JaldeMex.Omega.Common.Toolkit.NotifyPropertyChangedBase
+	{
+	}
+}

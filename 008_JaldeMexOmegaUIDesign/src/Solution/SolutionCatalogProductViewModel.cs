@@ -1,0 +1,6 @@
+namespace JaldeMex.Omega.UI.Design.Solution
+{
+	public class SolutionCatalogProductViewModel : JaldeMex.Omega.Common.Controls.Catalog.CatalogProductViewModel
+	{
+	}
+}
