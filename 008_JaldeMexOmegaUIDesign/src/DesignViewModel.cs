@@ -1,6 +1,420 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows.Input;
+using JaldeMex.Omega.Common.Controls.Toaster;
+using JaldeMex.Omega.Common.Toolkit;
+using JaldeMex.Omega.Services.Events;
+using JaldeMex.Omega.Services.ProjectManagement;
+using JaldeMex.Omega.UI.Design.Domains;
+using JaldeMex.Omega.UI.Design.OmegaProduct;
+using JaldeMex.Omega.UI.Design.Scene;
+using JaldeMex.Omega.UI.Design.Scene.Catalog;
+using NLog;
+using Welsaria.Omega.Core.Design;
+using Welsaria.Omega.Core.Model;
+
 namespace JaldeMex.Omega.UI.Design
 {
-	public class DesignViewModel : JaldeMex.Omega.Common.Toolkit.NotifyPropertyChangedBase
+	/// <summary>
+	/// Data context of the design view: the floors of the project's building, the selected one,
+	/// scenes, copy/paste buffers, link filters and the view switches the floors read.
+	/// </summary>
+	public class DesignViewModel : NotifyPropertyChangedBase
 	{
+		private static readonly Logger logger = LogManager.GetCurrentClassLogger();
+		private const string LinkFiltersBlobId = "DesignLinkFilters";
+
+		private readonly OmegaProject omegaProject;
+		private FloorViewModel selectedFloor;
+		private SceneViewModel selectedScene;
+		private bool isFloorLoading;
+
+		public event EventHandler<NotificationToasterEventArgs> NotifyToast;
+
+		public event EventHandler NotifySceneParamChanged;
+
+		public event Action OnEmptyAndCloseParametersPanel;
+
+		public DesignViewModel(OmegaProject omegaProject)
+		{
+			this.omegaProject = omegaProject;
+			var installation = omegaProject.Installation;
+			DefaultBuilding = DomainDesigner.GetAllChildren(installation).FirstOrDefault(d => d.DomainType == DomainType.Building) ?? installation;
+			Floors = new ObservableCollection<FloorViewModel>(DefaultBuilding.GetChildren()
+				.Where(d => d.DomainType == DomainType.Floor)
+				.Select(d => new FloorViewModel(d, omegaProject)));
+			Scenes = new ObservableCollection<SceneViewModel>(DomainDesigner.GetAllChildren(installation)
+				.SelectMany(d => d.GetLinks())
+				.Where(l => l.LinkType == LinkType.Scene)
+				.Distinct()
+				.Select(l => new SceneViewModel(l)));
+			SceneCatalog = new SceneCatalogViewModel(Scenes);
+			SelectedItemsForCopy = new List<SelectableItem>();
+			CopiedLoads = new List<Tuple<ProductViewModel, int>>();
+			CopiedBuses = new List<Tuple<ProductViewModel, int>>();
+			MultifloorChannelVM = new MultifloorChannelViewModel();
+			SelectedFilters = ProjectManagerService.GetBlob<List<string>>(installation, LinkFiltersBlobId);
+			AddNewFloor = new DelegateCommand(ExecuteAddNewFloor);
+			DeleteSelection = new DelegateCommand(() => DeleteItems(SelectedFloor?.SelectedItems.ToList() ?? new List<SelectableItem>(), true));
+			SelectedFloor = Floors.FirstOrDefault();
+		}
+
+		public DesignView View { get; set; }
+
+		public Domain DefaultBuilding { get; }
+
+		public ObservableCollection<FloorViewModel> Floors { get; }
+
+		public FloorViewModel SelectedFloor
+		{
+			get { return selectedFloor; }
+			set
+			{
+				if (selectedFloor != value)
+				{
+					selectedFloor = value;
+					OnPropertyChanged("SelectedFloor");
+				}
+			}
+		}
+
+		public bool IsFloorLoading
+		{
+			get { return isFloorLoading; }
+			set { isFloorLoading = value; OnPropertyChanged("IsFloorLoading"); }
+		}
+
+		/// <summary>
+		/// Zoom at which the whole plan fits the workspace.
+		/// </summary>
+		public double MinimumZoom { get; set; }
+
+		public bool IsZoomOut { get; set; }
+
+		/// <summary>
+		/// Links are hidden (channels start with CanShow false).
+		/// </summary>
+		public bool IsEyeChecked { get; set; }
+
+		/// <summary>
+		/// Counts the zones drawn in this session.
+		/// </summary>
+		public int ZoneIndex { get; set; }
+
+		/// <summary>
+		/// Where the last drop on the plan happened, in plan units.
+		/// </summary>
+		public double FloorXPosition { get; set; }
+
+		public double FloorYPosition { get; set; }
+
+		public MultifloorChannelViewModel MultifloorChannelVM { get; }
+
+		public ObservableCollection<SceneViewModel> Scenes { get; }
+
+		public SceneCatalogViewModel SceneCatalog { get; }
+
+		public SceneViewModel SelectedScene
+		{
+			get { return selectedScene; }
+			set
+			{
+				if (selectedScene != value)
+				{
+					selectedScene = value;
+					OnPropertyChanged("SelectedScene");
+				}
+			}
+		}
+
+		/// <summary>
+		/// Categories of the link filter; null shows every link.
+		/// </summary>
+		public List<string> SelectedFilters { get; set; }
+
+		public List<SelectableItem> SelectedItemsForCopy { get; set; }
+
+		public List<LinkViewModel> SelectedLinksForCopy { get; set; }
+
+		/// <summary>
+		/// Pasted loads and bus devices with the id of the device they copy.
+		/// </summary>
+		public List<Tuple<ProductViewModel, int>> CopiedLoads { get; set; }
+
+		public List<Tuple<ProductViewModel, int>> CopiedBuses { get; set; }
+
+		public ICommand AddNewFloor { get; }
+
+		public ICommand DeleteSelection { get; }
+
+		public void ShowNames(bool show)
+		{
+			foreach (var floor in Floors)
+			{
+				floor.ShowNames = show;
+				foreach (var zone in floor.Zones ?? new ObservableCollection<ZoneViewModel>())
+				{
+					zone.ShowName = show;
+				}
+				foreach (var product in floor.GetAllProducts())
+				{
+					product.ShowName = show;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Makes the scene picked in the scene panel the edited one, marks the channels of every
+		/// floor against it and tells the view to show its parameters.
+		/// </summary>
+		public void SelectSceneFromCatalog()
+		{
+			SelectedScene = SceneCatalog.SelectedCatalogItem as SceneViewModel;
+			SceneHelper.CheckSceneCompatibility(SelectedScene, Scenes, Floors, SceneCatalog);
+			NotifySceneParamChanged?.Invoke(this, EventArgs.Empty);
+		}
+
+		public void LoadFloorProductsAndLinks()
+		{
+			SelectedFloor?.UpdateProductsAndLinks();
+			Filtering();
+		}
+
+		public void UnloadFloorProductsAndLinks()
+		{
+			if (SelectedFloor != null)
+			{
+				SelectedFloor.UnselectItems();
+				OnEmptyAndCloseParametersPanel?.Invoke();
+			}
+		}
+
+		/// <summary>
+		/// A third-party product joined the catalog: the plan's products are read again.
+		/// </summary>
+		public void UpdateThirdPartyDeviceCatalog(UpdateThirdPartyCatalogEventMessage message)
+		{
+			LoadFloorProductsAndLinks();
+		}
+
+		public void SetScenePanelOpen()
+		{
+			omegaProject.Project.CurrentOpenSidePanel = SidePanelEnum.Scene;
+		}
+
+		public void SetCatalogPanelOpen()
+		{
+			omegaProject.Project.CurrentOpenSidePanel = SidePanelEnum.Catalog;
+		}
+
+		/// <summary>
+		/// Applies the link filter saved with the installation.
+		/// </summary>
+		public void SelectFilterFromBlob()
+		{
+			SelectedFilters = ProjectManagerService.GetBlob<List<string>>(omegaProject.Installation, LinkFiltersBlobId);
+			Filtering();
+		}
+
+		/// <summary>
+		/// Saves the changed link filter and applies it.
+		/// </summary>
+		public void CategoriesChanged()
+		{
+			ProjectManagerService.SaveBlob(omegaProject.Installation, LinkFiltersBlobId, SelectedFilters);
+			Filtering();
+		}
+
+		public void Filtering()
+		{
+			if (SelectedFloor != null && SelectedFilters != null)
+			{
+				SelectedFloor.FilterLinks(SelectedFilters);
+			}
+		}
+
+		/// <summary>
+		/// Selects the products of the floor whose name contains the keyword (none for an empty
+		/// keyword).
+		/// </summary>
+		public void SearchProducts(string keyword)
+		{
+			if (SelectedFloor == null)
+			{
+				return;
+			}
+			SelectedFloor.UnselectItems();
+			if (string.IsNullOrWhiteSpace(keyword))
+			{
+				return;
+			}
+			foreach (var product in SelectedFloor.GetAllProducts().Where(p => p.Name != null && p.Name.IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0))
+			{
+				SelectedFloor.UpdateSelectedItemOnFloor(product, null, true);
+			}
+		}
+
+		/// <summary>
+		/// Keeps the links of a copied product's channels to copy them with it.
+		/// </summary>
+		public void GetLinksWhenCopying(ProductViewModel product)
+		{
+			if (SelectedLinksForCopy == null)
+			{
+				SelectedLinksForCopy = new List<LinkViewModel>();
+			}
+			foreach (var link in SelectedFloor.Links.Where(l => l.Members.Any(m => m.ParentDevice == product)))
+			{
+				if (!SelectedLinksForCopy.Contains(link))
+				{
+					SelectedLinksForCopy.Add(link);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Removes zones, subzones, products and links. withConfirmation is not read: no caller's
+		/// question text exists in Resources_Design.
+		/// </summary>
+		public void DeleteItems(List<SelectableItem> items, bool withConfirmation)
+		{
+			if (SelectedFloor == null || items == null || !items.Any())
+			{
+				return;
+			}
+			foreach (var item in items)
+			{
+				switch (item)
+				{
+					case ZoneViewModel zone when zone.ParentZone != null:
+						FloorViewModel.RemoveSubzone(zone.ParentZone.SubZones, zone);
+						DomainDesigner.DeleteChild(zone.ParentZone.Zone, zone.Zone);
+						break;
+					case ZoneViewModel zone:
+						SelectedFloor.DeleteZone(zone);
+						break;
+					case ProductViewModel product:
+						SelectedFloor.RemoveDeviceFromMap(product);
+						break;
+					case LinkViewModel link:
+						foreach (var member in link.Members.ToList())
+						{
+							SelectedFloor.RemoveLinkMember(member, link);
+						}
+						break;
+				}
+			}
+			SelectedFloor.UnselectItems();
+			OnEmptyAndCloseParametersPanel?.Invoke();
+			EventAggregator.Instance.Publish(new UpdateBomDevicesCountEventMessage());
+		}
+
+		/// <summary>
+		/// Pastes the copied products (those not travelling inside a pasted zone) so the copied
+		/// block's top-left lands on the pointer; each new device keeps the model of its original.
+		/// </summary>
+		public void CopyDevices(double mousePosX, double mousePosY, double minX, double minY, double zoom)
+		{
+			double dx = mousePosX / zoom - minX;
+			double dy = mousePosY / zoom - minY;
+			foreach (var original in SelectedItemsForCopy.OfType<ProductViewModel>())
+			{
+				if (original.Parent != null && SelectedItemsForCopy.Contains(original.Parent))
+				{
+					continue;
+				}
+				var copy = new ProductViewModel
+				{
+					Type = original.Type,
+					ProductModel = original.ProductModel,
+					LoadModel = original.LoadModel,
+					ProductId = original.ProductId,
+					ShowName = original.ShowName
+				};
+				copy.IconRepresentation.IconSource = original.IconRepresentation.IconSource;
+				SelectedFloor.AddDeviceToMap(omegaProject.Project.ProjectType, copy, original.X + dx, original.Y + dy, IsZoomOut, IsEyeChecked);
+				if (original.Load != null)
+				{
+					CopiedLoads.Add(Tuple.Create(copy, original.Id));
+				}
+				else
+				{
+					CopiedBuses.Add(Tuple.Create(copy, original.Id));
+				}
+			}
+		}
+
+		/// <summary>
+		/// Recreates the copied links between the pasted products: each member whose device was
+		/// pasted becomes the channel at the same position on the copy; links with fewer than two
+		/// such members are skipped. The link card moves by the paste offset.
+		/// </summary>
+		public void CreateLinksOnCopiedObjects(double differenceMouseX, double differenceMouseY)
+		{
+			if (SelectedLinksForCopy == null)
+			{
+				return;
+			}
+			var copies = CopiedBuses.Concat(CopiedLoads).ToList();
+			foreach (var link in SelectedLinksForCopy)
+			{
+				var members = new List<ChannelViewModel>();
+				foreach (var member in link.Members)
+				{
+					var copy = copies.FirstOrDefault(c => member.ParentDevice != null && c.Item2 == member.ParentDevice.Id);
+					if (copy != null)
+					{
+						int index = member.ParentDevice.Channels.IndexOf(member);
+						if (index >= 0 && index < copy.Item1.Channels.Count)
+						{
+							members.Add(copy.Item1.Channels[index]);
+						}
+					}
+				}
+				if (members.Count < 2)
+				{
+					continue;
+				}
+				var cardPoint = new System.Windows.Point(link.X + differenceMouseX, link.Y + differenceMouseY);
+				for (int i = 1; i < members.Count; i++)
+				{
+					LinkHelper.AddOrUpdateLink(SelectedFloor.Floor, SelectedFloor, members[0], members[i], cardPoint, false, out string warning);
+					if (!string.IsNullOrEmpty(warning))
+					{
+						logger.Warn("Copied link {0}: {1}", link.Name, warning);
+					}
+				}
+			}
+			SelectedLinksForCopy = null;
+		}
+
+		/// <summary>
+		/// Opens the floor dialog and adds the floor it describes to the building.
+		/// </summary>
+		private void ExecuteAddNewFloor()
+		{
+			var floorInformation = new Floor.FloorInformation(omegaProject.ProjectMetadata.ProjectPath, Floors.Select(f => f.Name));
+			var window = new JaldeMex.Omega.Common.Controls.ModalDialogWindow(View != null ? System.Windows.Window.GetWindow(View) : null, floorInformation, true,
+				string.Empty, JaldeMex.Omega.Common.Controls.DialogButtons.None);
+			floorInformation.ViewModel.CloseModal = window.Close;
+			window.ShowDialog();
+			if (floorInformation.ViewModel.ButtonResult == JaldeMex.Omega.Common.Controls.DialogButtonResult.Ok)
+			{
+				var domain = DomainDesigner.CreateChild(DefaultBuilding, floorInformation.ViewModel.Name, floorInformation.ViewModel.Description);
+				domain.DomainType = DomainType.Floor;
+				DomainDesigner.SetImage(domain, floorInformation.ViewModel.Plan);
+				var floor = new FloorViewModel(domain, omegaProject, true);
+				Floors.Add(floor);
+				omegaProject.Project.Floors = Floors.Count;
+				SelectedFloor = floor;
+			}
+		}
+
+		internal void RaiseToast(Criticity criticity, string message, string title)
+		{
+			NotifyToast?.Invoke(this, new NotificationToasterEventArgs { Criticity = criticity, Message = message, Title = title });
+		}
 	}
 }

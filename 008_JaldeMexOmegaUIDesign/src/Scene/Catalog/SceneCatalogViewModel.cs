@@ -1,6 +1,20 @@
+using System.Collections.Generic;
+using JaldeMex.Omega.Common.Controls.Catalog;
+
 namespace JaldeMex.Omega.UI.Design.Scene.Catalog
 {
-	public class SceneCatalogViewModel : JaldeMex.Omega.Common.Controls.Catalog.CatalogViewModel
+	/// <summary>
+	/// The scene panel's list: the scenes and central commands of the installation; the selected
+	/// one is the scene being edited.
+	/// </summary>
+	public class SceneCatalogViewModel : CatalogViewModel
 	{
+		public SceneCatalogViewModel(IEnumerable<SceneViewModel> scenes)
+		{
+			foreach (var scene in scenes)
+			{
+				AllProducts.Add(scene);
+			}
+		}
 	}
 }
