@@ -17,8 +17,6 @@ using JaldeMex.Omega.Common.Controls.Catalog;
 using JaldeMex.Omega.Common.Controls.Toaster;
 using JaldeMex.Omega.Common.Toolkit;
 using JaldeMex.Omega.Services.Events;
-using JaldeMex.Omega.Services.Services;
-using JaldeMex.Omega.UI.Panels.Projects;
 using JaldeMex.Omega.UI.Panels.Domains;
 using JaldeMex.Omega.UI.Panels.ActuatorCatalog;
 using JaldeMex.Omega.UI.Panels.Resources;
@@ -52,7 +50,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
         /// <summary>
         /// Initializes a new instance of the ActuatorsConfigurationView class
         /// </summary>
-        public ActuatorsConfigurationView(Installation installation, Domain defaultBuilding, IList<OmegaFloor> floors, ObservableCollection<Panel> panels, int preferenceSpares)
+        public ActuatorsConfigurationView(Installation installation, Domain defaultBuilding, IList<OmegaFloor> floors, ObservableCollection<Domains.Panel> panels, int preferenceSpares)
         {
             // DataContext is set before InitializeComponent so the XAML bindings resolve against
             // the view model from the start.

@@ -5,7 +5,8 @@ using NLog;
 namespace JaldeMex.Omega.Common.Toolkit
 {
 	/// <summary>
-	/// Last stop of an exception a command caught: logged and shown to the user.
+	/// Where views and view models hand an exception they cannot deal with: it is logged and,
+	/// while a WPF application runs, its message is shown to the user.
 	/// </summary>
 	public static class ExceptionHandler
 	{
@@ -13,8 +14,12 @@ namespace JaldeMex.Omega.Common.Toolkit
 
 		public static void HandleException(Exception exception)
 		{
-			logger.Error(exception, "Unhandled error: {0}", exception);
-			MessageBox.Show(exception.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+			logger.Error(exception, "Unhandled exception");
+
+			if (Application.Current != null && exception != null)
+			{
+				Application.Current.Dispatcher.Invoke(() => MessageBox.Show(exception.Message));
+			}
 		}
 	}
 }
