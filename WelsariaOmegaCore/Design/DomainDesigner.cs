@@ -35,7 +35,8 @@ namespace Welsaria.Omega.Core.Design
 		public static BusDevice CreateExtensionDevice(Domain domain, CatalogProduct product, string name, BusDevice master, ActivationProcessor processor)
 		{
 			var device = NewBusDevice(domain, product, name);
-			device.PhysicalDevice = new ExtensionDevice { Device = device, Master = master };
+			var position = master.GetExtensions().Count + 1;
+			device.PhysicalDevice = new ExtensionDevice { Device = device, Master = master, Position = position };
 			return device;
 		}
 
@@ -71,6 +72,75 @@ namespace Welsaria.Omega.Core.Design
 			ModifyDomain(domain);
 		}
 
+		public static void DeleteDevice(Domain domain, AbstractDevice device)
+		{
+			DeleteDevice(domain, device, true);
+		}
+
+		/// <summary>
+		/// Creates a zone under the parent.
+		/// </summary>
+		public static Domain CreateChild(Domain parent, string name, string description)
+		{
+			var child = new Domain { Id = NextId(parent), Name = name, Description = description, DomainType = DomainType.Zone, Parent = parent };
+			parent.Children.Add(child);
+			ModifyDomain(parent);
+			return child;
+		}
+
+		/// <summary>
+		/// Removes a sub-domain with everything in it and the links of its devices.
+		/// </summary>
+		public static void DeleteChild(Domain parent, Domain child)
+		{
+			foreach (AbstractDevice device in child.GetAllDevices().ToList())
+			{
+				DeleteDevice(device.Domain, device, true);
+			}
+			parent.Children.Remove(child);
+			ModifyDomain(parent);
+		}
+
+		public static System.Collections.Generic.IEnumerable<Domain> GetAllChildren(Domain domain)
+		{
+			return domain.GetAllChildren();
+		}
+
+		/// <summary>
+		/// Places a load of the library's load model in the domain, with the model's default preset.
+		/// </summary>
+		public static PowerDevice CreatePowerDevice(Domain domain, Library.Products.Product loadModel, string name)
+		{
+			var device = new PowerDevice { Id = NextId(domain), Name = name, Domain = domain, Product = loadModel, ProductId = loadModel.Id };
+			var presets = device.Channel?.Type.Presets;
+			device.PresetId = presets?.FirstOrDefault(p => p.IsDefault)?.Id ?? presets?.FirstOrDefault()?.Id;
+			domain.Devices.Add(device);
+			ModifyDomain(domain);
+			return device;
+		}
+
+		/// <summary>
+		/// Moves a device into the target domain.
+		/// </summary>
+		public static void MoveDevice(Domain target, AbstractDevice device)
+		{
+			device.Domain?.Devices.Remove(device);
+			device.Domain = target;
+			target.Devices.Add(device);
+			ModifyDomain(target);
+		}
+
+		/// <summary>
+		/// Moves a zone under a new parent.
+		/// </summary>
+		public static void MoveInto(Domain child, Domain newParent)
+		{
+			child.Parent?.Children.Remove(child);
+			child.Parent = newParent;
+			newParent.Children.Add(child);
+			ModifyDomain(newParent);
+		}
+
 		/// <summary>
 		/// Writes the domain's installation to its project file.
 		/// </summary>
@@ -91,6 +161,18 @@ namespace Welsaria.Omega.Core.Design
 				BusType = product.BusType
 			};
 			domain.Devices.Add(device);
+			// One function per channel of the product, with the channel type's default preset.
+			foreach (var channel in product.Channels)
+			{
+				device.Functions.Add(new BusFunction
+				{
+					Id = device.Id + "." + channel.Id,
+					Name = channel.Name ?? channel.Id,
+					ChannelId = channel.Id,
+					PresetId = channel.Type.Presets.FirstOrDefault(p => p.IsDefault)?.Id ?? channel.Type.Presets.FirstOrDefault()?.Id,
+					Device = device
+				});
+			}
 			return device;
 		}
 
@@ -102,6 +184,11 @@ namespace Welsaria.Omega.Core.Design
 			var root = domain.GetRoot();
 			var domains = Flatten(root).ToList();
 			var max = domains.Max(d => d.Id);
+			var links = domains.SelectMany(d => d.Links).ToList();
+			if (links.Count > 0)
+			{
+				max = System.Math.Max(max, links.Max(l => l.Id));
+			}
 			var devices = domains.SelectMany(d => d.Devices).ToList();
 			if (devices.Count > 0)
 			{

@@ -36,6 +36,36 @@ namespace Welsaria.Omega.Core.Design
 			}
 		}
 
+		public static Domain CreateBuilding(Installation installation, string name)
+		{
+			var building = new Domain { Id = DomainDesigner.NextId(installation), Name = name, DomainType = DomainType.Building, Parent = installation };
+			installation.Children.Add(building);
+			installation.Save();
+			return building;
+		}
+
+		public static void DeleteBuilding(Installation installation, Domain building)
+		{
+			DomainDesigner.DeleteChild(installation, building);
+		}
+
+		/// <summary>
+		/// Forces every supervision group address, so giving addresses again keeps them.
+		/// </summary>
+		public static void ForceSupervisionGroupAddresses()
+		{
+			var installation = GetInstallation();
+			installation.GroupAddresses.Where(g => g.IsSupervision).ToList().ForEach(g => g.IsForced = true);
+			installation.Save();
+		}
+
+		public static void ResetForcedGroupAddresses()
+		{
+			var installation = GetInstallation();
+			installation.GroupAddresses.ForEach(g => g.IsForced = false);
+			installation.Save();
+		}
+
 		public static void DeleteAllGroupAddresses(Installation installation)
 		{
 			installation.GroupAddresses.Clear();
@@ -60,13 +90,13 @@ namespace Welsaria.Omega.Core.Design
 		}
 
 		/// <summary>
-		/// Links lacking a command source (an ObjectInput function) or anything it commands.
+		/// Links lacking a command source (an Input function) or anything it commands.
 		/// </summary>
 		public static IEnumerable<Link> CheckLinkComplete(Installation installation)
 		{
 			return AllLinks(installation).Where(l =>
-				!l.Members.Any(m => m.Function != null && m.Function.FunctionType == FunctionType.ObjectInput)
-				|| !l.Members.Any(m => m.Function != null && m.Function.FunctionType != FunctionType.ObjectInput)).ToList();
+				!l.Members.Any(m => m.Function != null && m.Function.Direction != FunctionDirection.Output)
+				|| !l.Members.Any(m => m.Function != null && m.Function.Direction != FunctionDirection.Input)).ToList();
 		}
 
 		/// <summary>
@@ -79,7 +109,7 @@ namespace Welsaria.Omega.Core.Design
 			foreach (Link link in AllLinks(installation))
 			{
 				var functions = link.Members.Select(m => m.Function).Where(f => f != null && !string.IsNullOrEmpty(f.Dpt)).ToList();
-				var reference = functions.FirstOrDefault(f => f.FunctionType == FunctionType.ObjectInput) ?? functions.FirstOrDefault();
+				var reference = functions.FirstOrDefault(f => f.Direction == FunctionDirection.Input) ?? functions.FirstOrDefault();
 				if (reference == null)
 				{
 					continue;

@@ -15,9 +15,26 @@ namespace Welsaria.Omega.Core.Model
 		public Domain Domain { get; set; }
 		public List<IFunction> Functions { get; set; } = new List<IFunction>();
 
-		public IReadOnlyCollection<IFunction> GetFunctions()
+		/// <summary>
+		/// Position on the floor plan (DeviceDesigner.SetMap).
+		/// </summary>
+		public double X { get; set; }
+		public double Y { get; set; }
+
+		[JsonIgnore]
+		public int DomainId => Domain?.Id ?? 0;
+
+		public virtual IReadOnlyCollection<IFunction> GetFunctions()
 		{
 			return Functions.ToList();
+		}
+
+		/// <summary>
+		/// Writes the device's installation to its project file.
+		/// </summary>
+		public void Save()
+		{
+			(Domain?.GetRoot() as Installation)?.Save();
 		}
 
 		/// <summary>
@@ -29,12 +46,12 @@ namespace Welsaria.Omega.Core.Model
 			{
 				return new List<Link>();
 			}
-			return Flatten(Domain.GetRoot()).SelectMany(d => d.Links).Where(l => l.Members.Any(m => m.Function != null && m.Function.Device == this)).ToList();
+			return Flatten(Domain.GetRoot()).SelectMany(d => d.Links).Where(l => l.Members.Any(m => m.Function != null && (m.Function.Device == this || m.Function == this as IFunction))).ToList();
 		}
 
 		private static IEnumerable<Domain> Flatten(Domain domain)
 		{
-			return new[] { domain }.Concat(domain.Children.SelectMany(Flatten));
+			return Domain.Flatten(domain);
 		}
 	}
 }

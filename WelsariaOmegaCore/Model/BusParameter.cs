@@ -7,6 +7,7 @@ namespace Welsaria.Omega.Core.Model
 	/// </summary>
 	public class BusParameter
 	{
+		public string Id { get; set; }
 		public string Value { get; set; }
 		public bool IsVisible { get; set; } = true;
 		public ParameterDefinition Definition { get; set; } = new ParameterDefinition();

@@ -14,6 +14,7 @@ namespace Welsaria.Omega.Core.Model
 	{
 		public Dictionary<string, byte[]> Blobs { get; set; } = new Dictionary<string, byte[]>();
 		public List<GroupAddress> GroupAddresses { get; set; } = new List<GroupAddress>();
+		public List<Scene> Scenes { get; set; } = new List<Scene>();
 
 		/// <summary>
 		/// The project file this installation was read from; null for one not kept in a file.
@@ -61,7 +62,7 @@ namespace Welsaria.Omega.Core.Model
 			return Children.SelectMany(Flatten).ToList();
 		}
 
-		public IReadOnlyCollection<Domain> GetBuildings()
+		public List<Domain> GetBuildings()
 		{
 			return GetAllDomains().Where(d => d.DomainType == DomainType.Building).ToList();
 		}
@@ -94,9 +95,20 @@ namespace Welsaria.Omega.Core.Model
 			return GroupAddresses.ToList();
 		}
 
-		private static IEnumerable<Domain> Flatten(Domain domain)
+		/// <summary>
+		/// Group addresses chosen by kind: onlyForced keeps the forced ones, withLinks those of
+		/// links, withSupervision the supervision ones, onlyConfigured those written to devices.
+		/// </summary>
+		public IReadOnlyCollection<GroupAddress> GetGroupAddresses(bool onlyForced, bool withLinks, bool withSupervision, bool onlyConfigured)
 		{
-			return new[] { domain }.Concat(domain.Children.SelectMany(Flatten));
+			return GroupAddresses.Where(g => (!onlyForced || g.IsForced) && (!onlyConfigured || g.IsConfigured)
+				&& ((withLinks && g.Link != null) || (withSupervision && g.IsSupervision))).OrderBy(g => g.Address).ToList();
 		}
+
+		public IEnumerable<Scene> GetScenes()
+		{
+			return Scenes.ToList();
+		}
+
 	}
 }

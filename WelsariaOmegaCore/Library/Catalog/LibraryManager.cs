@@ -31,6 +31,23 @@ namespace Welsaria.Omega.Core.Library.Catalog
 
 		internal static IEnumerable<CatalogProduct> AllProducts => products;
 
+		private static readonly List<Welsaria.Omega.Core.Library.ProductCategories.ProductCategory> categories = new List<Welsaria.Omega.Core.Library.ProductCategories.ProductCategory>();
+
+		/// <summary>
+		/// The categories the loaded devices are in.
+		/// </summary>
+		public static IEnumerable<Welsaria.Omega.Core.Library.ProductCategories.ProductCategory> Categories =>
+			products.SelectMany(p => p.Categories).Distinct().Where(id => !categories.Any(c => c.Id == id))
+				.Select(id => new Welsaria.Omega.Core.Library.ProductCategories.ProductCategory { Id = id, Name = id }).Concat(categories).ToList();
+
+		/// <summary>
+		/// A channel type of a loaded product or load by its id; null when none.
+		/// </summary>
+		public static Welsaria.Omega.Core.Library.ChannelTypes.ChannelType FindChannelType(string id)
+		{
+			return products.Cast<Product>().Concat(powerProducts).SelectMany(p => p.Channels).Select(c => c.Type).FirstOrDefault(t => t.Id == id);
+		}
+
 		/// <summary>
 		/// Null removes the filter.
 		/// </summary>
@@ -43,6 +60,7 @@ namespace Welsaria.Omega.Core.Library.Catalog
 		{
 			products.Clear();
 			powerProducts.Clear();
+			categories.Clear();
 		}
 
 		/// <summary>

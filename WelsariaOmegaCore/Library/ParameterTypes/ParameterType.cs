@@ -26,6 +26,7 @@ namespace Welsaria.Omega.Core.Library.ParameterTypes
 	public class ParameterDefinition
 	{
 		public string Name { get; set; }
+		public bool IsBasic { get; set; }
 		public ParameterType Type { get; set; }
 	}
 }
