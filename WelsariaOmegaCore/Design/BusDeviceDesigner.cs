@@ -25,7 +25,44 @@ namespace Welsaria.Omega.Core.Design
 		/// </summary>
 		public static bool IsConfigured(BusDevice device)
 		{
-			return device.BusState == BusDeviceBusState.Configured;
+			return device.BusState >= BusDeviceBusState.Configured;
+		}
+
+		public static void SetBusState(BusDevice device, BusDeviceBusState state)
+		{
+			SetBusState(device, state, false);
+		}
+
+		/// <summary>
+		/// The model (commercial designation) of the device's product.
+		/// </summary>
+		public static string Model(BusDevice device)
+		{
+			return device.CatalogProduct?.Model;
+		}
+
+		/// <summary>
+		/// Gives each channel of the device the channel preset the device preset names.
+		/// </summary>
+		public static void ApplyPreset(BusDevice device, Welsaria.Omega.Core.Library.Preset.DevicePreset preset, ActivationProcessor processor, bool commit)
+		{
+			device.PresetId = preset.Id;
+			foreach (IFunction function in device.GetFunctions())
+			{
+				if (function.ChannelId != null && preset.ChannelPresets.TryGetValue(function.ChannelId, out string presetId))
+				{
+					var channelPreset = function.Channel?.Type.Presets.Find(p => p.Id == presetId);
+					if (channelPreset != null)
+					{
+						BusFunctionDesigner.ApplyPreset(function, channelPreset, processor, false);
+					}
+				}
+			}
+			if (commit)
+			{
+				processor?.Commit();
+				ModifyDevice(device);
+			}
 		}
 
 		/// <summary>
