@@ -10,6 +10,7 @@ using JaldeMex.Omega.Services.Commissioning;
 using JaldeMex.Omega.Services.Controllers;
 using JaldeMex.Omega.Services.Helpers;
 using Welsaria.Omega.Core.Library.Catalog;
+using Welsaria.Omega.Core.Library.ChannelTypes;
 using Welsaria.Omega.Core.Library.Products;
 using Welsaria.Omega.Core.Model;
 using Xunit;
@@ -110,10 +111,10 @@ namespace JaldeMexOmega.Tests
 			var building = new Domain { Id = 1, Name = "Building", DomainType = DomainType.Building, Parent = installation };
 			installation.Children.Add(building);
 			var load = new PowerDevice { Id = 2, Name = "Light", Domain = building };
-			var actuator = new BusDevice { Id = 3, Name = "Actuator", Domain = building, BusType = BusType.Knx, CatalogProduct = new CatalogProduct { ProductId = "MTN649204", Model = "MTN649204", BusType = BusType.Knx } };
-			var button = new BusDevice { Id = 4, Name = "Button", Domain = building, BusType = BusType.Knx, CatalogProduct = new CatalogProduct { ProductId = "MTN617199", Model = "MTN617199", BusType = BusType.Knx } };
-			var channel = new BusFunction { Id = 5, FunctionType = FunctionType.Channel, Dpt = "1.001", Device = actuator };
-			var input = new BusFunction { Id = 6, FunctionType = FunctionType.ObjectInput, Dpt = "1.001", Device = button };
+			var actuator = new BusDevice { Id = 3, Name = "Actuator", Domain = building, BusType = BusType.Knx, CatalogProduct = Product("MTN649204", "Destination") };
+			var button = new BusDevice { Id = 4, Name = "Button", Domain = building, BusType = BusType.Knx, CatalogProduct = Product("MTN617199", "Source") };
+			var channel = new BusFunction { Id = "5", ChannelId = "c1", Device = actuator };
+			var input = new BusFunction { Id = "6", ChannelId = "c1", Device = button, Kind = FunctionType.ObjectInput };
 			actuator.Functions.Add(channel);
 			button.Functions.Add(input);
 			building.Devices.AddRange(new AbstractDevice[] { load, actuator, button });
@@ -129,6 +130,12 @@ namespace JaldeMexOmega.Tests
 			Assert.Equal(new[] { onlyChannel }, building.Links);
 			Assert.Same(onlyChannel, links.Single().Item2);
 			Assert.Same(DesignAndPanelStatusCheckingManager.IncompleteLinkError, links.Single().Item3);
+		}
+
+		private static CatalogProduct Product(string id, string direction)
+		{
+			var type = new ChannelType { Id = "switch", Direction = direction, Datapoints = { new Datapoint { MainCC = new MainCC { DPT = "1.001" } } } };
+			return new CatalogProduct { ProductId = id, Model = id, BusType = BusType.Knx, Channels = { new Channel { Id = "c1", Type = type } } };
 		}
 
 		[Fact]
