@@ -4,8 +4,8 @@ using System.IO;
 using System.Reflection;
 using Knx.Bus.Common;
 using NLog;
-using Omega.Core.Configuration.Ets.Launcher;
-using Omega.Core.Configuration.Ets.Launcher.UserSettings;
+using Welsaria.Omega.Core.Configuration.Ets.Launcher;
+using Welsaria.Omega.Core.Configuration.Ets.Launcher.UserSettings;
 using System.Net.NetworkInformation;
 using Knx.Bus.Common.Configuration;
 
@@ -21,6 +21,7 @@ namespace JaldeMex.Omega.Services.Standalone.EtsManagement
         private EtsLauncher etsLauncher;
         private const string ETS_PLUGIN_ID = "M0064-A0058";
         private const string ETS_TEMPLATE_PROJECT_NAME = "eConfigureTemplateProject";
+        private const string EtsPathVariable = "ETS_PATH";
         /// <summary>
         /// Resolved next to the executing assembly, under Resources.
         /// </summary>
@@ -169,8 +170,9 @@ namespace JaldeMex.Omega.Services.Standalone.EtsManagement
             }
             var userSettingsPath = parentFolder.FullName;
             // On a 64-bit OS this is the 32-bit Program Files folder, e.g. C:\Program Files
-            // (x86)\ETS5\ETS5.exe.
-            var etsPath = Path.Combine(Environment.GetFolderPath(Environment.Is64BitOperatingSystem ? Environment.SpecialFolder.ProgramFilesX86 : Environment.SpecialFolder.ProgramFiles), "ETS5", "ETS5.exe");
+            // (x86)\ETS5\ETS5.exe, unless the environment variable ETS_PATH names the ETS
+            // program to start.
+            var etsPath = Environment.GetEnvironmentVariable(EtsPathVariable) ?? Path.Combine(Environment.GetFolderPath(Environment.Is64BitOperatingSystem ? Environment.SpecialFolder.ProgramFilesX86 : Environment.SpecialFolder.ProgramFiles), "ETS5", "ETS5.exe");
             var etsClientArg = "ETS5C";
             var etsNetworkArg = "ETS5N";
             userSettingsPath = Path.Combine(userSettingsPath, @"Local\KNX\ETS5");

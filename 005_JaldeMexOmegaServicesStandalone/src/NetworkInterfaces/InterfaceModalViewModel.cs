@@ -1,7 +1,5 @@
 using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Common.Toolkit;
-using JaldeMex.Omega.Services.Localization;
-using JaldeMex.Omega.Services.Project;
 using JaldeMex.Omega.Services.ProjectManagement;
 using JaldeMex.Omega.Services.ProjectManagement.UiState;
 using JaldeMex.Omega.Services.Standalone.EtsManagement;
