@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 using Welsaria.Omega.Core.Library.Catalog;
 using Welsaria.Omega.Core.Library.Products;
@@ -18,5 +20,18 @@ namespace Welsaria.Omega.Core.Model
 
 		[JsonIgnore]
 		public CatalogProduct Product => CatalogProduct;
+
+		/// <summary>
+		/// The group addresses given to the datapoints of the device's functions.
+		/// </summary>
+		public IEnumerable<GroupAddress> GetGroupAddresses()
+		{
+			var installation = Domain?.GetRoot() as Installation;
+			if (installation == null)
+			{
+				return Enumerable.Empty<GroupAddress>();
+			}
+			return installation.GroupAddresses.Where(g => g.Function != null && g.Function.Device == this).ToList();
+		}
 	}
 }

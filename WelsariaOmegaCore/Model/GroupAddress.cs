@@ -12,5 +12,7 @@ namespace Welsaria.Omega.Core.Model
 		public int Address { get; set; }
 		public string Name { get; set; }
 		public bool IsForced { get; set; }
+		public string DatapointId { get; set; }
+		public IFunction Function { get; set; }
 	}
 }

@@ -1,15 +1,20 @@
 namespace Welsaria.Omega.Core.Library.Products
 {
 	/// <summary>
-	/// Bus a product talks on. Undefined (None) asks for every bus where a filter takes one.
+	/// Bus a product talks on. Undefined (None, NonDefine) asks for every bus where a filter takes
+	/// one. Optimus are the panel's (DIN) KNX actuators, Extension their extension modules.
 	/// </summary>
 	public enum BusType
 	{
 		None,
 		Undefined = None,
+		NonDefine = None,
 		Knx,
+		KNX = Knx,
+		KnxTp = Knx,
 		Extension,
 		Modbus,
+		MODBUS = Modbus,
 		Enocean,
 		KnxFreePolarAndAutoEmission,
 		ControlBus,
@@ -17,6 +22,16 @@ namespace Welsaria.Omega.Core.Library.Products
 		PowerSupply,
 		Specific,
 		Controller,
-		CommunicationAdapter
+		CommunicationAdapter,
+		Optimus,
+		Light,
+		Ethernet,
+		IP = Ethernet,
+		KnxIp,
+		KnxNetIp = KnxIp,
+		KnxRf,
+		OPC,
+		Other,
+		TPUART
 	}
 }
