@@ -1,6 +1,7 @@
 using JaldeMex.Omega.Common.Toolkit;
 using JaldeMex.Omega.Services.Events;
 using JaldeMex.Omega.Services.ProjectManagement;
+using UiState = JaldeMex.Omega.Services.ProjectManagement.UiState;
 using JaldeMex.Omega.Services.Standalone;
 using JaldeMex.Omega.Services.Standalone.NetworkInterfaces;
 using JaldeMex.Omega.UI.Validation.Event;
@@ -74,7 +75,7 @@ internal class ValidationViewModel : NotifyPropertyChangedBase, IDisposable
 
     /// <summary>
     /// ShowDialog blocks until the modal's button handler closes it. The chosen interface is
-    /// applied only when the result is OK.
+    /// applied only when the result is OK or Next.
     /// </summary>
     private static void ShowInterfaceSelectionModal()
     {
@@ -87,7 +88,7 @@ internal class ValidationViewModel : NotifyPropertyChangedBase, IDisposable
         interfaceModal.interfaceModalViewModel.OnButtonClicked += modalDialog.OnRequestClose;
         modalDialog.ShowDialog(true);
 
-        if (interfaceModal.interfaceModalViewModel.DialogResult == Common.Controls.DialogButtonResult.OK)
+        if (interfaceModal.interfaceModalViewModel.DialogResult == Common.Controls.DialogButtonResult.OK || interfaceModal.interfaceModalViewModel.DialogResult == Common.Controls.DialogButtonResult.Next)
         {
             InterfaceHelper.SelectedInterface = interfaceModal.interfaceModalViewModel.SelectedInterface;
         }

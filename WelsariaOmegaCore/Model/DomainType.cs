@@ -8,11 +8,19 @@ namespace Welsaria.Omega.Core.Model
 		Installation,
 		Building,
 		Floor,
+		Storey = Floor,
+		Level = Floor,
 		Room,
 		Zone,
+		SubZone,
 		Area,
+		AreaGroup,
+		AreaPart,
 		Line,
 		Panel,
-		ElectricalDistribution = Panel
+		ElectricalDistribution = Panel,
+		GroupRooms,
+		Group = GroupRooms,
+		Plant
 	}
 }

@@ -50,6 +50,15 @@ namespace JaldeMex.Omega.Common.Toolkit
 			}
 		}
 
+		/// <summary>
+		/// The picture shown for a device without a product picture of its own (an unknown
+		/// device): Default.png, or DefaultIcon.png for an icon, in the catalog's pictures.
+		/// </summary>
+		public static ImageSource GetDefaultImage(bool isIcon, ImageSize size)
+		{
+			return LoadImage(isIcon ? "DefaultIcon.png" : "Default.png", isIcon, size, true);
+		}
+
 		private static int Width(ImageSize size)
 		{
 			switch (size)

@@ -14,6 +14,7 @@ using JaldeMex.Omega.UI.Validation.Helpers;
 using JaldeMex.Omega.UI.Validation.Model;
 using JaldeMex.Omega.UI.Validation.Resources;
 
+using Welsaria.Omega.Core.Library.Products;
 using Welsaria.Omega.Core.Model;
 
 using System;
@@ -27,6 +28,7 @@ using System.Windows;
 using System.Windows.Input;
 
 using BusFactory = Knx.Falcon.Sdk.Bus;
+using BusDevice = JaldeMex.Omega.UI.Validation.Model.BusDevice;
 
 
 namespace JaldeMex.Omega.UI.Validation.Tools.IdentifyDevice
@@ -222,7 +224,7 @@ namespace JaldeMex.Omega.UI.Validation.Tools.IdentifyDevice
 
                         // Each device is opened only for this iteration and disposed at its end.
                         using var device = bus.OpenDevice(individual_address, ConnectionModes.Control);
-                        if (KnxHelper.GetFalconProgrammingMode(device) != ProgrammingMode.Programming)
+                        if (KnxHelper.GetFalconProgrammingMode(device) != ProgrammingMode.On)
                         {
                             continue;
                         }
@@ -396,8 +398,8 @@ namespace JaldeMex.Omega.UI.Validation.Tools.IdentifyDevice
 
             DialogButtonResult result = modal.interfaceModalViewModel.DialogResult;
 
-            // The selection is stored only when the user confirms with OK.
-            if (result == DialogButtonResult.OK)
+            // The selection is stored when the user confirms with OK or Next.
+            if (result == DialogButtonResult.OK || result == DialogButtonResult.Next)
             {
                 InterfaceHelper.SelectedInterface = modal.interfaceModalViewModel.SelectedInterface;
             }

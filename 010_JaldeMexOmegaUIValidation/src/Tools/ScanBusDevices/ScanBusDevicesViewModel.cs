@@ -16,8 +16,7 @@ using Knx.Bus.Common;
 using Knx.Bus.Common.Configuration;
 using Knx.Falcon;
 using Knx.Falcon.Sdk;
-using Omega.Core.Configuration.Ets;
-using Welsaria.Omega.Core.Ets;
+using Welsaria.Omega.Core.Configuration.Ets;
 using Welsaria.Omega.Core.Library.Products;
 using Welsaria.Omega.Core.Model;
 using System;
@@ -184,6 +183,7 @@ namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusDevices
             IsScanning = true;
             ScanCompleted = false;
             ScanCompletedWithError = false;
+            var completed = false;
 
             try
             {
@@ -201,6 +201,7 @@ namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusDevices
 
                 IsScanning = true;
                 await ScanLineAsync(bus, internalToken);
+                completed = !internalToken.IsCancellationRequested;
             }
             catch (OperationCanceledException)
             {
@@ -223,10 +224,11 @@ namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusDevices
                   bus.Dispose();
                 }
 
-                // Only set when no error text was produced. Any missing or unknown device marks
-                // the scan as completed with error and opens the details.
+                // Only set when the scan ran to its end (not cancelled, nor stopped at the
+                // interface choice) and no error text was produced. Any missing or unknown device
+                // marks the scan as completed with error and opens the details.
                 bool strHelper = string.IsNullOrEmpty(error);
-                if (strHelper)
+                if (strHelper && completed)
                 { 
                     ScanCompletedWithError = MissingBusDevicesList.Any() || UnknownBusDevicesFoundList.Any();
                     DisplayDetails =  ScanCompletedWithError;
@@ -438,8 +440,8 @@ namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusDevices
             window.ShowDialog();
             var dialogResult = interfaceModal.interfaceModalViewModel.DialogResult;
 
-            // The selection is stored only when the modal is closed with OK.
-            if (dialogResult == DialogButtonResult.OK)
+            // The selection is stored when the modal is closed with OK or Next.
+            if (dialogResult == DialogButtonResult.OK || dialogResult == DialogButtonResult.Next)
                 InterfaceHelper.SelectedInterface = interfaceModal.interfaceModalViewModel.SelectedInterface;
 
             return dialogResult;

@@ -2,6 +2,7 @@ using Knx.Bus.Common.Configuration;
 using Knx.Falcon.Sdk;
 using NLog;
 using Welsaria.Omega.Core.Design;
+using Welsaria.Omega.Core.Library.Products;
 using Welsaria.Omega.Core.Model;
 using JaldeMex.Omega.Common.Toolkit;
 using JaldeMex.Omega.Common.Toolkit.Extension;
@@ -25,10 +26,10 @@ using System.Windows.Input;
 using JaldeMex.Omega.Services.Events;
 using Button = System.Windows.Controls.Button;
 using Cursors = System.Windows.Input.Cursors;
-using MessageBox = JaldeMex.Omega.Common.Controls.MessageBox;
 using JaldeMex.Omega.UI.Validation.Tools.DPT;
 using JaldeMex.Omega.UI.Validation.Tools.ScanBusMessages.Model;
 using JaldeMex.Omega.Common.Controls;
+using BusDevice = JaldeMex.Omega.UI.Validation.Model.BusDevice;
 
 namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusMessages
 {
@@ -516,7 +517,7 @@ namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusMessages
 
             var dialogResult = modalPage.interfaceModalViewModel.DialogResult;
 
-            if (dialogResult == DialogButtonResult.Ok)
+            if (dialogResult == DialogButtonResult.Ok || dialogResult == DialogButtonResult.Next)
                 InterfaceHelper.SelectedInterface = modalPage.interfaceModalViewModel.SelectedInterface;
 
             return dialogResult;
