@@ -7,18 +7,26 @@ using NLog.Config;
 using NLog.Targets;
 using JaldeMex.Omega.AppPreferences.AppSettings;
 using JaldeMex.Omega.Configuration;
+using JaldeMex.Omega.Services.Standalone;
 using Welsaria.Omega.Core.Library.Catalog;
 
 namespace JaldeMex.Omega
 {
 	/// <summary>
 	/// The program's start: makes the user's folders, writes the log there, takes the language of
-	/// the preferences, loads the catalog it ships, then opens the main window.
+	/// the preferences, loads the catalog it ships, then opens the main window. Unhandled exceptions
+	/// go to the crash handler.
 	/// </summary>
 	public partial class App : Application
 	{
 		protected override void OnStartup(StartupEventArgs e)
 		{
+			// An exception nothing else caught is logged and shown, and the project it broke closed.
+			DispatcherUnhandledException += (sender, args) =>
+			{
+				KnxLiteCrashExceptionHandler.Standalone_HandleException(args.Exception);
+				args.Handled = true;
+			};
 			ConfigSettings.CreateFolders();
 			var configuration = new LoggingConfiguration();
 			var file = new FileTarget("file") { FileName = Path.Combine(ConfigSettings.UserDataFolder, "Logs", "eConfigureLogs.txt") };

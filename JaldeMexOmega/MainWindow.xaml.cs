@@ -8,6 +8,7 @@ using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Services.AppSettings.PreferencesView;
 using JaldeMex.Omega.Services.ProjectManagement;
 using JaldeMex.Omega.Services.ProjectManagement.ProjectInformation;
+using JaldeMex.Omega.UI.Validation;
 
 namespace JaldeMex.Omega
 {
@@ -63,6 +64,20 @@ namespace JaldeMex.Omega
 		{
 			OmegaProject project = ProjectManagerService.CurrentProject;
 			Title = "KNX installation configurator" + (project == null ? string.Empty : " - " + project.Project.ProjectName);
+			ShowScreens(project);
+		}
+
+		/// <summary>
+		/// Builds the parts' screens for the open project, one tab each; none without a project.
+		/// </summary>
+		private void ShowScreens(OmegaProject project)
+		{
+			Screens.Items.Clear();
+			if (project == null)
+			{
+				return;
+			}
+			Screens.Items.Add(new TabItem { Header = "Validation", Content = new ValidationView() });
 		}
 
 		private void NewProject_Click(object sender, RoutedEventArgs e)
