@@ -494,7 +494,7 @@ namespace JaldeMex.Omega.UI.Design
                 {
                     // A channel of a DIN product in central command cannot start a link unless it
                     // is linkable and scene compatible.
-                    if (channel.ParentDevice.Type == ProductType.DIN
+                    if (channel.ParentDevice?.Type == ProductType.DIN
                         && channel.IsInCentralCommand && !channel.IsLinkableAndSceneCompatible)
                     {
                         return;

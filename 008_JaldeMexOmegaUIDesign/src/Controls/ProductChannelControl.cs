@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -29,10 +30,69 @@ namespace JaldeMex.Omega.UI.Design.Controls
 
 		public static new readonly RoutedEvent DragCompletedEvent = EventManager.RegisterRoutedEvent("ChannelDragCompleted", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ProductChannelControl));
 
+		// The events a drag raises; the multi-floor channel raises its own.
+		protected virtual RoutedEvent StartedEvent => DragStartedEvent;
+
+		protected virtual RoutedEvent DeltaEvent => DragDeltaEvent;
+
+		protected virtual RoutedEvent CompletedEvent => DragCompletedEvent;
+
 		public static readonly RoutedEvent MouseClickEvent = EventManager.RegisterRoutedEvent("MouseClick", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ProductChannelControl));
+
+		// The control that shows each channel, for the link lines drawn to it.
+		private static readonly ConditionalWeakTable<OmegaProduct.ChannelViewModel, ProductChannelControl> Shown = new ConditionalWeakTable<OmegaProduct.ChannelViewModel, ProductChannelControl>();
+
+		// Outermost canvas above the control (the plan) and the control's centre in it when last seen.
+		private Canvas plan;
+		private Point? lastCenter;
+
+		/// <summary>
+		/// The control that shows the channel on a loaded plan, or null.
+		/// </summary>
+		public static ProductChannelControl GetControl(OmegaProduct.ChannelViewModel channel)
+		{
+			if (channel != null && Shown.TryGetValue(channel, out var control) && control.IsLoaded)
+			{
+				return control;
+			}
+			return null;
+		}
 
 		public ProductChannelControl()
 		{
+			Loaded += (s, e) =>
+			{
+				if (DataContext is OmegaProduct.ChannelViewModel channel)
+				{
+					Shown.AddOrUpdate(channel, this);
+				}
+				plan = null;
+				for (DependencyObject parent = VisualTreeHelper.GetParent(this); parent != null; parent = VisualTreeHelper.GetParent(parent))
+				{
+					if (parent is Canvas canvas)
+					{
+						plan = canvas;
+					}
+				}
+				lastCenter = null;
+			};
+			Unloaded += (s, e) => { plan = null; };
+			// When the control's place on the plan changes (a product or zone moved, a zoom), the
+			// lines of its links are redrawn.
+			LayoutUpdated += (s, e) =>
+			{
+				if (plan == null || !plan.IsAncestorOf(this) || !(DataContext is OmegaProduct.ChannelViewModel channel))
+				{
+					return;
+				}
+				var center = TransformToAncestor(plan).Transform(new Point(ActualWidth / 2, ActualHeight / 2));
+				if (lastCenter != center)
+				{
+					lastCenter = center;
+					RaiseEvent(new LinkInvalidationSuggestedEventArgs(channel, this, LinkCanvas.LinkInvalidationSuggestedEvent));
+				}
+			};
+
 			Width = 12;
 			Height = 12;
 			Background = Brushes.LightGray;
@@ -41,8 +101,8 @@ namespace JaldeMex.Omega.UI.Design.Controls
 			rectangle.SetBinding(System.Windows.Shapes.Shape.FillProperty, new System.Windows.Data.Binding("Background") { RelativeSource = System.Windows.Data.RelativeSource.TemplatedParent });
 			rectangle.SetValue(System.Windows.Shapes.Shape.StrokeProperty, Brushes.Gray);
 			Template = new ControlTemplate(typeof(ProductChannelControl)) { VisualTree = rectangle };
-			DragStarted += (s, e) => { if (!SceneMode && !MultifloorLinkCreationMode) RaiseEvent(new RoutedEventArgs(DragStartedEvent, this)); };
-			DragDelta += (s, e) => { if (!SceneMode && !MultifloorLinkCreationMode) RaiseEvent(new RoutedEventArgs(DragDeltaEvent, this)); };
+			DragStarted += (s, e) => { if (!SceneMode && !MultifloorLinkCreationMode) RaiseEvent(new RoutedEventArgs(StartedEvent, this)); };
+			DragDelta += (s, e) => { if (!SceneMode && !MultifloorLinkCreationMode) RaiseEvent(new RoutedEventArgs(DeltaEvent, this)); };
 			DragCompleted += (s, e) =>
 			{
 				if (SceneMode || MultifloorLinkCreationMode || (e.HorizontalChange == 0 && e.VerticalChange == 0))
@@ -51,7 +111,7 @@ namespace JaldeMex.Omega.UI.Design.Controls
 				}
 				else
 				{
-					RaiseEvent(new RoutedEventArgs(DragCompletedEvent, this));
+					RaiseEvent(new RoutedEventArgs(CompletedEvent, this));
 				}
 			};
 		}
