@@ -1,6 +1,99 @@
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows.Input;
+using JaldeMex.Omega.Common.Controls;
+using JaldeMex.Omega.Common.Controls.Parameters;
+using JaldeMex.Omega.Common.Toolkit;
+using JaldeMex.Omega.UI.Design.Domains;
+using JaldeMex.Omega.UI.Design.OmegaProduct;
+using Welsaria.Omega.Core.Design;
+
 namespace JaldeMex.Omega.UI.Design.Parameters
 {
-	public class AdvancedDeviceParameterViewModel : JaldeMex.Omega.Common.Toolkit.NotifyPropertyChangedBase
+	/// <summary>
+	/// The advanced parameters of a device: its preset (Presets, SelectedPreset) and parameter
+	/// values, written through the device's activation processor; the product's channels are
+	/// refreshed after each change.
+	/// </summary>
+	public class AdvancedDeviceParameterViewModel : NotifyPropertyChangedBase
 	{
+		private readonly ProductViewModel product;
+		private readonly FloorViewModel floor;
+		private readonly ActivationProcessor processor;
+		private ComboItem selectedPreset;
+
+		public AdvancedDeviceParameterViewModel(ProductViewModel product, FloorViewModel floor, ActivationProcessor processor)
+		{
+			this.product = product;
+			this.floor = floor;
+			this.processor = processor;
+			Presets = new ObservableCollection<ComboItem>();
+			if (product?.Device != null)
+			{
+				foreach (var preset in BusDeviceDesigner.Model(product.Device).Presets)
+				{
+					var item = new ComboItem(preset.Id.ToString(), LocalizationManager.Label(preset));
+					Presets.Add(item);
+					if (preset.Id.ToString() == product.Device.PresetId?.ToString())
+					{
+						selectedPreset = item;
+					}
+				}
+			}
+			ParamSelectionChanged = new DelegateCommand<ProductParameters>(ApplyParameter, p => ParamSelectionChangedCanExecute(p));
+		}
+
+		public ObservableCollection<ComboItem> Presets { get; }
+
+		public ComboItem SelectedPreset
+		{
+			get { return selectedPreset; }
+			set { selectedPreset = value; OnPropertyChanged("SelectedPreset"); }
+		}
+
+		/// <summary>
+		/// Writes a changed parameter (a ProductParameters) to the device.
+		/// </summary>
+		public ICommand ParamSelectionChanged { get; }
+
+		public bool ParamSelectionChangedCanExecute(object parameter)
+		{
+			return parameter is ProductParameters && processor != null;
+		}
+
+		private void ApplyParameter(ProductParameters parameter)
+		{
+			var processing = processor.GetProcessingParameter(null, parameter.Id);
+			if (processing == null)
+			{
+				return;
+			}
+			processing.Value = parameter.Value;
+			processor.AddUpdatedParameter(processing, true);
+			ChannelHelper.TryUpdateChannels(false, product, processor);
+		}
+
+		public bool PresetSelectionChangedCanExecute(object parameter)
+		{
+			return product?.Device != null && processor != null;
+		}
+
+		/// <summary>
+		/// Applies the newly selected preset (SelectedPreset) in place of the previous one.
+		/// </summary>
+		public void PresetSelectionChangedExecute(ComboItem previous)
+		{
+			if (SelectedPreset == null || SelectedPreset.Value == previous?.Value)
+			{
+				return;
+			}
+			var preset = BusDeviceDesigner.Model(product.Device).Presets.FirstOrDefault(p => p.Id.ToString() == SelectedPreset.Value);
+			if (preset == null)
+			{
+				return;
+			}
+			BusDeviceDesigner.ApplyPreset(product.Device, preset, processor, true);
+			ChannelHelper.TryUpdateChannels(false, product, processor);
+		}
 	}
 }

@@ -1,6 +1,0 @@
-namespace JaldeMex.Omega.UI.Design.Controls.Group_Address
-{
-	public class GroupAddressManagementView : System.Windows.Controls.UserControl
-	{
-	}
-}

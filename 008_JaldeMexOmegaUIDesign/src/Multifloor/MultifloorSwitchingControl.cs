@@ -1,6 +1,0 @@
-namespace JaldeMex.Omega.UI.Design.Multifloor
-{
-	public class MultifloorSwitchingControl : System.Windows.Controls.UserControl
-	{
-	}
-}

@@ -1,6 +1,0 @@
-namespace JaldeMex.Omega.UI.Design
-{
-	public class SceneHelp : System.Windows.Controls.UserControl
-	{
-	}
-}
