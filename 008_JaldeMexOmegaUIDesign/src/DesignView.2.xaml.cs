@@ -14,7 +14,6 @@ using JaldeMex.Omega.UI.Design.Domains;
 using JaldeMex.Omega.Services.Data;
 using JaldeMex.Omega.UI.Design.Controls;
 using JaldeMex.Omega.UI.Design.OmegaProduct;
-using JaldeMex.Omega.UI.Design.Persistence;
 using JaldeMex.Omega.UI.Design.Resources;
 using JaldeMex.Omega.Common.Controls.Dialogs;
 using System.Windows.Controls.Primitives;

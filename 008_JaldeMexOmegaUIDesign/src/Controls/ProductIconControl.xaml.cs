@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using JaldeMex.Omega.UI.Design.OmegaProduct;
-using JaldeMex.Omega.UI.Design.Views.Widgets;
 
 namespace JaldeMex.Omega.UI.Design.Controls
 {

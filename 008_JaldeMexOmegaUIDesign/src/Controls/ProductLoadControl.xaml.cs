@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Controls;
 using JaldeMex.Omega.UI.Design.OmegaProduct;
-using JaldeMex.Omega.UI.Design.Views.Widgets;
 
 namespace JaldeMex.Omega.UI.Design.Controls
 {

@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using JaldeMex.Omega.UI.Design;
 using JaldeMex.Omega.UI.Design.Controls;
-using JaldeMex.Omega.UI.Design.Views.Widgets;
 
 namespace JaldeMex.Omega.UI.Design.Controls
 {

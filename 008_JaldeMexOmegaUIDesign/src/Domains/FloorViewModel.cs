@@ -11,7 +11,6 @@ using System.Windows.Media.Imaging;
 using JaldeMex.Omega.AppPreferences;
 using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Common.Controls.Catalog;
-using JaldeMex.Omega.Common.Controls.OmegaProduct;
 using JaldeMex.Omega.Common.Controls.Parameters;
 using JaldeMex.Omega.Common.Toolkit;
 using JaldeMex.Omega.Modules.Import;

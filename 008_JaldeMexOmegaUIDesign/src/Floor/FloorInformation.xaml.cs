@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows.Input;
 using System;
 using NLog;
-using Omega.Core;
 using System.Drawing.Imaging;
 using System.IO;
 using JaldeMex.Omega.Common.Toolkit;

@@ -9,7 +9,6 @@ using JaldeMex.Omega.Common.Toolkit.Extensions;
 using JaldeMex.Omega.Services.ProjectManagement;
 using JaldeMex.Omega.UI.Design.Controls.Group_Address;
 using JaldeMex.Omega.UI.Design.Controls.GroupAddressesEditor;
-using JaldeMex.Omega.UI.Design.Messages;
 using JaldeMex.Omega.UI.Design.Resources;
 using Welsaria.Omega.Core.Design;
 using Welsaria.Omega.Core.Model;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using JaldeMex.Omega.UI.Design.Commands;
-using JaldeMex.Omega.UI.Design.Constants;
 using JaldeMex.Omega.UI.Design.Domains;
 using JaldeMex.Omega.UI.Design.Resources;
 using JaldeMex.Omega.UI.Design.Scene.Catalog;
