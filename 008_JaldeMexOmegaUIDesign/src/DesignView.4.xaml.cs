@@ -161,10 +161,10 @@ namespace JaldeMex.Omega.UI.Design
 
 					var modalDialogWindow = new ModalDialogWindow(Application.Current.MainWindow,
 							multifloorSwitchingControl,
-							resizeMode: true,
+							withHeader: true,
 							title: Resources_Design.tittleMultifloorSwitchingControl,
-							ModalDialogWindow.DialogButtons.OkCancel,
-							ModalDialogWindow.DialogIcon.NoIcon);
+							DialogButtons.OkCancel,
+							DialogIcon.NoIcon);
 
 
 					multifloorSwitchingControl.ViewModel.CloseModal = modalDialogWindow.Close;
@@ -173,7 +173,7 @@ namespace JaldeMex.Omega.UI.Design
 
 					switch (multifloorSwitchingControl.ViewModel.ButtonResult)
 					{
-						case ModalDialogWindow.ModalDialogResult.Ok:
+						case DialogButtonResult.Ok:
 							// The root point and first floor must be read before SelectedFloor
 							// changes, because GetMultifloorRootPoint and the firstFloor check in
 							// HandleChannelClicked rely on the floor that was active when creation
@@ -406,10 +406,10 @@ namespace JaldeMex.Omega.UI.Design
 				{
 					_ = ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
 						Resources_Design.msgErrorCreateMultiFloorLinkOnSameFloor,
-						resizeMode: true,
+						withHeader: true,
 						Resources_Design.errorModalTitle,
-						ModalDialogWindow.DialogButtons.Ok,
-						ModalDialogWindow.DialogIcon.Error);
+						DialogButtons.Ok,
+						DialogIcon.Error);
 					CleanStateChannelClicked();
 					return;
 				}
@@ -433,10 +433,10 @@ namespace JaldeMex.Omega.UI.Design
 				CleanStateChannelClicked();
 				_ = ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
 						Resources_Design.msgErrorCreateLink,
-						resizeMode: true,
+						withHeader: true,
 						Resources_Design.errorModalTitle,
-						ModalDialogWindow.DialogButtons.Ok,
-						ModalDialogWindow.DialogIcon.Error);
+						DialogButtons.Ok,
+						DialogIcon.Error);
 			}
 		}
 

@@ -218,7 +218,7 @@ namespace JaldeMex.Omega.UI.Design
         /// </summary>
         private void CancelSelectionResize()
         {
-            object content2 = Application.Current.MainWindow;
+            Window content2 = Application.Current.MainWindow;
             string dialogText = Resources_Design.txtSolutionCancel;
             bool isModal = true;
             string title = Resources_Design.txtSolutionCancelTitle;
@@ -292,7 +292,7 @@ namespace JaldeMex.Omega.UI.Design
                         DialogButtons.NoButtons,
                         DialogIcon.Close,
                         "",
-                        "", overlayClick: true, nonModal: true);
+                        "");
                     _sceneHelpWindow.Closed += SceneHelpWindow_Closed;
                     _sceneHelpWindow.ShowDialog(false);
                 }
@@ -318,7 +318,7 @@ namespace JaldeMex.Omega.UI.Design
                         DialogButtons.NoButtons,
                         DialogIcon.Close,
                         "",
-                        "", overlayClick: true, nonModal: true);
+                        "");
                     _catalogHelpWindow.Closed += CatalogHelpWindow_Closed;
                     _catalogHelpWindow.ShowDialog(false);
                 }

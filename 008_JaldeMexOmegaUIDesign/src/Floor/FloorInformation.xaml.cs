@@ -356,7 +356,7 @@ namespace JaldeMex.Omega.UI.Design.Floor
 				// of propagating.
 				logger.Error(e, "Error while importing a floor plan: {0}", e);
 				var errorMessage = Resources_Design.msgErrorImportFloorPlan;
-				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, errorMessage, isIgnorable: true, title: Resources_Design.errorModalTitle, dialogIcon: DialogIcon.Error);
+				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, errorMessage, withHeader: true, title: Resources_Design.errorModalTitle, icon: DialogIcon.Error);
 			}
 		}
 

@@ -770,10 +770,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
                     true,
                     Resources_Design.titleAutoPresetLinkCreation,
                     DialogButtons.None,
-                     DialogIcon.None,
-                     canMinimize: true,
-                     canMaximize: true,
-                     CanResize: false); //ResizeMode="CanResize" => is not WPF Drag and Drop compatible: DoNotWrapSibling="True"
+                     DialogIcon.None); //ResizeMode="CanResize" => is not WPF Drag and Drop compatible: DoNotWrapSibling="True"
 
             // Assigned before the dialog is shown so the control can close its own window when a
             // button is pressed.
