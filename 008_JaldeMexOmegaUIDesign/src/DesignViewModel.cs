@@ -383,7 +383,7 @@ namespace JaldeMex.Omega.UI.Design
 					LinkHelper.AddOrUpdateLink(SelectedFloor.Floor, SelectedFloor, members[0], members[i], cardPoint, false, out string warning);
 					if (!string.IsNullOrEmpty(warning))
 					{
-						logger.Warn("Copied link {0}: {1}", link.Name, warning);
+						logger.Warn("Copied link {0}: {1}", link.CoreLink?.Name, warning);
 					}
 				}
 			}

@@ -259,6 +259,15 @@ namespace JaldeMex.Omega.UI.Design.Domains
 			}
 		}
 
+		/// <summary>
+		/// Takes a product out of the zone's products (the core device is moved or deleted by the
+		/// floor).
+		/// </summary>
+		public void RemoveDevice(ProductViewModel device)
+		{
+			Products.Remove(device);
+		}
+
 		public void Dispose()
 		{
 			foreach (var subZone in SubZones)

@@ -19,6 +19,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
 	{
 		private string name;
 		private bool showName;
+		private bool showPhysicalAddress;
 		private string tooltip;
 		private int numberOfRows;
 		private int numberOfColumns;
@@ -47,9 +48,46 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
 		}
 
 		/// <summary>
-		/// The name as the plan shows it (empty while names are hidden).
+		/// The name as the plan shows it (empty while names are hidden), or the individual
+		/// address while ShowPhysicalAddress is on and the device has one.
 		/// </summary>
-		public string DisplayedName => IsNameVisible ? Name : string.Empty;
+		public string DisplayedName => ShowPhysicalAddress && !string.IsNullOrEmpty(PhysicalAddress) ? PhysicalAddress : IsNameVisible ? Name : string.Empty;
+
+		/// <summary>
+		/// Individual address of the device ("area.line.device"), set by UpdatePhysicalAddress.
+		/// </summary>
+		public string PhysicalAddress { get; private set; }
+
+		/// <summary>
+		/// The plan shows the individual address in place of the name (report screenshots).
+		/// </summary>
+		public bool ShowPhysicalAddress
+		{
+			get { return showPhysicalAddress; }
+			set
+			{
+				if (showPhysicalAddress != value)
+				{
+					showPhysicalAddress = value;
+					OnPropertyChanged("ShowPhysicalAddress");
+					OnPropertyChanged("DisplayedName");
+				}
+			}
+		}
+
+		/// <summary>
+		/// Reads the individual address from the device (empty while it has none).
+		/// </summary>
+		public void UpdatePhysicalAddress(BusDevice device)
+		{
+			PhysicalAddress = device?.PhysicalDevice is SModeDevice sModeDevice && sModeDevice.Ia.HasValue
+				? (sModeDevice.Line != null
+					? string.Format("{0}.{1}.{2}", sModeDevice.Line.Address >> 4, sModeDevice.Line.Address & 0xF, sModeDevice.Ia.Value)
+					: sModeDevice.Ia.Value.ToString())
+				: string.Empty;
+			OnPropertyChanged("PhysicalAddress");
+			OnPropertyChanged("DisplayedName");
+		}
 
 		public bool ShowName
 		{
