@@ -55,7 +55,7 @@ namespace JaldeMex.Omega.UI.Design
 			CopiedLoads = new List<Tuple<ProductViewModel, int>>();
 			CopiedBuses = new List<Tuple<ProductViewModel, int>>();
 			MultifloorChannelVM = new MultifloorChannelViewModel();
-			SelectedFilters = ProjectManagerService.GetBlob<List<string>>(installation, LinkFiltersBlobId);
+			SelectedFilters = ProjectManagerService.GetBlob<List<string>>(installation, LinkFiltersBlobId) as List<string>;
 			AddNewFloor = new DelegateCommand(ExecuteAddNewFloor);
 			DeleteSelection = new DelegateCommand(() => DeleteItems(SelectedFloor?.SelectedItems.ToList() ?? new List<SelectableItem>(), true));
 			SelectedFloor = Floors.FirstOrDefault();
@@ -214,7 +214,7 @@ namespace JaldeMex.Omega.UI.Design
 		/// </summary>
 		public void SelectFilterFromBlob()
 		{
-			SelectedFilters = ProjectManagerService.GetBlob<List<string>>(omegaProject.Installation, LinkFiltersBlobId);
+			SelectedFilters = ProjectManagerService.GetBlob<List<string>>(omegaProject.Installation, LinkFiltersBlobId) as List<string>;
 			Filtering();
 		}
 

@@ -26,7 +26,7 @@ namespace JaldeMex.Omega.UI.Design.Domains
 
 		public ZoneViewModel()
 		{
-			Points = new List<Point>();
+			Points = new ObservableCollection<Point>();
 			SubZones = new ObservableCollection<ZoneViewModel>();
 			Products = new ObservableCollection<ProductViewModel>();
 		}
@@ -48,7 +48,7 @@ namespace JaldeMex.Omega.UI.Design.Domains
 			height = zone.Height;
 			if (shapeType == ZoneShapeType.Polygon && zone.Points != null)
 			{
-				Points = zone.Points.Select(p => new Point(p[0], p[1])).ToList();
+				Points = new ObservableCollection<Point>(zone.Points.Select(p => new Point(p[0], p[1])));
 			}
 			UpdatePointsCollection(false);
 		}
@@ -156,7 +156,7 @@ namespace JaldeMex.Omega.UI.Design.Domains
 		/// <summary>
 		/// Outline in plan units.
 		/// </summary>
-		public IList<Point> Points { get; private set; }
+		public ObservableCollection<Point> Points { get; private set; }
 
 		public ObservableCollection<ZoneViewModel> SubZones { get; private set; }
 
@@ -167,7 +167,7 @@ namespace JaldeMex.Omega.UI.Design.Domains
 		/// </summary>
 		public void SetPoints(IList<Point> points)
 		{
-			Points = new List<Point>(points);
+			Points = new ObservableCollection<Point>(points);
 		}
 
 		/// <summary>
@@ -184,7 +184,7 @@ namespace JaldeMex.Omega.UI.Design.Domains
 		{
 			if (ShapeType == ZoneShapeType.Rectangle)
 			{
-				Points = new List<Point>
+				Points = new ObservableCollection<Point>
 				{
 					new Point(X, Y),
 					new Point(X + Width, Y),
