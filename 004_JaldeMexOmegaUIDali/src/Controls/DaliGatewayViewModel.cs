@@ -13,7 +13,7 @@ using JaldeMex.Omega.UI.Dali.Knx;
 using Welsaria.Omega.Core.Library.Catalog;
 using Welsaria.Omega.Core.Model;
 
-using Resources = JaldeMex.Omega.UI.Dali.Resources.Resources_Panel;
+using JaldeMex.Omega.UI.Dali.Resources;
 
 namespace JaldeMex.Omega.UI.Dali.Controls
 {
@@ -786,7 +786,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
             if (ex is DaliException)
             {
                 var msg = String.Format(message + "\n" + ex.Message);
-                ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, msg, true, Resources.errTitleError,
+                ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, msg, true, Resources_Panel.errTitleError,
                     DialogButtons.OK, DialogIcon.NotOK);
 
                 return;

@@ -1,3 +1,4 @@
+using Welsaria.Omega.Core.Library.Products;
 using Welsaria.Omega.Core.Model;
 using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Common.Toolkit;

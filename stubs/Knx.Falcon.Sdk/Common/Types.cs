@@ -82,6 +82,12 @@ namespace Knx.Bus.Common.Exceptions
 		public ConnectionException(string message) : base(message) { }
 	}
 
+	/// <summary>A telegram could not be exchanged with the device.</summary>
+	public class CommunicationException : Exception
+	{
+		public CommunicationException(string message) : base(message) { }
+	}
+
 	/// <summary>No device answers at the address.</summary>
 	public class NoResponseReceivedException : Exception
 	{
