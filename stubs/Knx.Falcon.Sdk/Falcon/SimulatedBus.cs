@@ -156,6 +156,18 @@ namespace Knx.Falcon
 							{
 								obj.CommandProperties.Add(command.GetByte());
 							}
+							// "commandResults": { "218": { "1": "000300" } }: what an element of a command
+							// property holds once the device has finished that command (here, 3 found).
+							if (o.TryGetProperty("commandResults", out var results))
+							{
+								foreach (var property in results.EnumerateObject())
+								{
+									foreach (var result in property.Value.EnumerateObject())
+									{
+										obj.CommandResults[(byte.Parse(property.Name), byte.Parse(result.Name))] = Hex(result.Value.GetString());
+									}
+								}
+							}
 							device.Objects[o.GetProperty("index").GetByte()] = obj;
 						}
 						// Every device has its device object (type 0) at index 0, holding the serial number.
@@ -355,8 +367,8 @@ namespace Knx.Falcon
 
 		/// <summary>
 		/// Stores the elements (growing the property when they run past its end), reads them back
-		/// when verify is set, then a command property completes the command: the first byte of
-		/// each written element goes to 0.
+		/// when verify is set, then a command property completes the command: the element takes the
+		/// command's result when the object lists one, and its first byte goes to 0.
 		/// </summary>
 		internal void WriteProperty(IndividualAddress address, byte objectIndex, byte propertyId, int elementSize, int start, int count, byte[] data, bool verify)
 		{
@@ -393,7 +405,12 @@ namespace Knx.Falcon
 				{
 					for (int i = 0; i < count; i++)
 					{
-						obj.Properties[propertyId][(start - 1 + i) * elementSize] = 0;
+						int offset = (start - 1 + i) * elementSize;
+						if (obj.CommandResults.TryGetValue((propertyId, data[i * elementSize]), out var result))
+						{
+							System.Array.Copy(result, 0, obj.Properties[propertyId], offset, Math.Min(result.Length, elementSize));
+						}
+						obj.Properties[propertyId][offset] = 0;
 					}
 				}
 			}
@@ -463,6 +480,7 @@ namespace Knx.Falcon
 			public ushort Type;
 			public readonly Dictionary<byte, byte[]> Properties = new Dictionary<byte, byte[]>();
 			public readonly HashSet<byte> CommandProperties = new HashSet<byte>();
+			public readonly Dictionary<(byte Property, byte Command), byte[]> CommandResults = new Dictionary<(byte, byte), byte[]>();
 		}
 	}
 }

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using JaldeMex.Omega.Services.Standalone;
+using JaldeMex.Omega.UI.Dali.Controls;
+using JaldeMex.Omega.UI.Dali.Knx;
+using Knx.Bus.Common;
+using Knx.Falcon.Sdk;
+using Xunit;
+
+namespace JaldeMexOmega.Tests
+{
+	/// <summary>
+	/// A DALI gateway at 1.1.3 on the simulated bus, its DALI object at index 6, driven through the
+	/// gateway helper. Download, upload and the lamps' state pass the gateway's view model, which
+	/// holds WPF values (Visibility), so they are not reached here.
+	/// </summary>
+	[Collection(SimulatedBusFile.Name)]
+	public class DaliTests : IDisposable
+	{
+		private const string Gateway = "1.1.3";
+		private const byte DaliObject = 6;
+
+		/// <summary>The bus file holding the gateway; object is the rest of its DALI object's JSON.</summary>
+		private static DaliKnxHelper Helper(string obj)
+		{
+			SimulatedBusFile.Use("{ \"usbInterfaces\": [ { \"name\": \"USB\", \"devicePath\": \"usb-1\", \"manufacturerId\": 1, \"individualAddress\": \"1.1.255\" } ], "
+				+ "\"devices\": [ { \"individualAddress\": \"" + Gateway + "\", \"objects\": [ { \"index\": 6, \"type\": 1000, " + obj + " } ] } ] }");
+			InterfaceHelper.SelectedInterface = InterfaceHelper.FindInterfaces().Single();
+			return DaliKnxHelper.GetInstance(Gateway);
+		}
+
+		/// <summary>What the gateway's property holds now, count elements of the size the type gives.</summary>
+		private static byte[] Read(byte property, ushort count, PropertyDataType type)
+		{
+			using (var bus = InterfaceHelper.GetBusFromInterface(InterfaceHelper.SelectedInterface))
+			{
+				bus.Connect();
+				using (var device = bus.OpenDevice((IndividualAddress)Gateway, ConnectionModes.BusMonitor))
+				{
+					return device.ReadProperty(DaliObject, property, type, 1, count, null);
+				}
+			}
+		}
+
+		public void Dispose()
+		{
+			DaliKnxHelper.Dispose(Gateway);
+		}
+
+		[Fact]
+		public async Task NewInstallationWritesCommandOneAndReadsBackTheFoundCount()
+		{
+			var helper = Helper("\"commandProperties\": [218], \"commandResults\": { \"218\": { \"1\": \"000300\" } }, \"properties\": { \"218\": \"000000\" }");
+			var reports = new List<(bool, int)>();
+
+			await helper.NewInstallationAsync(DaliObject, (done, found) => reports.Add((done, found)));
+
+			Assert.Equal((true, 3), reports.Last());
+		}
+
+		[Fact]
+		public async Task AssigningALampToAGroupWritesCommandFiveAndWaitsForTheGateway()
+		{
+			var helper = Helper("\"commandProperties\": [218], \"properties\": { \"218\": \"050000\" }");
+
+			await helper.SetSingleDeviceConfigurationAsync(DaliObject, 5, 2);
+
+			Assert.Equal(new byte[] { 0, 5, 2 }, Read(218, 1, PropertyDataType.Generic03));
+		}
+
+		[Fact]
+		public async Task LampAndGroupCommandsCarryTheirBytes()
+		{
+			var helper = Helper("\"properties\": { \"218\": \"000000\" }");
+			var commands = new (Func<Task>, byte[])[]
+			{
+				(() => helper.SetLightAsync(DaliObject, 5, 255), new byte[] { 11, 5, 255 }),
+				(() => helper.SetLightBlinkingAsync(DaliObject, 5, true), new byte[] { 4, 0x45, 0 }),
+				(() => helper.SetLightGroupAsync(DaliObject, 2, false), new byte[] { 8, 2, 0 }),
+				(() => helper.SetLightGroupBlinkingAsync(DaliObject, 2, true), new byte[] { 4, 0x42, 0 }),
+				(() => helper.SetLightGroupBlinkingAsync(DaliObject, 2, false), new byte[] { 4, 0x82, 0 }),
+			};
+
+			foreach (var (send, bytes) in commands)
+			{
+				await send();
+				Assert.Equal(bytes, Read(218, 1, PropertyDataType.Generic03));
+			}
+		}
+
+		[Fact]
+		public void FailureAndPowerBytesAreDecoded()
+		{
+			Assert.Equal(DaliDeviceFailureState.ECGFailure, DaliKnxHelper.GetFailureState(0x06));
+			Assert.Equal(DaliDeviceFailureState.None, DaliKnxHelper.GetFailureState(0x00));
+			Assert.Equal(DaliDevicePowerState.On, DaliKnxHelper.GetPowerState(0xFF));
+			Assert.Equal(DaliDevicePowerState.None, DaliKnxHelper.GetPowerState(0x80));
+		}
+	}
+}
