@@ -47,6 +47,7 @@ namespace JaldeMexOmega.Tests
 		public void Dispose()
 		{
 			DaliKnxHelper.Dispose(Gateway);
+			InterfaceHelper.SelectedInterface = null;
 		}
 
 		[Fact]
