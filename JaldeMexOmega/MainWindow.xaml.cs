@@ -8,6 +8,7 @@ using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Services.AppSettings.PreferencesView;
 using JaldeMex.Omega.Services.ProjectManagement;
 using JaldeMex.Omega.Services.ProjectManagement.ProjectInformation;
+using JaldeMex.Omega.UI.Dali.Controls;
 using JaldeMex.Omega.UI.Validation;
 
 namespace JaldeMex.Omega
@@ -27,6 +28,14 @@ namespace JaldeMex.Omega
 			Loaded += MainWindow_Loaded;
 			// Every key typed in the window goes to the admin code.
 			PreviewKeyDown += (sender, e) => KonamiCode.Instance.KeyPressed(e.Key.ToString());
+			// Gateways placed since the DALI tab was last shown appear when it is shown again.
+			Screens.SelectionChanged += (sender, e) =>
+			{
+				if (e.Source == Screens && (Screens.SelectedItem as TabItem)?.Content is DaliConfigurationView dali)
+				{
+					dali.Refresh();
+				}
+			};
 		}
 
 		private void MainWindow_Loaded(object sender, RoutedEventArgs e)
@@ -78,6 +87,7 @@ namespace JaldeMex.Omega
 				return;
 			}
 			Screens.Items.Add(new TabItem { Header = "Validation", Content = new ValidationView() });
+			Screens.Items.Add(new TabItem { Header = "DALI", Content = new DaliConfigurationView(project.Installation) });
 		}
 
 		private void NewProject_Click(object sender, RoutedEventArgs e)

@@ -474,8 +474,8 @@ namespace JaldeMex.Omega.UI.Dali.Knx
       // Byte 0 at 0 means finished. Byte 1 is the number of devices found so far.
       progress?.Invoke(received[0] == 0, received[1]);
 
-      // Polling continues only while byte 0 still reads 1.
-      while (received[0] == 1 && !token.IsCancellationRequested)
+      // Polling continues while byte 0 still holds the running command (1 or 2).
+      while (received[0] != 0 && !token.IsCancellationRequested)
       {
         if (DateTime.Now - start > TimeSpan.FromSeconds(300))
           throw new TimeoutException("DALI gateway timed out!");
