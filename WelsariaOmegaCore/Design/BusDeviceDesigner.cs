@@ -10,12 +10,12 @@ namespace Welsaria.Omega.Core.Design
 		private const string LineCouplerModel = "Line coupler";
 		private const string IpCouplerModel = "IP coupler";
 
-		public static bool IsLineCoupler(BusDevice device)
+		public static bool IsLineCoupler(this BusDevice device)
 		{
 			return device.CatalogProduct?.Model?.Contains(LineCouplerModel) == true;
 		}
 
-		public static bool IsIpCoupler(BusDevice device)
+		public static bool IsIpCoupler(this BusDevice device)
 		{
 			return device.CatalogProduct?.Model?.Contains(IpCouplerModel) == true;
 		}

@@ -16,7 +16,8 @@ namespace JaldeMex.Omega.AppPreferences.AppSettings
 		IT,
 		ES,
 		SE,
-		BE
+		BE,
+		Switzerland
 	}
 
 	public enum CountryEnum

@@ -18,7 +18,7 @@ namespace JaldeMex.Omega.Common.Toolkit
 		/// The picture at the path (absolute, or relative to the program's Catalog\Images folder);
 		/// null when there is none or it can't be read. The picture is decoded at the size's width.
 		/// </summary>
-		public static ImageSource LoadImage(string image, bool isIcon, ImageSize size, bool freeze)
+		public static ImageSource LoadImage(string image, bool isIcon, ImageSize size, bool freeze = true)
 		{
 			if (string.IsNullOrEmpty(image))
 			{
