@@ -45,7 +45,14 @@ namespace Welsaria.Omega.Core.Design
 		/// </summary>
 		public static BusDevice CreateBusDevice(Domain domain, CatalogProduct product, string name)
 		{
-			return NewBusDevice(domain, product, name);
+			var device = NewBusDevice(domain, product, name);
+			if (product.BusType == Library.Products.BusType.Optimus)
+			{
+				// A panel actuator is a KNX device (its extensions name it by its DeviceId); line
+				// and address come later.
+				device.PhysicalDevice = new SModeDevice { Device = device };
+			}
+			return device;
 		}
 
 		/// <summary>

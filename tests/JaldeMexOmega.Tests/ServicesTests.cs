@@ -17,6 +17,7 @@ using Xunit;
 
 namespace JaldeMexOmega.Tests
 {
+	[Collection("Library")]
 	public class ServicesTests
 	{
 		[Fact]
