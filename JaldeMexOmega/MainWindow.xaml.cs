@@ -5,10 +5,12 @@ using System.Windows.Input;
 using NLog;
 using JaldeMex.Omega.AppPreferences.AppSettings;
 using JaldeMex.Omega.Common.Controls;
+using JaldeMex.Omega.Common.Toolkit;
 using JaldeMex.Omega.Services.AppSettings.PreferencesView;
 using JaldeMex.Omega.Services.ProjectManagement;
 using JaldeMex.Omega.Services.ProjectManagement.ProjectInformation;
 using JaldeMex.Omega.UI.Dali.Controls;
+using JaldeMex.Omega.UI.Panels;
 using JaldeMex.Omega.UI.Validation;
 
 namespace JaldeMex.Omega
@@ -81,11 +83,19 @@ namespace JaldeMex.Omega
 		/// </summary>
 		private void ShowScreens(OmegaProject project)
 		{
+			// The screens of the project shown before let go of what they hold.
+			foreach (TabItem tab in Screens.Items)
+			{
+				(tab.Content as IDisposable)?.Dispose();
+				(tab.Content as IReleaseEvents)?.ReleaseEvents();
+			}
 			Screens.Items.Clear();
 			if (project == null)
 			{
 				return;
 			}
+			// A failed change of the Panels screen's sub-tab is already logged and shown by the screen.
+			Screens.Items.Add(new TabItem { Header = "Panels", Content = new PanelsConfigurationView(project.Installation, Preferences.Instance.Infos.Spares, project.Project.ProjectType, null) });
 			Screens.Items.Add(new TabItem { Header = "Validation", Content = new ValidationView() });
 			Screens.Items.Add(new TabItem { Header = "DALI", Content = new DaliConfigurationView(project.Installation) });
 		}

@@ -64,7 +64,10 @@ namespace JaldeMex.Omega.UI.Panels.ActuatorCatalog
 			}
 		}
 
-		public IEnumerable<IFunction> Functions => Actuator != null ? Actuator.GetFunctions() : Enumerable.Empty<IFunction>();
+		/// <summary>
+		/// The actuator's functions followed by those of its extensions, which show under a master.
+		/// </summary>
+		public IEnumerable<IFunction> Functions => Actuator != null ? Actuator.GetAllFunctions() : Enumerable.Empty<IFunction>();
 
 		public ActuatorViewModel MasterActuatorViewModel { get; set; }
 
