@@ -469,7 +469,7 @@ namespace JaldeMex.Omega.UI.Commissioning
                     ModbusDeviceDesigner.ApplyDuplex(installation, duplex);
                 }
 
-                var projectController = ControllerManager.Load(installation);
+                var projectController = ControllerManager.Load(installation, false);
                 if (projectController != null)
                 {
                     // Only under auto-configure are the controller's Modbus settings aligned. Any
@@ -506,16 +506,16 @@ namespace JaldeMex.Omega.UI.Commissioning
                         }
                         if (duplex != null)
                         {
-                            var modbusDuplexMode = ModbusDuplex.Full;
+                            var modbusDuplexMode = ModbusDuplex.FullDuplex;
                             // "H" maps to Half and "F" to Full. Any other string keeps the
                             // default, Full.
                             switch (duplex)
                             {
                                 case "H":
-                                    modbusDuplexMode = ModbusDuplex.Half;
+                                    modbusDuplexMode = ModbusDuplex.HalfDuplex;
                                     break;
                                 case "F":
-                                    modbusDuplexMode = ModbusDuplex.Full;
+                                    modbusDuplexMode = ModbusDuplex.FullDuplex;
                                     break;
                             }
 
@@ -620,7 +620,9 @@ namespace JaldeMex.Omega.UI.Commissioning
 
                     var deviceVm = new DeviceViewModel(this, actions, installation);
 
-                    KnxDeviceHelper.UpdateProductFromCore(installation, deviceVm, busDeviceFromInstallation, ProductType.BusDevice, busDeviceFromInstallation.Domain);
+                    // UpdateProductFromCore fills the view model of a dropped product only for Load
+                    // (its word for the bus device placed in the design).
+                    KnxDeviceHelper.UpdateProductFromCore(installation, deviceVm, busDeviceFromInstallation, ProductType.Load, busDeviceFromInstallation.Domain);
 
                     // Devices that are already configured go straight to the commissioned list.
                     if (BusDeviceDesigner.IsConfigured(busDeviceFromInstallation))

@@ -142,9 +142,9 @@ namespace JaldeMex.Omega.UI.Commissioning
                             string value = element.Item1.Name + " - " + element.Item1.Domain.DomainType.ToString() + " " + element.Item1.Domain.Name;
                             string errormessage = element.Item2.ErrorType switch
                             {
-                                DesignAndPanelError.DesignAndPanelErrorType.UNLINKED_LOAD_ERROR => Resources_Commissioning.unlinkedLoadError,
-                                DesignAndPanelError.DesignAndPanelErrorType.UNLINKED_DEVICE_WARNING => Resources_Commissioning.unlinkedDeviceWarning,
-                                DesignAndPanelError.DesignAndPanelErrorType.UNCONNECTED_LOAD_ERROR => Resources_Commissioning.unconnectedLoadError,
+                                DesignAndPanelError.DesignAndPanelErrorType.UnlinkedLoad => Resources_Commissioning.unlinkedLoadError,
+                                DesignAndPanelError.DesignAndPanelErrorType.UnlinkedDevice => Resources_Commissioning.unlinkedDeviceWarning,
+                                DesignAndPanelError.DesignAndPanelErrorType.UnconnectedLoad => Resources_Commissioning.unconnectedLoadError,
                                 _ => Resources_Commissioning.unexpectedDesignOrPanelError,
                             };
                             if (element.Item2.Critical)
@@ -173,8 +173,8 @@ namespace JaldeMex.Omega.UI.Commissioning
 
                             string errormessage = link.Item3.ErrorType switch
                             {
-                                DesignAndPanelError.DesignAndPanelErrorType.INCOMPATIBLE_LINK => Resources_Commissioning.incompatibleLinkError,
-                                DesignAndPanelError.DesignAndPanelErrorType.INCOMPLETE_LINK => Resources_Commissioning.incompleteLinkError,
+                                DesignAndPanelError.DesignAndPanelErrorType.IncompatibleLink => Resources_Commissioning.incompatibleLinkError,
+                                DesignAndPanelError.DesignAndPanelErrorType.IncompleteLink => Resources_Commissioning.incompleteLinkError,
                                 _ => Resources_Commissioning.unexpectedDesignOrPanelError,
                             };
                             // The link goes into the action with the command, and

@@ -137,6 +137,12 @@ namespace Welsaria.Omega.Core.Model
 		}
 
 		/// <summary>
+		/// The installation this domain belongs to; null when its tree has none at the root.
+		/// </summary>
+		[JsonIgnore]
+		public Installation Installation => GetRoot() as Installation;
+
+		/// <summary>
 		/// The root of the tree this domain belongs to.
 		/// </summary>
 		public Domain GetRoot()

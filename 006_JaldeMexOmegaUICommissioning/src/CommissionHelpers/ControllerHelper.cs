@@ -412,7 +412,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                     #region Set Mobile App settings
 
-                    if (device.ControllerData.MobileAppConfigurationAvailable && device.ControllerData.Type == EnumControllerType.Touch)
+                    if (device.ControllerData.MobileAppConfigurationAvailable && device.ControllerData.Type == EnumControllerType.Homelynk)
                     {
                         var hostAddress = device.ControllerData.ApiAccessSettings.ControllerIpAddress;
 
@@ -438,7 +438,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                         }
                     }
 
-                    if (device.ControllerData.MobileAppConfigurationAvailable && device.ControllerData.Type == EnumControllerType.Touch)
+                    if (device.ControllerData.MobileAppConfigurationAvailable && device.ControllerData.Type == EnumControllerType.Homelynk)
                     {
                         var hostAddress = device.ControllerData.ApiAccessSettings.ControllerIpAddress;
 
@@ -980,24 +980,24 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                     report.ReportAddInformation(string.Empty);
                     switch (device.ControllerData.Type)
                     {
-                        case EnumControllerType.Touch:
+                        case EnumControllerType.Homelynk:
                             // HomeLynk
                             report.ReportAddInformation($"{Resources_Commissioning.HLCommissioningSuccessful}");
                             if (controllerRebootNeeded) report.ReportAddInformation(Resources_Commissioning.txtCheckIpAndWaitReboot);
-                            goto case EnumControllerType.UNKNOWN;
-                        case EnumControllerType.Function:
+                            goto case EnumControllerType.None;
+                        case EnumControllerType.Spacelynk:
                             report.ReportAddInformation($"{Resources_Commissioning.SLCommissioningSuccessful}");
                             if (controllerRebootNeeded) report.ReportAddInformation(Resources_Commissioning.txtCheckIpAndWaitReboot);
-                            goto case EnumControllerType.UNKNOWN;
-                        case EnumControllerType.Business:
+                            goto case EnumControllerType.None;
+                        case EnumControllerType.Fellerlynk:
                         {
                             report.ReportAddInformation($"{Resources_Commissioning.FLCommissioningSuccessful}");
                             if (controllerRebootNeeded)
                                 report.ReportAddInformation(Resources_Commissioning
                                     .txtCheckIpAndWaitReboot);
-                            goto case EnumControllerType.UNKNOWN;
+                            goto case EnumControllerType.None;
                         }
-                        case EnumControllerType.UNKNOWN:
+                        case EnumControllerType.None:
                             report.ReportAddInformation(Resources_Commissioning.txtChangePasword);
                             report.ReportAddInformation(Resources_Commissioning.txtCustomDataWarning);
                             CommonFunctionsHelper.UpdateReportText(device, report.Report);
@@ -1854,11 +1854,11 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             var ethernetConfiguration = controllerData.EthernetConfiguration;
 
             var protocol = NSwagg.NetworkLanSettingsProto._0;
-            if (ethernetConfiguration.Protocol == EthernetProtocol.DHCP)
+            if (ethernetConfiguration.Protocol == EthernetProtocol.Dhcp)
             {
                 protocol = NSwagg.NetworkLanSettingsProto._0;
             }
-            else if (ethernetConfiguration.Protocol == EthernetProtocol.Static)
+            else if (ethernetConfiguration.Protocol == EthernetProtocol.StaticIP)
             {
                 protocol = NSwagg.NetworkLanSettingsProto._1;
             }

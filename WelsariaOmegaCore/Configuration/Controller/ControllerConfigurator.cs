@@ -33,6 +33,8 @@ namespace Welsaria.Omega.Core.Configuration.Controller
 		public IFunction Function { get; set; }
 		public Link Link { get; set; }
 		public GroupAddress GroupAddress { get; set; }
+		public KnxDataType DataType { get; set; }
+		public string Unit { get; set; }
 	}
 
 	public class ControllerModbusDevice
@@ -40,6 +42,9 @@ namespace Welsaria.Omega.Core.Configuration.Controller
 		public int DeviceId { get; set; }
 		public string Name { get; set; }
 		public string Profile { get; set; }
+		public int? Slave { get; set; }
+		public int? Pollinterval { get; set; }
+		public string Proto { get; set; }
 	}
 
 	public class ControllerWidgetSource
@@ -54,8 +59,12 @@ namespace Welsaria.Omega.Core.Configuration.Controller
 		public string Name { get; set; }
 		public string Type { get; set; }
 		public IDictionary<string, int> Objects { get; set; } = new Dictionary<string, int>();
-		public List<string> Systems { get; set; } = new List<string>();
+		/// <summary>
+		/// Bus types the widget's objects are on, separated by spaces.
+		/// </summary>
+		public string Systems { get; set; }
 		public ControllerWidgetSource Source { get; set; }
+		public Domain Domain { get; set; }
 	}
 
 	/// <summary>
@@ -64,6 +73,30 @@ namespace Welsaria.Omega.Core.Configuration.Controller
 	/// </summary>
 	public class ControllerConfigurator
 	{
+		/// <summary>
+		/// Seconds between two reads of a Modbus device (RTU devices on the controller's serial bus).
+		/// </summary>
+		public const int DefaultPollInterval = 10;
+
+		/// <summary>
+		/// Controller data type of a datapoint type: by full DPT first, then by its main type.
+		/// </summary>
+		private static readonly Dictionary<string, KnxDataType> DataTypes = new Dictionary<string, KnxDataType>
+		{
+			{ "1", KnxDataType.W4KKnxDataTypes_DT_1BIT }, { "2", KnxDataType.W4KKnxDataTypes_DT_1BITCONTROLLED }, { "3", KnxDataType.W4KKnxDataTypes_DT_4BITSIGNEDMAGNITUDE },
+			{ "5", KnxDataType.W4KKnxDataTypes_DT_8BITUNSIGNEDMAGNITUDE }, { "5.001", KnxDataType.W4KKnxDataTypes_DT_SCALING }, { "5.003", KnxDataType.W4KKnxDataTypes_DT_ANGLE },
+			{ "5.004", KnxDataType.W4KKnxDataTypes_DT_PERCENT_U8 }, { "5.010", KnxDataType.W4KKnxDataTypes_DT_VALUE_1_UCOUNT }, { "6", KnxDataType.W4KKnxDataTypes_DT_8BITSIGNEDMAGNITUDE },
+			{ "6.001", KnxDataType.W4KKnxDataTypes_DT_PERCENT_V8 }, { "7", KnxDataType.W4KKnxDataTypes_DT_VALUE_2_UCOUNT }, { "8.010", KnxDataType.W4KKnxDataTypes_DT_PERCENT_V16 },
+			{ "9", KnxDataType.W4KKnxDataTypes_DT_VALUE_TEMPF }, { "9.001", KnxDataType.W4KKnxDataTypes_DT_VALUE_TEMP }, { "9.004", KnxDataType.W4KKnxDataTypes_DT_VALUE_LUX },
+			{ "9.005", KnxDataType.W4KKnxDataTypes_DT_VALUE_WSP }, { "9.006", KnxDataType.W4KKnxDataTypes_DT_VALUE_PRESSURE }, { "10", KnxDataType.W4KKnxDataTypes_DT_VALUE_TIME1 },
+			{ "11", KnxDataType.W4KKnxDataTypes_DT_VALUE_TIME2 }, { "17", KnxDataType.W4KKnxDataTypes_DT_VALUE_TIME3 }, { "18", KnxDataType.W4KKnxDataTypes_DT_VALUE_TIME3 }
+		};
+
+		private static readonly Dictionary<string, string> Units = new Dictionary<string, string>
+		{
+			{ "5.001", "%" }, { "5.003", "°" }, { "5.004", "%" }, { "6.001", "%" }, { "8.010", "%" }, { "9.001", "°C" }, { "9.004", "lux" }, { "9.005", "m/s" }, { "9.006", "Pa" }
+		};
+
 		private readonly BusDevice controller;
 
 		public ControllerConfigurator(BusDevice controller)
@@ -75,12 +108,16 @@ namespace Welsaria.Omega.Core.Configuration.Controller
 
 		public IEnumerable<ControllerGroupAddress> GetGroupAddresses()
 		{
-			return Installation.GroupAddresses.Select(g => new ControllerGroupAddress { Address = g.Address, DatapointId = g.DatapointId, Function = g.Function, Link = g.Link, GroupAddress = g }).ToList();
+			return Installation.GroupAddresses.Select(g =>
+			{
+				string dpt = g.Function?.GetDatapoints().FirstOrDefault(d => d.Id == g.DatapointId)?.MainCC.DPT ?? string.Empty;
+				return new ControllerGroupAddress { Address = g.Address, DatapointId = g.DatapointId, Function = g.Function, Link = g.Link, GroupAddress = g, DataType = DataType(dpt), Unit = Units.TryGetValue(dpt, out string unit) ? unit : string.Empty };
+			}).ToList();
 		}
 
 		public IEnumerable<ControllerModbusDevice> GetModbusDevices()
 		{
-			return Installation.GetBusDevices(BusType.Modbus).Select(d => new ControllerModbusDevice { DeviceId = d.Id, Name = d.Name, Profile = d.ProductId }).ToList();
+			return Installation.GetBusDevices(BusType.Modbus).Select(d => new ControllerModbusDevice { DeviceId = d.Id, Name = d.Name, Profile = d.ProductId, Slave = (d.PhysicalDevice as ModbusDevice)?.Address, Pollinterval = DefaultPollInterval, Proto = "rtu" }).ToList();
 		}
 
 		/// <summary>
@@ -93,9 +130,19 @@ namespace Welsaria.Omega.Core.Configuration.Controller
 				Name = g.Key.Name,
 				Type = g.Key.Channel?.Type.Id,
 				Objects = g.GroupBy(a => a.DatapointId).ToDictionary(a => a.Key, a => a.First().Address),
-				Systems = new List<string> { g.Key.Device.BusTypeName() },
-				Source = new ControllerWidgetSource { Id = g.Key.Device.Id, ItemId = g.Key.Id, WidgetGroupId = g.Key.Device.DomainId }
+				Systems = g.Key.Device.BusTypeName(),
+				Source = new ControllerWidgetSource { Id = g.Key.Device.Id, ItemId = g.Key.Id, WidgetGroupId = g.Key.Device.DomainId },
+				Domain = g.Key.Device.Domain
 			}).ToList();
+		}
+
+		private static KnxDataType DataType(string dpt)
+		{
+			if (DataTypes.TryGetValue(dpt, out KnxDataType type) || DataTypes.TryGetValue(dpt.Split('.')[0], out type))
+			{
+				return type;
+			}
+			return KnxDataType.W4KKnxDataTypes_DT_1BIT;
 		}
 
 		public void ApplySuccess()
