@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Welsaria.Omega.Core.Configuration.Ets;
+using Welsaria.Omega.Core.Configuration.Ets.Launcher;
+using Welsaria.Omega.Core.Configuration.Ets.Launcher.UserSettings;
+using Welsaria.Omega.Core.Configuration.SMode;
+using Welsaria.Omega.Core.Design;
+using Welsaria.Omega.Core.Library.Catalog;
+using Welsaria.Omega.Core.Library.ChannelTypes;
+using Welsaria.Omega.Core.Library.Products;
+using Welsaria.Omega.Core.Model;
+using Xunit;
+
+namespace JaldeMexOmega.Tests
+{
+	[Collection(SimulatedBusFile.Name)]
+	public class CommissioningBusTests
+	{
+		[Fact]
+		public async Task SModeConfiguratorWritesTheGroupTableOfADeviceOnTheSimulatedBusThroughEts()
+		{
+			SimulatedBusFile.Use("{ \"usbInterfaces\": [ { \"name\": \"USB\", \"devicePath\": \"usb-1\", \"manufacturerId\": 1, \"individualAddress\": \"1.1.255\" } ], \"devices\": [ { \"individualAddress\": \"1.1.5\", \"maskVersion\": 1968, \"serialNumber\": \"00C8000A0005\", \"programmingMode\": false } ] }");
+			var installation = new Installation();
+			var building = InstallationDesigner.CreateBuilding(installation, "b");
+			var button = new CatalogProduct { Id = "pb", Model = "Push button", BusType = BusType.Knx, Channels = { new Channel { Id = "b1", Type = new ChannelType { Id = "pb", Direction = "Input", Datapoints = { new Datapoint { Id = "Switch", MainCC = new MainCC { DPT = "1.001" } } } } } } };
+			var device = DomainDesigner.CreateKnxDevice(building, button, "pb", new Line { Address = 0x11 }, 0, 5);
+			installation.GroupAddresses.Add(new GroupAddress { Address = 0x0801, DatapointId = "Switch", Function = device.GetFunctions().First() });
+
+			// ETS's stand-in, started by the core's launcher on the simulated USB interface.
+			var ets = new EtsLauncher("dotnet", new[] { Path.Combine(AppContext.BaseDirectory, "ETS5.dll") }, Directory.CreateTempSubdirectory().FullName);
+			ets.StartHiddenEts5(1, "/project=\"p\"", new EtsUsbBusInterface("1.1.255", 1, "usb-1"), "plugin");
+			try
+			{
+				var configurator = new SModeConfigurator(device);
+				Assert.True(await configurator.IsReadyAsync());
+				await configurator.ConfigureAsync(true, false, true, CancellationToken.None, null);
+				configurator.ApplySuccess();
+
+				var table = await EtsRuntimeNetworkFactory.Create().ReadMemoryAsync(0x1105, SModeConfigurator.GroupTableAddress, 3);
+				Assert.Equal(new byte[] { 1, 0x08, 0x01 }, table);
+				Assert.Equal((ushort)1968, ((SModeDevice)device.PhysicalDevice).MaskVersion);
+				Assert.True(BusDeviceDesigner.IsConfigured(device));
+			}
+			finally
+			{
+				ets.Stop();
+			}
+		}
+	}
+}
