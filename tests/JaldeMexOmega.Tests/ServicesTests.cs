@@ -17,6 +17,8 @@ using Xunit;
 
 namespace JaldeMexOmega.Tests
 {
+	// Shares the static LibraryManager with CoreModelTests, so the two run one at a time.
+	[Collection("Library")]
 	public class ServicesTests
 	{
 		[Fact]
