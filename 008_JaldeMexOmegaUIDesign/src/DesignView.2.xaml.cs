@@ -11,14 +11,11 @@ using System.Windows.Threading;
 using JaldeMex.Omega.Common.Controls.Toaster;
 using JaldeMex.Omega.Common.Toolkit;
 using JaldeMex.Omega.UI.Design.Domains;
-using JaldeMex.Omega.Services.Data;
 using JaldeMex.Omega.UI.Design.Controls;
 using JaldeMex.Omega.UI.Design.OmegaProduct;
 using JaldeMex.Omega.UI.Design.Resources;
-using JaldeMex.Omega.Common.Controls.Dialogs;
 using System.Windows.Controls.Primitives;
 using JaldeMex.Omega.AppPreferences;
-using MessageBox = JaldeMex.Omega.Common.Controls.Dialogs.MessageBox;
 using NLog;
 
 namespace JaldeMex.Omega.UI.Design

@@ -1,9 +1,8 @@
 using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Common.Controls.Adorners;
 using JaldeMex.Omega.Common.Controls.Toaster;
-using JaldeMex.Omega.Common.Toolkit.MVVM.Messaging;
 using JaldeMex.Omega.Configuration;
-using JaldeMex.Omega.AppPreferences;
+using AppSettings = JaldeMex.Omega.AppPreferences.AppSettings;
 using JaldeMex.Omega.UI.Design.Controls;
 using JaldeMex.Omega.UI.Design.Controls.LinkAutoConnect;
 using JaldeMex.Omega.UI.Design.Domains;

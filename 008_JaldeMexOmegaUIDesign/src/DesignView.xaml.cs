@@ -1,7 +1,6 @@
 using NLog;
 using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Common.Controls.Adorners;
-using JaldeMex.Omega.Common.Controls.Extensions;
 using JaldeMex.Omega.Common.Controls.Toaster;
 using JaldeMex.Omega.Common.Toolkit;
 using JaldeMex.Omega.Services.Events;
@@ -28,8 +27,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using CatalogViewModel = JaldeMex.Omega.Common.Controls.Catalog.CatalogViewModel;
-using MessageBox = JaldeMex.Omega.Common.Controls.MessageBox;
-using MessageBoxButton = JaldeMex.Omega.Common.Controls.MessageBoxButton;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using ToasterWindow = JaldeMex.Omega.Common.Controls.Toaster.ToasterWindow;

@@ -395,7 +395,7 @@ namespace JaldeMex.Omega.UI.Design
 		/// </summary>
 		private void ExecuteAddNewFloor()
 		{
-			var floorInformation = new Floor.FloorInformation(omegaProject.ProjectMetadata.ProjectPath, Floors.Select(f => f.Name));
+			var floorInformation = new Floor.FloorInformation(omegaProject.ProjectMetadata.Path, Floors.Select(f => f.Name));
 			var window = new JaldeMex.Omega.Common.Controls.ModalDialogWindow(View != null ? System.Windows.Window.GetWindow(View) : null, floorInformation, true,
 				string.Empty, JaldeMex.Omega.Common.Controls.DialogButtons.None);
 			floorInformation.ViewModel.CloseModal = window.Close;

@@ -33,6 +33,11 @@ namespace JaldeMex.Omega.Configuration
 		public static bool IsIntegratorVersion => false;
 
 		/// <summary>
+		/// The version of projects saved before the program wrote its version into them.
+		/// </summary>
+		public static readonly Version DefaultApplicationVersion = new Version(1, 0, 0, 0);
+
+		/// <summary>
 		/// Advanced while the user has the advanced parameters of the preferences on.
 		/// </summary>
 		public static ApplicationMode ApplicationMode => Preferences.Instance.Infos.AdvancedParametersEnabled ? ApplicationMode.AdvancedUser : ApplicationMode.Standard;

@@ -142,6 +142,15 @@ namespace Welsaria.Omega.Core.Design
 		}
 
 		/// <summary>
+		/// Gives a floor its plan picture.
+		/// </summary>
+		public static void SetImage(Domain floor, byte[] image)
+		{
+			floor.Image = image;
+			ModifyDomain(floor);
+		}
+
+		/// <summary>
 		/// Writes the domain's installation to its project file.
 		/// </summary>
 		public static void ModifyDomain(Domain domain)

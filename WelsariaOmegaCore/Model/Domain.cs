@@ -26,6 +26,17 @@ namespace Welsaria.Omega.Core.Model
 		/// </summary>
 		public byte[] Image { get; set; }
 
+		/// <summary>
+		/// A zone's outline on its floor's plan: 0 a rectangle, 1 a polygon; its bounds and, for a
+		/// polygon, its vertices {x, y}.
+		/// </summary>
+		public int ZoneShape { get; set; }
+		public double X { get; set; }
+		public double Y { get; set; }
+		public double Width { get; set; }
+		public double Height { get; set; }
+		public List<double[]> Points { get; set; }
+
 		public byte[] GetImage()
 		{
 			return Image;

@@ -1,5 +1,5 @@
 using JaldeMex.Omega.Common.Toolkit;
-using JaldeMex.Omega.AppPreferences;
+using AppSettings = JaldeMex.Omega.AppPreferences.AppSettings;
 using JaldeMex.Omega.AppPreferences.AppSettings;
 using System.ComponentModel;
 using System.Windows;

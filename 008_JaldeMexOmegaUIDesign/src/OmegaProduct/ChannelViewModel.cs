@@ -36,7 +36,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
 			}
 		}
 
-		public int Id { get; set; }
+		public string Id { get; set; }
 
 		public string Name { get; set; }
 

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
 using JaldeMex.Omega.Common.Toolkit;
-using JaldeMex.Omega.Common.Toolkit.Extensions;
 using JaldeMex.Omega.Services.ProjectManagement;
 using JaldeMex.Omega.UI.Design.Controls.Group_Address;
 using JaldeMex.Omega.UI.Design.Controls.GroupAddressesEditor;

@@ -7,6 +7,7 @@ using JaldeMex.Omega.Common.Toolkit;
 using JaldeMex.Omega.UI.Design.Domains;
 using JaldeMex.Omega.UI.Design.OmegaProduct;
 using Welsaria.Omega.Core.Design;
+using Welsaria.Omega.Core.Library.Catalog;
 
 namespace JaldeMex.Omega.UI.Design.Parameters
 {
@@ -30,7 +31,7 @@ namespace JaldeMex.Omega.UI.Design.Parameters
 			Presets = new ObservableCollection<ComboItem>();
 			if (product?.Device != null)
 			{
-				foreach (var preset in BusDeviceDesigner.Model(product.Device).Presets)
+				foreach (var preset in product.Device.Product.Presets)
 				{
 					var item = new ComboItem(preset.Id.ToString(), LocalizationManager.Label(preset));
 					Presets.Add(item);
@@ -87,7 +88,7 @@ namespace JaldeMex.Omega.UI.Design.Parameters
 			{
 				return;
 			}
-			var preset = BusDeviceDesigner.Model(product.Device).Presets.FirstOrDefault(p => p.Id.ToString() == SelectedPreset.Value);
+			var preset = product.Device.Product.Presets.FirstOrDefault(p => p.Id.ToString() == SelectedPreset.Value);
 			if (preset == null)
 			{
 				return;

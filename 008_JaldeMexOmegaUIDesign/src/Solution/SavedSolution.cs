@@ -74,16 +74,21 @@ namespace JaldeMex.Omega.UI.Design.Solution
 
 		public int FunctionId { get; set; }
 
-		public int ChannelId { get; set; }
+		public string ChannelId { get; set; }
 
 		public string ChannelPresetValue { get; set; }
 
 		public List<SParameter> ChannelParameters { get; set; } = new List<SParameter>();
+
+		/// <summary>
+		/// A load's parameter values, applied to its channel.
+		/// </summary>
+		public List<SParameter> Parameters { get; set; } = new List<SParameter>();
 	}
 
 	public class SParameter
 	{
-		public int Id { get; set; }
+		public string Id { get; set; }
 
 		public string Value { get; set; }
 	}

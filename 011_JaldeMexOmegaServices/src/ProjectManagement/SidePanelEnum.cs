@@ -7,6 +7,10 @@ namespace JaldeMex.Omega.Services.ProjectManagement
 		/// </summary>
 		None,
 		Catalog,
-		Scene
+		Scene,
+		SidePanelNone = None,
+		CatalogSidePanel = Catalog,
+		SceneCatalogSidePanel = Scene,
+		Scenes = Scene
 	}
 }

@@ -18,7 +18,7 @@ namespace JaldeMex.Omega.Common.Toolkit
 		/// The picture at the path (absolute, or relative to the program's Catalog\Images folder);
 		/// null when there is none or it can't be read. The picture is decoded at the size's width.
 		/// </summary>
-		public static ImageSource LoadImage(string image, bool isIcon, ImageSize size, bool freeze)
+		public static BitmapImage LoadImage(string image, bool isIcon = false, ImageSize size = ImageSize.Medium, bool freeze = true)
 		{
 			if (string.IsNullOrEmpty(image))
 			{
@@ -48,6 +48,14 @@ namespace JaldeMex.Omega.Common.Toolkit
 				logger.Warn(e, "Picture {0} can't be read", path);
 				return null;
 			}
+		}
+
+		/// <summary>
+		/// A preset's or product's icon at the medium size.
+		/// </summary>
+		public static ImageSource LoadIcon(string icon, bool freeze)
+		{
+			return LoadImage(icon, true, ImageSize.Medium, freeze);
 		}
 
 		/// <summary>

@@ -35,6 +35,11 @@ namespace Welsaria.Omega.Core.Library.Catalog
 			return preset == null ? string.Empty : preset.Label();
 		}
 
+		public static string Label(Welsaria.Omega.Core.Library.Preset.DevicePreset preset)
+		{
+			return preset == null ? string.Empty : Or(preset.Name, preset.Id);
+		}
+
 		public static string Label(Datapoint datapoint)
 		{
 			return Or(datapoint.Name, datapoint.Id);

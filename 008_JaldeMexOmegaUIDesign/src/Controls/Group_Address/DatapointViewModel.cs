@@ -1,6 +1,7 @@
 using System.Linq;
 using JaldeMex.Omega.Common.Toolkit;
 using Welsaria.Omega.Core.Design;
+using Welsaria.Omega.Core.Library.ChannelTypes;
 using Welsaria.Omega.Core.Model;
 
 namespace JaldeMex.Omega.UI.Design.Controls.Group_Address
