@@ -48,7 +48,7 @@ namespace JaldeMex.Omega.UI.Design
         {
             // The canvas must have a usable width and height before capturing. Otherwise the
             // method returns false and no file is touched.
-            if (double.IsNaN(DesignCanvas.Width) || double.IsInfinity(DesignCanvas.Height))
+            if (double.IsNaN(DesignCanvas.Width) || double.IsNaN(DesignCanvas.Height))
             {
                 return false;
             }
@@ -101,7 +101,7 @@ namespace JaldeMex.Omega.UI.Design
                     jpgEncoder.Save(ms);
                     using (System.Drawing.Image img = System.Drawing.Image.FromStream(ms))
                     {
-                        using (System.IO.FileStream file = new System.IO.FileStream(filePath, System.IO.FileMode.OpenOrCreate))
+                        using (System.IO.FileStream file = new System.IO.FileStream(filePath, System.IO.FileMode.Create))
                         {
                             img.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
                         }

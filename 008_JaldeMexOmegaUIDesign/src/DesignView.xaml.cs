@@ -341,7 +341,7 @@ namespace JaldeMex.Omega.UI.Design
                 // Load and unload failures are logged and swallowed, so the view keeps whatever
                 // was loaded. The cursor override is cleared so no busy cursor is left showing.
                 Mouse.OverrideCursor = null;
-                logger.Error("Impossible to load products and links", ex, projectMetadata);
+                logger.Error(ex, "Impossible to load products and links of {0}", projectMetadata?.Name);
             }
         }
 
@@ -354,7 +354,7 @@ namespace JaldeMex.Omega.UI.Design
             catch (Exception ex)
             {
                 Mouse.OverrideCursor = null;
-                logger.Error("Impossible to unload products and links", ex, projectMetadata);
+                logger.Error(ex, "Impossible to unload products and links of {0}", projectMetadata?.Name);
             }
         }
 

@@ -60,6 +60,8 @@ namespace JaldeMex.Omega.UI.Design.Controls
         oldVM.PropertyChanged -= OnContextPropertyChanged;
       }
       UpdateBorder();
+      // The controls of the previous product are replaced, not stacked under the new ones.
+      PART_Grid.Children.Clear();
 
       var channel = Product.Channels[0];
       var channelControl = new ProductChannelControl { DataContext = channel };
