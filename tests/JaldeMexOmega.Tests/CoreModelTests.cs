@@ -10,6 +10,7 @@ using Xunit;
 
 namespace JaldeMexOmega.Tests
 {
+	[Collection(OpenProject.Name)]
 	public class CoreModelTests
 	{
 		private static ChannelType Type(string id, string direction, string dpt, params string[] loads)

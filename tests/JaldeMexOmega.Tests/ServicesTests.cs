@@ -17,6 +17,7 @@ using Xunit;
 
 namespace JaldeMexOmega.Tests
 {
+	[Collection(OpenProject.Name)]
 	public class ServicesTests
 	{
 		[Fact]

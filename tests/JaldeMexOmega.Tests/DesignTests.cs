@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using JaldeMex.Omega.UI.Design.Controls.GroupAddressesEditor;
+using JaldeMex.Omega.UI.Design.OmegaProduct;
+using Welsaria.Omega.Core.Design;
+using Welsaria.Omega.Core.Library.Catalog;
+using Welsaria.Omega.Core.Library.ChannelTypes;
+using Welsaria.Omega.Core.Library.Products;
+using Welsaria.Omega.Core.Model;
+using Xunit;
+
+namespace JaldeMexOmega.Tests
+{
+	/// <summary>
+	/// The Design screen's logic that loads no WPF type: link compatibility while dragging, multi-floor
+	/// node names, the group address editor's rows.
+	/// </summary>
+	[Collection(OpenProject.Name)]
+	public class DesignTests
+	{
+		private static ProductViewModel Place(Domain domain, string id, string direction, string dpt)
+		{
+			var channelType = new ChannelType { Id = id, Direction = direction, Datapoints = { new Datapoint { Id = "Switch", MainCC = new MainCC { DPT = dpt, Abbrev = "SW" } } } };
+			var product = new CatalogProduct { Id = id, Model = id, BusType = BusType.Knx, Channels = { new Channel { Id = id + "1", Type = channelType } } };
+			var device = DomainDesigner.CreateBusDevice(domain, product, id);
+			var viewModel = new ProductViewModel { Device = device };
+			viewModel.Channels.Add(new ChannelViewModel(device.GetFunctions().First(), viewModel));
+			return viewModel;
+		}
+
+		[Fact]
+		public void DraggingAChannelMarksCompatibleChannelsAndRefusesOthers()
+		{
+			var building = InstallationDesigner.CreateBuilding(new Installation(), "b");
+			var button = Place(building, "pb", "Input", "1.001");
+			var actuator = Place(building, "sw", "Output", "1.001");
+			var sensor = Place(building, "t", "Input", "9.001");
+
+			LinkHelper.CheckLinkMemberCompatibility(sensor.Channels[0], actuator, null, new LinkViewModel[0]);
+			Assert.False(actuator.Channels[0].IsCompatible);
+			LinkHelper.CheckLinkMemberCompatibility(button.Channels[0], actuator, null, new LinkViewModel[0]);
+			Assert.True(actuator.Channels[0].IsCompatible);
+		}
+
+		[Fact]
+		public void AMultiFloorLinkNodeTakesTheNumberAfterTheHighest()
+		{
+			var building = InstallationDesigner.CreateBuilding(new Installation(), "b");
+			LinkDesigner.CreateLink(building, "ML 2");
+			LinkDesigner.CreateLink(building, "ML 5");
+			LinkDesigner.CreateLink(building, "Kitchen");
+
+			Assert.Equal("ML 6", LinkHelper.ComputeNextMultifloorLinkName(building));
+		}
+
+		[Fact]
+		public void TheGroupAddressEditorNamesAddressesAfterTheirLinksAndForcesAndResetsThem()
+		{
+			string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".opf");
+			File.Copy(Path.Combine(AppContext.BaseDirectory, "Database", "template.odb"), path);
+			try
+			{
+				DatabaseFactory.OpenCurrentDatabase(path);
+				var installation = DatabaseFactory.CurrentInstallation;
+				var building = installation.GetBuildings().Single();
+				var button = Place(building, "pb", "Input", "1.001");
+				var link = LinkDesigner.CreateLink(building, "Hall light");
+				installation.GroupAddresses.Add(new GroupAddress { Address = 0x0801, DatapointId = "Switch", Function = button.Device.GetFunctions().First(), Link = link });
+
+				var row = new GroupAddressesEditorViewModel().GroupAddresses.Single();
+				Assert.Equal("1/0/1", row.Address);
+				Assert.Equal("Hall light", row.AddressName);
+
+				row.IsForced = true;
+				row.EndEdit();
+				Assert.True(installation.GroupAddresses.Single().IsForced);
+				InstallationDesigner.ResetForcedGroupAddresses();
+				Assert.False(installation.GroupAddresses.Single().IsForced);
+			}
+			finally
+			{
+				DatabaseFactory.CloseCurrentDatabase();
+				File.Delete(path);
+			}
+		}
+	}
+}
