@@ -10,7 +10,7 @@ using Xunit;
 
 namespace JaldeMexOmega.Tests
 {
-	[Collection("Library")]
+	[Collection(OpenProject.Name)]
 	public class CoreModelTests
 	{
 		private static ChannelType Type(string id, string direction, string dpt, params string[] loads)

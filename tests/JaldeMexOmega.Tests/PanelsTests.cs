@@ -19,7 +19,7 @@ namespace JaldeMexOmega.Tests
 	/// its icon (ImageSource): neither loads here, so the view model's steps are replayed on what
 	/// they call, and panels are rebuilt without loads.
 	/// </summary>
-	[Collection("Library")]
+	[Collection(OpenProject.Name)]
 	public class PanelsTests
 	{
 		private static Domain NewBuilding()

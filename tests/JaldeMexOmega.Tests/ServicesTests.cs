@@ -17,8 +17,7 @@ using Xunit;
 
 namespace JaldeMexOmega.Tests
 {
-	// Shares the static LibraryManager with CoreModelTests, so the two run one at a time.
-	[Collection("Library")]
+	[Collection(OpenProject.Name)]
 	public class ServicesTests
 	{
 		[Fact]

@@ -1,38 +1,54 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
-using Newtonsoft.Json;
-using Welsaria.Omega.Core.Design;
 
 namespace JaldeMex.Omega.Common.Controls.Parameters
 {
     /// <summary>
-    /// Custom parameters of a device's items kept in the open installation (blob
-    /// "device-custom-parameters"): the room an item is shown in, in place of its own.
+    /// The rooms given by hand to the objects of a device's widgets (one per function item and
+    /// widget group), which the controller's screens show in place of the device's own room.
     /// </summary>
     public class DeviceCustomParameterHelper
     {
-        private const string BlobId = "device-custom-parameters";
-
-        private class CustomParameter
+        private class RoomChoice
         {
-            public string ItemId { get; set; }
-            public int GroupId { get; set; }
-            public int RoomNb { get; set; }
-            public string RoomName { get; set; }
+            public int DeviceId;
+            public int RoomNb;
+            public string RoomName;
+        }
+
+        private static readonly Dictionary<(string, int), RoomChoice> Rooms = new Dictionary<(string, int), RoomChoice>();
+
+        /// <summary>
+        /// The room chosen for the item's widget group; false when none was chosen.
+        /// </summary>
+        public bool GetParameter(string itemId, int widgetGroupId, out int roomNb, out string roomName)
+        {
+            lock (Rooms)
+            {
+                if (Rooms.TryGetValue((itemId, widgetGroupId), out var choice))
+                {
+                    roomNb = choice.RoomNb;
+                    roomName = choice.RoomName;
+                    return true;
+                }
+            }
+            roomNb = 0;
+            roomName = null;
+            return false;
         }
 
         /// <summary>
-        /// The room set for the item of the group; false when none is set.
+        /// Forgets the rooms chosen for a deleted device's objects.
         /// </summary>
-        public bool GetParameter(string itemId, int groupId, out int roomNb, out string roomName)
+        public void RemoveDevice(int deviceId)
         {
-            byte[] blob = InstallationDesigner.GetInstallation()?.GetBlob(BlobId);
-            var parameter = blob == null ? null : JsonConvert.DeserializeObject<List<CustomParameter>>(Encoding.UTF8.GetString(blob))
-                .FirstOrDefault(p => p.ItemId == itemId && p.GroupId == groupId);
-            roomNb = parameter?.RoomNb ?? 0;
-            roomName = parameter?.RoomName;
-            return parameter != null;
+            lock (Rooms)
+            {
+                foreach (var key in Rooms.Where(r => r.Value.DeviceId == deviceId).Select(r => r.Key).ToList())
+                {
+                    Rooms.Remove(key);
+                }
+            }
         }
     }
 }

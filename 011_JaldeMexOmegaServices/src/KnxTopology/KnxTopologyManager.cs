@@ -96,5 +96,14 @@ namespace JaldeMex.Omega.Services.KnxTopology
 			}
 			installation.Save();
 		}
+	
+
+		/// <summary>
+		/// The open installation's line of that address, made when it has none.
+		/// </summary>
+		public static Line CreateLine(int lineAddress)
+		{
+			return LineDesigner.CreateLine(InstallationDesigner.GetInstallation(), lineAddress);
+		}
 	}
 }
