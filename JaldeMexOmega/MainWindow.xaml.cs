@@ -9,7 +9,9 @@ using JaldeMex.Omega.Common.Toolkit;
 using JaldeMex.Omega.Services.AppSettings.PreferencesView;
 using JaldeMex.Omega.Services.ProjectManagement;
 using JaldeMex.Omega.Services.ProjectManagement.ProjectInformation;
+using JaldeMex.Omega.UI.Commissioning;
 using JaldeMex.Omega.UI.Dali.Controls;
+using JaldeMex.Omega.UI.Design;
 using JaldeMex.Omega.UI.Panels;
 using JaldeMex.Omega.UI.Validation;
 
@@ -30,12 +32,14 @@ namespace JaldeMex.Omega
 			Loaded += MainWindow_Loaded;
 			// Every key typed in the window goes to the admin code.
 			PreviewKeyDown += (sender, e) => KonamiCode.Instance.KeyPressed(e.Key.ToString());
-			// Gateways placed since the DALI tab was last shown appear when it is shown again.
+			// The Panels, Commissioning and DALI screens are built again each time they are shown, so
+			// they see what the Design screen placed meanwhile.
 			Screens.SelectionChanged += (sender, e) =>
 			{
-				if (e.Source == Screens && (Screens.SelectedItem as TabItem)?.Content is DaliConfigurationView dali)
+				if (e.Source == Screens && Screens.SelectedItem is TabItem tab && tab.Tag is Func<object> create)
 				{
-					dali.Refresh();
+					Release(tab);
+					tab.Content = create();
 				}
 			};
 		}
@@ -86,18 +90,26 @@ namespace JaldeMex.Omega
 			// The screens of the project shown before let go of what they hold.
 			foreach (TabItem tab in Screens.Items)
 			{
-				(tab.Content as IDisposable)?.Dispose();
-				(tab.Content as IReleaseEvents)?.ReleaseEvents();
+				Release(tab);
 			}
 			Screens.Items.Clear();
 			if (project == null)
 			{
 				return;
 			}
+			Screens.Items.Add(new TabItem { Header = "Design", Content = new DesignView(project) });
 			// A failed change of the Panels screen's sub-tab is already logged and shown by the screen.
-			Screens.Items.Add(new TabItem { Header = "Panels", Content = new PanelsConfigurationView(project.Installation, Preferences.Instance.Infos.Spares, project.Project.ProjectType, null) });
+			Screens.Items.Add(new TabItem { Header = "Panels", Tag = (Func<object>)(() => new PanelsConfigurationView(project.Installation, Preferences.Instance.Infos.Spares, project.Project.ProjectType, null)) });
+			Screens.Items.Add(new TabItem { Header = "Commissioning", Tag = (Func<object>)(() => new CommissioningView(new CommissioningViewModel(project.Installation))) });
 			Screens.Items.Add(new TabItem { Header = "Validation", Content = new ValidationView() });
-			Screens.Items.Add(new TabItem { Header = "DALI", Content = new DaliConfigurationView(project.Installation) });
+			Screens.Items.Add(new TabItem { Header = "DALI", Tag = (Func<object>)(() => new DaliConfigurationView(project.Installation)) });
+		}
+
+		private static void Release(TabItem tab)
+		{
+			(tab.Content as IDisposable)?.Dispose();
+			(tab.Content as IReleaseEvents)?.ReleaseEvents();
+			tab.Content = null;
 		}
 
 		private void NewProject_Click(object sender, RoutedEventArgs e)
