@@ -18,6 +18,7 @@ using JaldeMex.Omega.Common.Controls.Catalog.Filters;
 using JaldeMex.Omega.Common.Toolkit;
 using JaldeMex.Omega.Services.AppSettings;
 using JaldeMex.Omega.Services.Events;
+using JaldeMex.Omega.Services.Resources;
 using JaldeMex.Omega.UI.Panels.ActuatorCatalog;
 using JaldeMex.Omega.UI.Panels.ActuatorModal;
 using JaldeMex.Omega.UI.Panels.Domains;
