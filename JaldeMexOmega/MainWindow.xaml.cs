@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -6,6 +7,7 @@ using NLog;
 using JaldeMex.Omega.AppPreferences.AppSettings;
 using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Common.Toolkit;
+using JaldeMex.Omega.Services.AppSettings;
 using JaldeMex.Omega.Services.AppSettings.PreferencesView;
 using JaldeMex.Omega.Services.ProjectManagement;
 using JaldeMex.Omega.Services.ProjectManagement.ProjectInformation;
@@ -14,6 +16,7 @@ using JaldeMex.Omega.UI.Dali.Controls;
 using JaldeMex.Omega.UI.Design;
 using JaldeMex.Omega.UI.Panels;
 using JaldeMex.Omega.UI.Validation;
+using Welsaria.Omega.Core.Design;
 
 namespace JaldeMex.Omega
 {
@@ -68,10 +71,25 @@ namespace JaldeMex.Omega
 		/// </summary>
 		private void ShowProjectInformation(OmegaProject project)
 		{
+			// The screens let go of the open project first: a rename moves its files while the
+			// dialog is open, and a new project closes it.
+			ShowScreens(null);
 			var view = new ProjectInformation(project);
 			var dialog = new ModalDialogWindow(this, view, true, project == null ? "New project" : "Project information");
-			view.ViewModel.OnCloseEditingView = closeApplicationMenu => dialog.Close();
+			// Closed the way the dialog's own buttons close it, so its Unloaded finds nothing left to release.
+			view.ViewModel.OnCloseEditingView = closeApplicationMenu => dialog.OnRequestClose(view, EventArgs.Empty);
 			dialog.ShowDialog();
+			if (project != null && InstallationDesigner.GetInstallation() == null)
+			{
+				// Renaming closed the project to rename its files; it opens again under its new name.
+				ProjectMetadata renamed = ProjectManagerService.GetAllProjects(false).FirstOrDefault(m => m.Id == project.ProjectMetadata.Id && m.Name == project.Project.ProjectName);
+				ProjectManagerService.CurrentProject = renamed == null ? null : ProjectManagerService.OpenProjectAndInitCatalog(renamed);
+			}
+			else if (project != null)
+			{
+				// The project's catalog country may have changed.
+				CountryCatalog.Initialize(Country.GetCountryByCode(project.Project.ProjectPreferences.Catalog).ToCode());
+			}
 			UpdateTitle();
 		}
 
@@ -99,7 +117,7 @@ namespace JaldeMex.Omega
 			}
 			Screens.Items.Add(new TabItem { Header = "Design", Content = new DesignView(project) });
 			// A failed change of the Panels screen's sub-tab is already logged and shown by the screen.
-			Screens.Items.Add(new TabItem { Header = "Panels", Tag = (Func<object>)(() => new PanelsConfigurationView(project.Installation, Preferences.Instance.Infos.Spares, project.Project.ProjectType, null)) });
+			Screens.Items.Add(new TabItem { Header = "Panels", Tag = (Func<object>)(() => new PanelsConfigurationView(project.Installation, project.Project.ProjectPreferences.Spares, project.Project.ProjectType, null)) });
 			Screens.Items.Add(new TabItem { Header = "Commissioning", Tag = (Func<object>)(() => new CommissioningView(new CommissioningViewModel(project.Installation))) });
 			Screens.Items.Add(new TabItem { Header = "Validation", Content = new ValidationView() });
 			Screens.Items.Add(new TabItem { Header = "DALI", Tag = (Func<object>)(() => new DaliConfigurationView(project.Installation)) });
@@ -159,15 +177,18 @@ namespace JaldeMex.Omega
 		private void OpenProject(ProjectMetadata metadata)
 		{
 			ProjectManagerService.SaveProject(ProjectManagerService.CurrentProject, true);
+			OmegaProject opened = null;
 			try
 			{
-				ProjectManagerService.OpenProjectAndInitCatalog(metadata);
+				opened = ProjectManagerService.OpenProjectAndInitCatalog(metadata);
 			}
 			catch (Exception exception)
 			{
 				logger.Error(exception, "Project {0} could not be opened", metadata.Path);
 				ModalDialogWindow.ShowModalDialog(this, exception.Message, true, "Project error", DialogButtons.Ok, DialogIcon.Error);
 			}
+			// Opening closed the project open before; when the new one failed, none is open.
+			ProjectManagerService.CurrentProject = opened;
 			UpdateTitle();
 		}
 
