@@ -783,7 +783,7 @@ namespace JaldeMex.Omega.UI.Commissioning
                 // For a real run outside the integrator version, the interface is chosen in this
                 // order: the one remembered in InterfaceHelper, then one detected automatically,
                 // then one the user picks. Cancel in the picker aborts the whole run before any
-                // device is touched. If the picker closes any other way without Ok,
+                // device is touched. If the picker closes any other way without Ok or Next,
                 // SelectedInterface stays null, the run goes on, and ETS is not started from this
                 // branch.
                 if (!forTesting && !ConfigSettings.IsIntegratorVersion)
@@ -869,12 +869,12 @@ namespace JaldeMex.Omega.UI.Commissioning
             InterfaceModal interfaceSelector = new InterfaceModal();
             var interfaceModal = new ModalDialogWindow(Application.Current.MainWindow, interfaceSelector, true, title: Resources.Resources_Commissioning.titleSelectInterface);
             // The button click closes the dialog. The result is read after ShowDialog returns, and
-            // only Ok stores the interface, both here and in InterfaceHelper, so later runs reuse
-            // it.
+            // Ok or the picker's Next stores the interface, both here and in InterfaceHelper, so
+            // later runs reuse it.
             interfaceSelector.interfaceModalViewModel.OnButtonClicked += interfaceModal.OnRequestClose;
             interfaceModal.ShowDialog(isModal: true);
             DialogButtonResult result = interfaceSelector.interfaceModalViewModel.DialogResult;
-            if (result == DialogButtonResult.Ok)
+            if (result == DialogButtonResult.Ok || result == DialogButtonResult.Next)
             {
                 SelectedInterface = interfaceSelector.interfaceModalViewModel.SelectedInterface;
                 InterfaceHelper.SelectedInterface = SelectedInterface;
