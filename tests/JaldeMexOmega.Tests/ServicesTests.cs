@@ -9,6 +9,7 @@ using JaldeMex.Omega.Services.AppSettings;
 using JaldeMex.Omega.Services.Commissioning;
 using JaldeMex.Omega.Services.Controllers;
 using JaldeMex.Omega.Services.Helpers;
+using Welsaria.Omega.Core.Design;
 using Welsaria.Omega.Core.Library.Catalog;
 using Welsaria.Omega.Core.Library.ChannelTypes;
 using Welsaria.Omega.Core.Library.Products;
@@ -40,6 +41,59 @@ namespace JaldeMexOmega.Tests
 				AbstractDevice light = installation.GetDevices(DeviceType.Load).Single();
 				Assert.Equal("Light", light.Name);
 				Assert.Same(installation.GetBuildings().Single(), light.Domain);
+			}
+			finally
+			{
+				DatabaseFactory.CloseCurrentDatabase();
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void LinksGroupAddressesScenesAndPanelsComeBackFromTheProjectFile()
+		{
+			string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".opf");
+			File.Copy(Path.Combine(AppContext.BaseDirectory, "Database", "template.odb"), path);
+			try
+			{
+				DatabaseFactory.OpenCurrentDatabase(path);
+				Installation installation = DatabaseFactory.CurrentInstallation;
+				Domain building = installation.GetBuildings().Single();
+				var line = new Line { Id = 50, Name = "1.1", Address = 0x11, Parent = building };
+				building.Children.Add(line);
+				var type = new ChannelType { Id = "sw", Direction = "Output", Presets = { new ChannelTypePreset { Id = "on-off" } }, Datapoints = { new Datapoint { Id = "Switch", MainCC = new MainCC { DPT = "1.001" } } } };
+				var product = new CatalogProduct { Id = "act", Model = "act", BusType = BusType.Knx, Channels = { new Channel { Id = "c1", Type = type } } };
+				BusDevice actuator = DomainDesigner.CreateKnxDevice(building, product, "Actuator", line, 0, 3);
+				PowerDevice light = DomainDesigner.CreatePowerDevice(building, new Product { Id = "LOAD-LIGHT" }, "Light");
+				Link link = LinkDesigner.CreateLink(building, "Hall");
+				link.AddConnectionMember(new BusLinkMember((BusFunction)actuator.Functions[0]));
+				link.AddConnectionMember(new PowerLinkMember(light));
+				installation.GroupAddresses.Add(new GroupAddress { Address = 0x0801, DatapointId = "Switch", Function = actuator.Functions[0], Link = link });
+				installation.Scenes.Add(new Scene { Id = 60, Name = "Evening", Link = link, ActuatorValues = { ["act.c1"] = new System.Collections.Generic.Dictionary<int, string> { [1] = "On" } } });
+				Domain panel = building.CreatePanel("Panel 1");
+				PanelConnector connector = PanelDesigner.CreatePanelConnector(panel);
+				PanelDesigner.CreateConnection(connector, actuator.Functions[0], null);
+				PanelDesigner.CreateConnection(connector, light, null);
+				DatabaseFactory.CloseCurrentDatabase();
+
+				DatabaseFactory.OpenCurrentDatabase(path);
+				installation = DatabaseFactory.CurrentInstallation;
+				building = installation.GetBuildings().Single();
+				actuator = building.GetBusDevices().Single();
+				light = building.GetPowerDevices().Single();
+				link = building.GetLinks().Single();
+				IFunction function = actuator.GetFunctions().Single();
+				Assert.Equal("on-off", function.PresetId);
+				Assert.Equal(0x1103, ((SModeDevice)actuator.PhysicalDevice).IndividualAddress);
+				Assert.Equal(new IFunction[] { function, light }, link.GetFunctions());
+				Assert.Same(link, installation.GroupAddresses.Single().Link);
+				Assert.Same(function, installation.GroupAddresses.Single().Function);
+				Assert.Same(link, installation.GetScenes().Single().Link);
+				Assert.Equal("On", installation.GetScenes().Single().ActuatorValues["act.c1"][1]);
+				PanelConnector readConnector = installation.GetPanels().Single().PanelConnectors.Single();
+				Assert.Same(function, readConnector.Functions.Single());
+				Assert.Same(light, readConnector.PowerDevices.Single());
+				Assert.Same(function, light.ConnectedChannel);
 			}
 			finally
 			{
