@@ -9,6 +9,8 @@ using JaldeMex.Omega.Services.AppSettings;
 using JaldeMex.Omega.Services.Commissioning;
 using JaldeMex.Omega.Services.Controllers;
 using JaldeMex.Omega.Services.Helpers;
+using JaldeMex.Omega.Services.KnxTopology;
+using Welsaria.Omega.Core.Design;
 using Welsaria.Omega.Core.Library.Catalog;
 using Welsaria.Omega.Core.Library.ChannelTypes;
 using Welsaria.Omega.Core.Library.Products;
@@ -40,6 +42,30 @@ namespace JaldeMexOmega.Tests
 				AbstractDevice light = installation.GetDevices(DeviceType.Load).Single();
 				Assert.Equal("Light", light.Name);
 				Assert.Same(installation.GetBuildings().Single(), light.Domain);
+			}
+			finally
+			{
+				DatabaseFactory.CloseCurrentDatabase();
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void IntegratorTopologyPutsAPanelActuatorOnLineZeroWithAnAddress()
+		{
+			string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".opf");
+			File.Copy(Path.Combine(AppContext.BaseDirectory, "Database", "template.odb"), path);
+			try
+			{
+				DatabaseFactory.OpenCurrentDatabase(path);
+				Domain building = DatabaseFactory.CurrentInstallation.GetBuildings().Single();
+				var actuator = DomainDesigner.CreateBusDevice(building.CreatePanel("Switchboard 1"), new CatalogProduct { Id = "act", Model = "Switch actuator", BusType = BusType.Optimus }, "act");
+
+				KnxTopologyManager.RefreshIntegratorTopology();
+
+				var smode = (SModeDevice)actuator.PhysicalDevice;
+				Assert.Equal(0, smode.Line.Address);
+				Assert.Equal(1, smode.Ia);
 			}
 			finally
 			{

@@ -71,6 +71,12 @@ namespace JaldeMex.Omega.Services.KnxTopology
 
 		private static List<BusDevice> TpDevices(Installation installation)
 		{
+			// Panel actuators are made without a line; they join line 0.0, where the Design screen
+			// places its devices, so they are numbered and listed with an address.
+			foreach (var smode in installation.GetBusDevices().Select(d => d.PhysicalDevice).OfType<SModeDevice>().Where(s => s.Line == null))
+			{
+				smode.Line = LineDesigner.CreateLine(installation, 0);
+			}
 			return installation.GetBusDevices().Where(d => d.PhysicalDevice is SModeDevice s && s.Line != null).ToList();
 		}
 
