@@ -81,7 +81,7 @@ namespace JaldeMex.Omega.UI.Commissioning
 
         private void SelectInterfaceExecute()
         {
-            // The returned result is ignored; only Ok stores the chosen interface.
+            // The returned result is ignored; only Ok or Next stores the chosen interface.
             ShowInterfaceSelectionModal();
         }
 
@@ -869,12 +869,12 @@ namespace JaldeMex.Omega.UI.Commissioning
             InterfaceModal interfaceSelector = new InterfaceModal();
             var interfaceModal = new ModalDialogWindow(Application.Current.MainWindow, interfaceSelector, true, title: Resources.Resources_Commissioning.titleSelectInterface);
             // The button click closes the dialog. The result is read after ShowDialog returns, and
-            // only Ok stores the interface, both here and in InterfaceHelper, so later runs reuse
-            // it.
+            // only Ok or Next (the picker's confirm button) stores the interface, both here and in
+            // InterfaceHelper, so later runs reuse it.
             interfaceSelector.interfaceModalViewModel.OnButtonClicked += interfaceModal.OnRequestClose;
             interfaceModal.ShowDialog(isModal: true);
             DialogButtonResult result = interfaceSelector.interfaceModalViewModel.DialogResult;
-            if (result == DialogButtonResult.Ok)
+            if (result == DialogButtonResult.Ok || result == DialogButtonResult.Next)
             {
                 SelectedInterface = interfaceSelector.interfaceModalViewModel.SelectedInterface;
                 InterfaceHelper.SelectedInterface = SelectedInterface;
