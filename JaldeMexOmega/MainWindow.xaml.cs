@@ -33,7 +33,8 @@ namespace JaldeMex.Omega
 			// Every key typed in the window goes to the admin code.
 			PreviewKeyDown += (sender, e) => KonamiCode.Instance.KeyPressed(e.Key.ToString());
 			// The Panels, Commissioning and DALI screens are built again each time they are shown, so
-			// they see what the Design screen placed meanwhile.
+			// they see what the Design screen placed meanwhile; the Validation screen too, as it lets
+			// go of its tools (saving them to the project) when it is unloaded.
 			Screens.SelectionChanged += (sender, e) =>
 			{
 				if (e.Source == Screens && Screens.SelectedItem is TabItem tab && tab.Tag is Func<object> create)
@@ -101,7 +102,7 @@ namespace JaldeMex.Omega
 			// A failed change of the Panels screen's sub-tab is already logged and shown by the screen.
 			Screens.Items.Add(new TabItem { Header = "Panels", Tag = (Func<object>)(() => new PanelsConfigurationView(project.Installation, Preferences.Instance.Infos.Spares, project.Project.ProjectType, null)) });
 			Screens.Items.Add(new TabItem { Header = "Commissioning", Tag = (Func<object>)(() => new CommissioningView(new CommissioningViewModel(project.Installation))) });
-			Screens.Items.Add(new TabItem { Header = "Validation", Content = new ValidationView() });
+			Screens.Items.Add(new TabItem { Header = "Validation", Tag = (Func<object>)(() => new ValidationView()) });
 			Screens.Items.Add(new TabItem { Header = "DALI", Tag = (Func<object>)(() => new DaliConfigurationView(project.Installation)) });
 		}
 
