@@ -56,8 +56,8 @@ namespace Welsaria.Omega.Core.Design
 		}
 
 		/// <summary>
-		/// Removes the device from the domain, and with removeLinks its functions from the links
-		/// of the installation.
+		/// Removes the device from the domain (or the zone under it that holds it), and with
+		/// removeLinks its functions from the links of the installation.
 		/// </summary>
 		public static void DeleteDevice(Domain domain, AbstractDevice device, bool removeLinks)
 		{
@@ -66,6 +66,7 @@ namespace Welsaria.Omega.Core.Design
 				return;
 			}
 			domain.Devices.Remove(device);
+			device.Domain?.Devices.Remove(device);
 			if (removeLinks)
 			{
 				foreach (Domain linkDomain in Flatten(domain.GetRoot()))

@@ -51,5 +51,17 @@ namespace JaldeMexOmega.Tests
 			Assert.False(LinkDesigner.IsLinkable(loads[1], link));
 			LibraryManager.Clear();
 		}
+
+		[Fact]
+		public void ADeviceDeletedThroughItsFloorLeavesTheZoneHoldingIt()
+		{
+			var floor = InstallationDesigner.CreateBuilding(new Installation(), "b");
+			var zone = DomainDesigner.CreateChild(floor, "Room 1", null);
+			var device = DomainDesigner.CreateBusDevice(zone, new CatalogProduct { Id = "pb", Model = "Push button", BusType = BusType.Knx }, "pb");
+
+			DomainDesigner.DeleteDevice(floor, device);
+
+			Assert.Empty(floor.GetBusDevices());
+		}
 	}
 }
