@@ -502,10 +502,11 @@ namespace JaldeMex.Omega.UI.Design.Domains
             Products.Clear();
 
             // Bus devices become DeviceProduct entries and power devices LoadProduct entries, all
-            // with no zone parent.
+            // with no zone parent. GetBusDevices also returns the devices of the zones, which the
+            // zones load themselves, so only the floor's own are taken.
             if (floor.GetBusDevices().Count > 0)
             {
-                foreach (var busDevice in floor.GetBusDevices())
+                foreach (var busDevice in floor.GetBusDevices().Where(d => d.Domain == floor))
                 {
                     var currentProduct = new ProductViewModel()
                     {
@@ -517,7 +518,7 @@ namespace JaldeMex.Omega.UI.Design.Domains
             }
             if (floor.GetPowerDevices().Count > 0)
             {
-                foreach (var powerDevice in floor.GetPowerDevices())
+                foreach (var powerDevice in floor.GetPowerDevices().Where(d => d.Domain == floor))
                 {
                     var currentProduct = new ProductViewModel()
                     {

@@ -236,7 +236,8 @@ namespace JaldeMex.Omega.UI.Design.Domains
 		}
 
 		/// <summary>
-		/// Rebuilds Products from the bus and power devices of the core zone.
+		/// Rebuilds Products from the bus and power devices of the core zone (not of its subzones,
+		/// which load their own).
 		/// </summary>
 		public void UpdateZone(FloorViewModel floor, bool isEyeChecked)
 		{
@@ -245,13 +246,13 @@ namespace JaldeMex.Omega.UI.Design.Domains
 			{
 				return;
 			}
-			foreach (var busDevice in Zone.GetBusDevices())
+			foreach (var busDevice in Zone.GetBusDevices().Where(d => d.Domain == Zone))
 			{
 				var product = new ProductViewModel { ShowName = floor.ShowNames, Parent = this };
 				product.UpdateProductFromCore(busDevice, OmegaProduct.ProductType.DeviceProduct, floor.Floor, isEyeChecked);
 				Products.Add(product);
 			}
-			foreach (var powerDevice in Zone.GetPowerDevices())
+			foreach (var powerDevice in Zone.GetPowerDevices().Where(d => d.Domain == Zone))
 			{
 				var product = new ProductViewModel { ShowName = floor.ShowNames, Parent = this };
 				product.UpdateProductFromCore(powerDevice, OmegaProduct.ProductType.LoadProduct, floor.Floor, isEyeChecked);
