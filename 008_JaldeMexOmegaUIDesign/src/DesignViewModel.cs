@@ -176,9 +176,18 @@ namespace JaldeMex.Omega.UI.Design
 			NotifySceneParamChanged?.Invoke(this, EventArgs.Empty);
 		}
 
+		/// <summary>
+		/// Reads every floor's zones, products and links from the core (a floor picked later, the
+		/// scene marks and the screenshots need them), then the multi-floor links kept on the
+		/// building, each shown on the floors of its members.
+		/// </summary>
 		public void LoadFloorProductsAndLinks()
 		{
-			SelectedFloor?.UpdateProductsAndLinks();
+			foreach (var floor in Floors)
+			{
+				floor.UpdateProductsAndLinks();
+			}
+			LinkHelper.InitializeLinks(DefaultBuilding, new ObservableCollection<ProductViewModel>(Floors.SelectMany(f => f.GetAllProducts())), Floors.ToList());
 			Filtering();
 		}
 
