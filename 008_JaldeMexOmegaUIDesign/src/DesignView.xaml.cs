@@ -199,7 +199,8 @@ namespace JaldeMex.Omega.UI.Design
             DesignCanvas.AddHandler(ProductChannelControl.DragStartedEvent, new RoutedEventHandler(HandleChannelDragStarted));
             DesignCanvas.AddHandler(ProductChannelControl.DragDeltaEvent, new RoutedEventHandler(HandleChannelDragDelta));
             DesignCanvas.AddHandler(ProductChannelControl.DragCompletedEvent, new RoutedEventHandler(HandleChannelDragCompleted));
-            DesignCanvas.AddHandler(ProductChannelControl.MouseUpEvent, new RoutedEventHandler(HandleChannelClickToSeeParams));
+            // A channel is a Thumb, which marks its mouse-up handled; its click comes as MouseClick.
+            DesignCanvas.AddHandler(ProductChannelControl.MouseClickEvent, new RoutedEventHandler(HandleChannelClickToSeeParams));
 
             DesignCanvas.AddHandler(LinkCanvas.LinkInvalidationSuggestedEvent, new RoutedEventHandler(HandleLinkInvalidationSuggested));
 
