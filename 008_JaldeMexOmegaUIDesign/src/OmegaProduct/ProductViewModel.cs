@@ -189,7 +189,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
 				var channel = new ChannelViewModel(powerDevice.GetFunctions().FirstOrDefault(), this) { CanShow = !isEyeChecked };
 				Channels.Add(channel);
 				ChannelsDescription.Add(new ChannelDescriptionViewModel(channel));
-				var preset = powerDevice.Product?.Channels.First().Type.Presets.FirstOrDefault(p => p.Id == powerDevice.PresetId);
+				var preset = powerDevice.Product?.Channels.FirstOrDefault()?.Type.Presets.FirstOrDefault(p => p.Id == powerDevice.PresetId);
 				if (preset != null)
 				{
 					IconRepresentation.IconSource = ProductImageHelper.LoadIcon(preset.Icon.ImageMedium, true);
