@@ -57,12 +57,9 @@ namespace JaldeMexOmega.Tests
 		[Fact]
 		public void TheGroupAddressEditorNamesAddressesAfterTheirLinksAndForcesAndResetsThem()
 		{
-			string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".opf");
-			File.Copy(Path.Combine(AppContext.BaseDirectory, "Database", "template.odb"), path);
-			try
+			using (var project = new OpenProject())
 			{
-				DatabaseFactory.OpenCurrentDatabase(path);
-				var installation = DatabaseFactory.CurrentInstallation;
+				var installation = project.Installation;
 				var building = installation.GetBuildings().Single();
 				var button = Place(building, "pb", "Input", "1.001");
 				var link = LinkDesigner.CreateLink(building, "Hall light");
@@ -77,11 +74,6 @@ namespace JaldeMexOmega.Tests
 				Assert.True(installation.GroupAddresses.Single().IsForced);
 				InstallationDesigner.ResetForcedGroupAddresses();
 				Assert.False(installation.GroupAddresses.Single().IsForced);
-			}
-			finally
-			{
-				DatabaseFactory.CloseCurrentDatabase();
-				File.Delete(path);
 			}
 		}
 	}

@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using Welsaria.Omega.Core.Model;
 using Xunit;
 
 // Tests share process-wide state (the open installation, the library, the simulated bus file),
@@ -11,8 +14,36 @@ namespace JaldeMexOmega.Tests
 	/// current installation, the library), so they run one at a time.
 	/// </summary>
 	[CollectionDefinition(Name)]
-	public class OpenProject
+	public class OpenProject : IDisposable
 	{
 		public const string Name = "Open project and library";
+
+		private readonly string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".opf");
+
+		/// <summary>
+		/// Opens a new project file made from the template the program ships.
+		/// </summary>
+		public OpenProject()
+		{
+			File.Copy(Path.Combine(AppContext.BaseDirectory, "Database", "template.odb"), path);
+			DatabaseFactory.OpenCurrentDatabase(path);
+		}
+
+		public Installation Installation => DatabaseFactory.CurrentInstallation;
+
+		/// <summary>
+		/// Closes the project file and opens it again, as a later session would.
+		/// </summary>
+		public void Reopen()
+		{
+			DatabaseFactory.CloseCurrentDatabase();
+			DatabaseFactory.OpenCurrentDatabase(path);
+		}
+
+		public void Dispose()
+		{
+			DatabaseFactory.CloseCurrentDatabase();
+			File.Delete(path);
+		}
 	}
 }

@@ -23,41 +23,10 @@ namespace JaldeMexOmega.Tests
 	public class ServicesTests
 	{
 		[Fact]
-		public void InstallationAndBlobsSavedToTheProjectFileAreReadBack()
-		{
-			string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".opf");
-			File.Copy(Path.Combine(AppContext.BaseDirectory, "Database", "template.odb"), path);
-			try
-			{
-				DatabaseFactory.OpenCurrentDatabase(path);
-				Installation installation = DatabaseFactory.CurrentInstallation;
-				Domain building = installation.GetBuildings().Single();
-				building.Devices.Add(new PowerDevice { Id = 5, Name = "Light", Domain = building });
-				installation.SaveBlob("omega-project", new byte[] { 1, 2, 3 });
-				DatabaseFactory.CloseCurrentDatabase();
-
-				DatabaseFactory.OpenCurrentDatabase(path);
-				installation = DatabaseFactory.CurrentInstallation;
-				Assert.Equal(new byte[] { 1, 2, 3 }, installation.GetBlob("omega-project"));
-				AbstractDevice light = installation.GetDevices(DeviceType.Load).Single();
-				Assert.Equal("Light", light.Name);
-				Assert.Same(installation.GetBuildings().Single(), light.Domain);
-			}
-			finally
-			{
-				DatabaseFactory.CloseCurrentDatabase();
-				File.Delete(path);
-			}
-		}
-
-		[Fact]
 		public void IntegratorTopologyPutsAPanelActuatorOnLineZeroWithAnAddress()
 		{
-			string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".opf");
-			File.Copy(Path.Combine(AppContext.BaseDirectory, "Database", "template.odb"), path);
-			try
+			using (new OpenProject())
 			{
-				DatabaseFactory.OpenCurrentDatabase(path);
 				Domain building = DatabaseFactory.CurrentInstallation.GetBuildings().Single();
 				var actuator = DomainDesigner.CreateBusDevice(building.CreatePanel("Switchboard 1"), new CatalogProduct { Id = "act", Model = "Switch actuator", BusType = BusType.Optimus }, "act");
 
@@ -67,22 +36,14 @@ namespace JaldeMexOmega.Tests
 				Assert.Equal(0, smode.Line.Address);
 				Assert.Equal(1, smode.Ia);
 			}
-			finally
-			{
-				DatabaseFactory.CloseCurrentDatabase();
-				File.Delete(path);
-			}
 		}
 
 		[Fact]
-		public void LinksGroupAddressesScenesAndPanelsComeBackFromTheProjectFile()
+		public void InstallationLinksScenesPanelsAndBlobsComeBackFromTheProjectFile()
 		{
-			string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".opf");
-			File.Copy(Path.Combine(AppContext.BaseDirectory, "Database", "template.odb"), path);
-			try
+			using (var project = new OpenProject())
 			{
-				DatabaseFactory.OpenCurrentDatabase(path);
-				Installation installation = DatabaseFactory.CurrentInstallation;
+				Installation installation = project.Installation;
 				Domain building = installation.GetBuildings().Single();
 				var line = new Line { Id = 50, Name = "1.1", Address = 0x11, Parent = building };
 				building.Children.Add(line);
@@ -99,10 +60,11 @@ namespace JaldeMexOmega.Tests
 				PanelConnector connector = PanelDesigner.CreatePanelConnector(panel);
 				PanelDesigner.CreateConnection(connector, actuator.Functions[0], null);
 				PanelDesigner.CreateConnection(connector, light, null);
-				DatabaseFactory.CloseCurrentDatabase();
+				installation.SaveBlob("omega-project", new byte[] { 1, 2, 3 });
 
-				DatabaseFactory.OpenCurrentDatabase(path);
-				installation = DatabaseFactory.CurrentInstallation;
+				project.Reopen();
+				installation = project.Installation;
+				Assert.Equal(new byte[] { 1, 2, 3 }, installation.GetBlob("omega-project"));
 				building = installation.GetBuildings().Single();
 				actuator = building.GetBusDevices().Single();
 				light = building.GetPowerDevices().Single();
@@ -119,11 +81,6 @@ namespace JaldeMexOmega.Tests
 				Assert.Same(function, readConnector.Functions.Single());
 				Assert.Same(light, readConnector.PowerDevices.Single());
 				Assert.Same(function, light.ConnectedChannel);
-			}
-			finally
-			{
-				DatabaseFactory.CloseCurrentDatabase();
-				File.Delete(path);
 			}
 		}
 
