@@ -131,6 +131,23 @@ namespace JaldeMexOmega.Tests
 		}
 
 		[Fact]
+		public void TheControllerPlacedInABuildingIsTheOneItsPartsFind()
+		{
+			using (var project = new OpenProject())
+			{
+				LibraryManager.Clear();
+				LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
+				LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+
+				// As Controller.AddCoreController places it (its image needs WPF, so not through it).
+				CatalogProduct product = LibraryManager.Catalog.First(p => p.BusType == BusType.Specific && p.Model.Contains(ControllerReference.Homelynk.ToModel()));
+				BusDevice created = DomainDesigner.CreateBusDevice(project.Installation.GetBuildings().First(), product, "Controller");
+
+				Assert.Same(created, ControllerManager.GetControllerDevice());
+			}
+		}
+
+		[Fact]
 		public void AdminPasswordNeedsLengthDigitAndBothCases()
 		{
 			var helper = new PasswordHelper();

@@ -2,7 +2,8 @@ namespace Welsaria.Omega.Core.Library.Products
 {
 	/// <summary>
 	/// Bus a product talks on. Undefined (None, NonDefine) asks for every bus where a filter takes
-	/// one. Optimus are the panel's (DIN) KNX actuators, Extension their extension modules.
+	/// one. Optimus are the panel's (DIN) KNX actuators, Extension their extension modules. The controller
+	/// is Specific, which its callers also name Controller, Ethernet, IP and TPUART.
 	/// </summary>
 	public enum BusType
 	{
@@ -21,17 +22,17 @@ namespace Welsaria.Omega.Core.Library.Products
 		Link,
 		PowerSupply,
 		Specific,
-		Controller,
+		Controller = Specific,
+		Ethernet = Specific,
+		IP = Specific,
+		TPUART = Specific,
 		CommunicationAdapter,
 		Optimus,
 		Light,
-		Ethernet,
-		IP = Ethernet,
 		KnxIp,
 		KnxNetIp = KnxIp,
 		KnxRf,
 		OPC,
-		Other,
-		TPUART
+		Other
 	}
 }
