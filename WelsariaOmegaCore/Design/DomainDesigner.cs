@@ -21,12 +21,24 @@ namespace Welsaria.Omega.Core.Design
 		}
 
 		/// <summary>
-		/// Copies a KNX device onto the line under the domain. The copy keeps the product and
-		/// name; it gets no individual address, so two devices never share one.
+		/// Copies a KNX device onto the line under the domain. The copy keeps the product, name,
+		/// preset and its functions' presets and parameter values; it gets no individual address,
+		/// so two devices never share one.
 		/// </summary>
 		public static BusDevice CopyKnxDevice(Domain domain, BusDevice source, Line line, int segment)
 		{
-			return CreateKnxDevice(domain, source.CatalogProduct, source.Name, line, segment, null);
+			var copy = CreateKnxDevice(domain, source.CatalogProduct, source.Name, line, segment, null);
+			copy.PresetId = source.PresetId;
+			foreach (AbstractFunction function in copy.Functions)
+			{
+				if (source.Functions.FirstOrDefault(f => f.ChannelId == function.ChannelId) is AbstractFunction original)
+				{
+					function.ChannelTypeId = original.ChannelTypeId;
+					function.PresetId = original.PresetId;
+					function.Parameters = original.Parameters.Select(p => new BusParameter { Id = p.Id, Value = p.Value, IsVisible = p.IsVisible, Definition = p.Definition }).ToList();
+				}
+			}
+			return copy;
 		}
 
 		/// <summary>
