@@ -466,8 +466,9 @@ namespace HidLib
 
         /// <summary>
         /// Returns false when already open, when no handle is obtained, or when any step throws. On
-        /// Windows the FileStream owns the handle. On Unix two non-owning streams share one
-        /// descriptor, read-only and write-only, and Close releases the descriptor itself.
+        /// Windows the FileStream owns the handle. On Unix two non-owning, synchronous streams (as
+        /// open gives a blocking descriptor) share one descriptor, read-only and write-only, and
+        /// Close releases the descriptor itself.
         /// </summary>
         public bool Open(){
             if(this.MajorStream == null){
@@ -482,9 +483,9 @@ namespace HidLib
                                 return true;
                             }
                         }else if(Environment.OSVersion.Platform == PlatformID.Unix){
-                            this.MajorStream = new FileStream(new Microsoft.Win32.SafeHandles.SafeFileHandle(handle, false), FileAccess.Read, HidDevice.Hid.BufferSize, true);
+                            this.MajorStream = new FileStream(new Microsoft.Win32.SafeHandles.SafeFileHandle(handle, false), FileAccess.Read, HidDevice.Hid.BufferSize, false);
                             if(this.MajorStream != null){
-                                this.MinorStream = new FileStream(new Microsoft.Win32.SafeHandles.SafeFileHandle(handle, false), FileAccess.Write, HidDevice.Hid.BufferSize, true);
+                                this.MinorStream = new FileStream(new Microsoft.Win32.SafeHandles.SafeFileHandle(handle, false), FileAccess.Write, HidDevice.Hid.BufferSize, false);
                                 if(this.MinorStream != null){
                                     OnDeviceOpened();
                                     return true;
