@@ -8,6 +8,7 @@ using NLog.Targets;
 using JaldeMex.Omega.AppPreferences.AppSettings;
 using JaldeMex.Omega.Configuration;
 using JaldeMex.Omega.Services.Standalone;
+using JaldeMex.Omega.Services.Standalone.EtsManagement;
 using Welsaria.Omega.Core.Library.Catalog;
 
 namespace JaldeMex.Omega
@@ -41,6 +42,13 @@ namespace JaldeMex.Omega
 			LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
 			LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
 			base.OnStartup(e);
+		}
+
+		protected override void OnExit(ExitEventArgs e)
+		{
+			// The ETS the program started in the background ends with it.
+			EtsManager.Instance.KillETS();
+			base.OnExit(e);
 		}
 	}
 }

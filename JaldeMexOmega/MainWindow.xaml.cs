@@ -11,6 +11,7 @@ using JaldeMex.Omega.Services.AppSettings;
 using JaldeMex.Omega.Services.AppSettings.PreferencesView;
 using JaldeMex.Omega.Services.ProjectManagement;
 using JaldeMex.Omega.Services.ProjectManagement.ProjectInformation;
+using JaldeMex.Omega.Services.Standalone;
 using JaldeMex.Omega.UI.Commissioning;
 using JaldeMex.Omega.UI.Dali.Controls;
 using JaldeMex.Omega.UI.Design;
@@ -22,8 +23,8 @@ namespace JaldeMex.Omega
 {
 	/// <summary>
 	/// Main window: holds the screen of each part as a tab, and the project menu (new, open,
-	/// information, save, close) and the preferences. At start it opens the last project, or asks
-	/// for a new one when there is none.
+	/// information, save, close, duplicate, delete) and the preferences. At start it opens the last
+	/// project, or asks for a new one when there is none.
 	/// </summary>
 	public partial class MainWindow : Window
 	{
@@ -54,6 +55,11 @@ namespace JaldeMex.Omega
 			try
 			{
 				project = ProjectManagerService.OpenLastProject();
+			}
+			catch (Exception exception) when (exception is InvalidProjectException || exception is EmptyProjectException)
+			{
+				// A damaged project: the crash handler names it, tags it corrupted and closes it.
+				KnxLiteCrashExceptionHandler.Standalone_HandleException(exception);
 			}
 			catch (Exception exception)
 			{
@@ -133,6 +139,8 @@ namespace JaldeMex.Omega
 
 		private void NewProject_Click(object sender, RoutedEventArgs e)
 		{
+			// Creating the new project closes the open one, which is saved first as Open and Close do.
+			ProjectManagerService.SaveProject(ProjectManagerService.CurrentProject, true);
 			ShowProjectInformation(null);
 		}
 
@@ -157,22 +165,71 @@ namespace JaldeMex.Omega
 			UpdateTitle();
 		}
 
-		/// <summary>
-		/// Lists the projects, newest first, each opening its project.
-		/// </summary>
 		private void OpenMenu_SubmenuOpened(object sender, RoutedEventArgs e)
 		{
-			OpenMenu.Items.Clear();
+			ListProjects(OpenMenu, OpenProject);
+		}
+
+		private void DuplicateMenu_SubmenuOpened(object sender, RoutedEventArgs e)
+		{
+			ListProjects(DuplicateMenu, DuplicateProject);
+		}
+
+		private void DeleteMenu_SubmenuOpened(object sender, RoutedEventArgs e)
+		{
+			ListProjects(DeleteMenu, DeleteProject);
+		}
+
+		/// <summary>
+		/// Lists the projects in the menu, newest first, each chosen with its project.
+		/// </summary>
+		private static void ListProjects(MenuItem menu, Action<ProjectMetadata> choose)
+		{
+			menu.Items.Clear();
 			foreach (ProjectMetadata metadata in ProjectManagerService.GetAllProjects(false))
 			{
 				var item = new MenuItem { Header = metadata.Name + "  (" + metadata.DisplayLastWriteDate + ")" };
-				item.Click += (s, args) => OpenProject(metadata);
-				OpenMenu.Items.Add(item);
+				item.Click += (s, args) => choose(metadata);
+				menu.Items.Add(item);
 			}
-			if (OpenMenu.Items.Count == 0)
+			if (menu.Items.Count == 0)
 			{
-				OpenMenu.Items.Add(new MenuItem { Header = "(none)", IsEnabled = false });
+				menu.Items.Add(new MenuItem { Header = "(none)", IsEnabled = false });
 			}
+		}
+
+		private void DuplicateProject(ProjectMetadata metadata)
+		{
+			// The screens let go of the open project and it is saved, so the copy holds its last state.
+			ShowScreens(null);
+			ProjectManagerService.SaveProject(ProjectManagerService.CurrentProject, true);
+			ProjectManagerService.DuplicateProject(metadata);
+			// Duplicating closed the open project's file and read it again: the project opens again,
+			// so it and its screens hold what is open.
+			if (ProjectManagerService.CurrentProject != null)
+			{
+				OpenProject(ProjectManagerService.CurrentProject.ProjectMetadata);
+			}
+			else
+			{
+				UpdateTitle();
+			}
+		}
+
+		private void DeleteProject(ProjectMetadata metadata)
+		{
+			if (ModalDialogWindow.ShowModalDialog(this, "Delete the project " + metadata.Name + "?", true, "Delete project", DialogButtons.YesNo, DialogIcon.Question) != DialogButtonResult.Yes)
+			{
+				return;
+			}
+			// The open project is let go of before its files are deleted, so nothing writes them again.
+			if (ProjectManagerService.CurrentProject?.ProjectMetadata.Id == metadata.Id)
+			{
+				ShowScreens(null);
+				ProjectManagerService.CloseProject();
+			}
+			ProjectManagerService.DeleteProject(metadata);
+			UpdateTitle();
 		}
 
 		private void OpenProject(ProjectMetadata metadata)
@@ -182,6 +239,10 @@ namespace JaldeMex.Omega
 			try
 			{
 				opened = ProjectManagerService.OpenProjectAndInitCatalog(metadata);
+			}
+			catch (Exception exception) when (exception is InvalidProjectException || exception is EmptyProjectException)
+			{
+				KnxLiteCrashExceptionHandler.Standalone_HandleException(exception);
 			}
 			catch (Exception exception)
 			{

@@ -43,10 +43,11 @@ namespace JaldeMex.Omega.Common.Controls
     }
 
     /// <summary>
-    /// What the user answered a dialog with.
+    /// What the user answered a dialog with; None when it was closed without a button.
     /// </summary>
     public enum DialogButtonResult
     {
+        None,
         Ok,
         OK = Ok,
         Cancel,

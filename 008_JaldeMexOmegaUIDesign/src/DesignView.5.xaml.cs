@@ -228,8 +228,8 @@ namespace JaldeMex.Omega.UI.Design
             string closeText = "";
             DialogButtonResult dialogResult = ModalDialogWindow.ShowModalDialog(content2, dialogText, isModal, title, dialogButton, dialogType, okText, closeText);
 
-            // Only an explicit No keeps the selection. Any other dialog result deletes the items.
-            if (dialogResult == DialogButtonResult.No)
+            // Only Yes deletes the items; No, or closing the dialog otherwise, keeps them.
+            if (dialogResult != DialogButtonResult.Yes)
             {
                 return;
             }

@@ -51,13 +51,12 @@ namespace JaldeMex.Omega.Services.ProjectManagement
         }
 
         /// <summary>
-        /// A copy with its own preferences; the Guid is kept (the duplicate of a project is told
-        /// apart by its metadata's path and name).
+        /// A copy with its own preferences and its own Guid, so the duplicate of a project is told
+        /// apart from its source by Id.
         /// </summary>
         public Project(Project project)
         {
             ProjectName = project.ProjectName;
-            Guid = project.Guid;
             ProjectStatus = project.ProjectStatus;
             ProjectType = project.ProjectType;
             ProjectPreferences = new ProjectPreferences
