@@ -218,10 +218,6 @@ namespace JaldeMex.Omega
 
 		private void DeleteProject(ProjectMetadata metadata)
 		{
-			if (ModalDialogWindow.ShowModalDialog(this, "Delete the project " + metadata.Name + "?", true, "Delete project", DialogButtons.YesNo, DialogIcon.Question) != DialogButtonResult.Yes)
-			{
-				return;
-			}
 			// The open project is let go of before its files are deleted, so nothing writes them again.
 			if (ProjectManagerService.CurrentProject?.ProjectMetadata.Id == metadata.Id)
 			{

@@ -121,10 +121,11 @@ namespace JaldeMex.Omega.Services.ProjectManagement {
         }
         /// <summary>
         /// GetAllProjects sorts newest write first and excludes test-only projects, so this opens
-        /// the most recently written ordinary project. It returns null when there is none.
+        /// the most recently written ordinary project not tagged as corrupted. It returns null when
+        /// there is none.
         /// </summary>
         public static JaldeMex.Omega.Services.ProjectManagement.OmegaProject OpenLastProject() {
-            System.Collections.Generic.ICollection<ProjectMetadata> projects = GetAllProjects(false);
+            System.Collections.Generic.List<ProjectMetadata> projects = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(GetAllProjects(false), p => !p.IsProjectCorrupted));
             if (System.Linq.Enumerable.Any(projects)) {
                 return OpenProjectAndInitCatalog(System.Linq.Enumerable.First(projects));
             }
