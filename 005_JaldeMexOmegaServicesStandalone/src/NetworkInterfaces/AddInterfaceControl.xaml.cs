@@ -5,7 +5,8 @@ namespace JaldeMex.Omega.Services.Standalone.NetworkInterfaces
     public partial class AddInterfaceControl : UserControl
     {
         /// <summary>
-        /// The layout holds a result label above a button area.
+        /// The form's fields above the result text (validation message and test result) and
+        /// the test-connection, OK and Cancel buttons.
         /// </summary>
         public AddInterfaceControl()
         {
