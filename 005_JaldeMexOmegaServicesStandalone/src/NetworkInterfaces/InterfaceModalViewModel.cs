@@ -150,8 +150,13 @@ namespace JaldeMex.Omega.Services.Standalone.NetworkInterfaces
             var interfaces = await Task.Factory.StartNew(InterfaceHelper.FindInterfaces);
             // Builds a new collection rather than changing the old one: user entries are kept and
             // the old discovered entries are replaced by the fresh scan.
+            var picked = SelectedInterface;
             DisplayInterfaces = new ObservableCollection<DisplayConnectionInterface>(
                 DisplayInterfaces.Where(i => i.IsUserInterface).Concat(interfaces));
+            // The new list drops the selection; the same interface in it stays picked (a user entry
+            // is kept as it is, a discovered one is found again by USB device path or IP address and port).
+            SelectedInterface = picked == null || picked.IsUserInterface ? picked : DisplayInterfaces.FirstOrDefault(i =>
+                !i.IsUserInterface && i.DevicePath == picked.DevicePath && (picked.UsbConn != null || i.Address == picked.Address && i.Port == picked.Port));
             StopWork();
         }
 
