@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using JaldeMex.Omega.Services.Standalone;
 using JaldeMex.Omega.Services.Standalone.Helper;
 using JaldeMex.Omega.Services.Standalone.NetworkInterfaces;
@@ -42,6 +44,24 @@ namespace JaldeMexOmega.Tests
 					Assert.Equal(new byte[] { 0x00, 0xC8, 0x00, 0x0A, 0x00, 0x07 }, KnxHelper.GetFalconSerialNumber(device));
 				}
 			}
+		}
+
+		[Fact]
+		public void ATelegramFromTheBusFileReachesABusThatListens()
+		{
+			SimulatedBusFile.Use("{ \"usbInterfaces\": [" + UsbInterface + "], \"telegrams\": [ { \"source\": \"1.1.4\", \"groupAddress\": \"2/0/1\", \"value\": \"0C33\" } ] }");
+			var received = new TaskCompletionSource<GroupValueEventArgs>();
+
+			// As 010's bus monitor listens: a bus from the picked interface, connected, then the handler.
+			using (var bus = InterfaceHelper.GetBusFromInterface(InterfaceHelper.SelectInterface()))
+			{
+				bus.Connect();
+				bus.GroupValueReceived += e => received.TrySetResult(e);
+				Assert.True(received.Task.Wait(TimeSpan.FromSeconds(5)));
+			}
+			var telegram = received.Task.Result;
+			Assert.Equal(("1.1.4", "2/0/1", 16, true), (telegram.IndividualAddress.ToString(), telegram.Address.ToString(), telegram.Value.SizeInBit, telegram.IsWrite));
+			Assert.Equal(new byte[] { 0x0C, 0x33 }, telegram.Value.Value);
 		}
 
 		[Fact]

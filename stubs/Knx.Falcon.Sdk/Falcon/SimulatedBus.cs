@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Text.Json;
+using System.Threading;
 using Knx.Bus.Common;
 using Knx.Bus.Common.Configuration;
 using Knx.Bus.Common.Exceptions;
@@ -31,6 +32,10 @@ namespace Knx.Falcon
 		private readonly List<SimInterface> interfaces = new List<SimInterface>();
 		private readonly Dictionary<IndividualAddress, SimDevice> devices = new Dictionary<IndividualAddress, SimDevice>();
 		private readonly List<Knx.Falcon.Sdk.Bus> connectedBuses = new List<Knx.Falcon.Sdk.Bus>();
+		private static readonly TimeSpan TelegramInterval = TimeSpan.FromSeconds(1);
+		private readonly List<(IndividualAddress Source, GroupAddress Destination, GroupValue Value)> telegrams = new List<(IndividualAddress, GroupAddress, GroupValue)>();
+		private Timer telegramTimer;
+		private int nextTelegram;
 
 		private SimulatedBus(string filePath)
 		{
@@ -54,16 +59,6 @@ namespace Knx.Falcon
 					}
 					return current;
 				}
-			}
-		}
-
-		/// <summary>Loads the file KNX_SIM_BUS names again, dropping what the program wrote.</summary>
-		public static SimulatedBus Reload()
-		{
-			lock (sync)
-			{
-				current = Load(Environment.GetEnvironmentVariable(EnvironmentVariable));
-				return current;
 			}
 		}
 
@@ -185,6 +180,13 @@ namespace Knx.Falcon
 						}
 						bus.devices[device.Address] = device;
 					}
+					// "telegrams": [ { "source": "1.1.1", "groupAddress": "1/0/1", "value": "01" } ]: group
+					// writes the devices send, one a second in turn, over and over, while a bus listens.
+					foreach (var t in Array(root, "telegrams"))
+					{
+						byte[] value = Hex(Text(t, "value"));
+						bus.telegrams.Add((new IndividualAddress(Text(t, "source")), new GroupAddress(Text(t, "groupAddress")), new GroupValue(value, value.Length * 8)));
+					}
 				}
 			}
 			catch (Exception)
@@ -278,6 +280,10 @@ namespace Knx.Falcon
 			lock (state)
 			{
 				connectedBuses.Add(bus);
+				if (telegrams.Count > 0 && telegramTimer == null)
+				{
+					telegramTimer = new Timer(SendNextTelegram, null, TelegramInterval, TelegramInterval);
+				}
 			}
 		}
 
@@ -286,7 +292,23 @@ namespace Knx.Falcon
 			lock (state)
 			{
 				connectedBuses.Remove(bus);
+				if (connectedBuses.Count == 0 && telegramTimer != null)
+				{
+					telegramTimer.Dispose();
+					telegramTimer = null;
+				}
 			}
+		}
+
+		private void SendNextTelegram(object unused)
+		{
+			(IndividualAddress Source, GroupAddress Destination, GroupValue Value) telegram;
+			lock (state)
+			{
+				telegram = telegrams[nextTelegram];
+				nextTelegram = (nextTelegram + 1) % telegrams.Count;
+			}
+			WriteGroupValue(telegram.Source, telegram.Destination, telegram.Value);
 		}
 
 		internal bool HasDevice(IndividualAddress address)
