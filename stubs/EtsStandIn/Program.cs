@@ -1,7 +1,8 @@
 // Stands in for ETS, the KNX engineering tool: started by the core's EtsLauncher, it imports and
 // opens the project named on its command line, reads the bus interface from the user settings the
-// launcher wrote, says "ready", then obeys "show", "hide" and "exit" on its standard input. It
-// stays up until told to exit or killed.
+// launcher wrote, says "ready", then obeys "exit" on its standard input ("show" and "hide" change
+// nothing: it has no window). It stays up until told to exit or killed. Where the import or the
+// bus interface fails, it says why and exits with 1 without "ready", so the launch fails as with ETS.
 using System;
 using System.IO;
 using System.Text.Json;
@@ -41,6 +42,7 @@ namespace EtsStandIn
 				catch (Exception e)
 				{
 					Console.WriteLine("project import failed: " + e.Message);
+					return 1;
 				}
 			}
 
@@ -56,28 +58,20 @@ namespace EtsStandIn
 			else
 			{
 				Console.WriteLine("no bus interface in the user settings");
+				return 1;
 			}
 
-			bool visible = true;
 			Console.WriteLine("project open: " + (project ?? "(none)"));
 			Console.WriteLine("ready");
 
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
-				switch (line.Trim())
+				if (line.Trim() == "exit")
 				{
-					case "show":
-						visible = true;
-						break;
-					case "hide":
-						visible = false;
-						break;
-					case "exit":
-						Console.WriteLine("exiting");
-						return 0;
+					Console.WriteLine("exiting");
+					return 0;
 				}
-				Console.WriteLine(visible ? "shown" : "hidden");
 			}
 
 			// Nothing more can be asked on standard input: stay up until killed.
