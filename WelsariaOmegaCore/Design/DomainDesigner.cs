@@ -97,10 +97,15 @@ namespace Welsaria.Omega.Core.Design
 		}
 
 		/// <summary>
-		/// Removes a sub-domain with everything in it and the links of its devices.
+		/// Removes a sub-domain with everything in it and the links of its devices; loads wired in a
+		/// panel of it leave that panel.
 		/// </summary>
 		public static void DeleteChild(Domain parent, Domain child)
 		{
+			foreach (PowerDevice load in Flatten(child).SelectMany(d => d.GetAssociatedPowerDevices()).ToList())
+			{
+				PowerDesigner.SetPanel(load, null);
+			}
 			foreach (AbstractDevice device in child.GetAllDevices().ToList())
 			{
 				DeleteDevice(device.Domain, device, true);

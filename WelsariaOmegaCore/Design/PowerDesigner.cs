@@ -41,17 +41,17 @@ namespace Welsaria.Omega.Core.Design
 		}
 
 		/// <summary>
-		/// Whether the function can drive the load; ignoreConnection also accepts a function already
-		/// driving another load.
+		/// Whether the function can drive the load; checkConnection also refuses a function already
+		/// driving another load (without it, such a load is displaced or swapped by the caller).
 		/// </summary>
-		public static ConnectabilityStatus IsConnectable(PowerDevice device, IFunction function, bool ignoreConnection)
+		public static ConnectabilityStatus IsConnectable(PowerDevice device, IFunction function, bool checkConnection)
 		{
 			var type = function?.Channel?.Type;
 			if (device?.Product == null || type == null)
 			{
 				return ConnectabilityStatus.UNKNOWN;
 			}
-			if (!ignoreConnection && function is AbstractFunction f && f.PanelConnectors.Any(c => c.PowerDevices.Any(p => p != device)))
+			if (checkConnection && function is AbstractFunction f && f.PanelConnectors.Any(c => c.PowerDevices.Any(p => p != device)))
 			{
 				return ConnectabilityStatus.NOT_COMPLIANT;
 			}

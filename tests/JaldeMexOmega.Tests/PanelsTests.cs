@@ -40,6 +40,17 @@ namespace JaldeMexOmega.Tests
 			return DomainDesigner.CreatePowerDevice(domain, LibraryManager.PowerProducts.First(p => p.Id == id), name);
 		}
 
+		/// <summary>
+		/// AddDeviceToActuator's wiring of a load to a channel.
+		/// </summary>
+		private static void Wire(Domain panel, PowerDevice load, IFunction function)
+		{
+			PowerDesigner.SetPanel(load, panel);
+			var connector = PanelDesigner.CreatePanelConnector(panel);
+			PanelDesigner.CreateConnection(connector, load, null);
+			PanelDesigner.CreateConnection(connector, function, null);
+		}
+
 		[Fact]
 		public void ANewPanelIsNamedAfterItsNumberAndDeletingItKeepsPowerSupplyAndCouplers()
 		{
@@ -127,6 +138,39 @@ namespace JaldeMexOmega.Tests
 			Assert.Equal(new[] { "Main", "Main - 1", "supply" }, panel.Actuators.Select(a => a.ActuatorName));
 			Assert.Same(panel.Actuators[0], panel.Actuators[1].MasterActuatorViewModel);
 			Assert.Equal(4, panel.Actuators[1].ChannelList.Count);
+			// The master shows its extension's channels as the extension's own objects.
+			Assert.Equal(panel.Actuators[1].ChannelList, panel.Actuators[0].ChannelList.TakeLast(4));
+		}
+
+		[Fact]
+		public void ResettingAPanelReturnsItsWiredAndWaitingLoads()
+		{
+			var building = NewBuilding();
+			var floor = DomainDesigner.CreateChild(building, "Floor", null);
+			var panel = building.CreatePanel("Switchboard 1");
+			var master = DomainDesigner.CreateBusDevice(panel, Device("optimus.master.switch"), "master");
+			var wired = Load(floor, "LOAD-LIGHT", "wired");
+			var waiting = Load(floor, "LOAD-LIGHT", "waiting");
+			Wire(panel, wired, master.Functions[0]);
+			PowerDesigner.SetPanel(waiting, panel);
+
+			// Reset panel and reset all end in DeletePanelDevices' DeleteChild of the panel.
+			building.DeleteChild(panel);
+
+			Assert.All(new[] { wired, waiting }, l => Assert.True(l.Panel == null && l.ConnectedChannel == null));
+			Assert.Equal(new[] { wired, waiting }, floor.GetPowerDevices());
+		}
+
+		[Fact]
+		public void ADropOnAChannelInUseIsConnectableSoTheViewDisplacesOrSwaps()
+		{
+			var building = NewBuilding();
+			var panel = building.CreatePanel("Switchboard 1");
+			var master = DomainDesigner.CreateBusDevice(panel, Device("optimus.master.switch"), "master");
+			Wire(panel, Load(building, "LOAD-LIGHT", "on the channel"), master.Functions[0]);
+
+			// Thumb_Drop's check before RemoveChannelFromSource displaces or swaps the load there.
+			Assert.Equal(ConnectabilityStatus.COMPLIANT, PowerDesigner.IsConnectable(Load(building, "LOAD-LIGHT", "dropped"), master.Functions[0], false));
 		}
 	}
 }

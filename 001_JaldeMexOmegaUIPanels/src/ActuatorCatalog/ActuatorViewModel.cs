@@ -118,14 +118,17 @@ namespace JaldeMex.Omega.UI.Panels.ActuatorCatalog
 		}
 
 		/// <summary>
-		/// One channel per function of the device, in a new collection.
+		/// One channel per function of the device, in a new collection. A function another actuator
+		/// of the panel shows already (a master and its extensions) keeps that actuator's channel, so
+		/// both show the same load.
 		/// </summary>
 		public void RefreshChannelList()
 		{
 			var channels = new ObservableCollection<ChannelContainer>();
+			var shown = panel != null ? panel.Actuators.Where(a => a != this).SelectMany(a => a.ChannelList).ToList() : new List<ChannelContainer>();
 			foreach (var function in Functions)
 			{
-				channels.Add(new ChannelContainer { Function = function, Identity = function.Id, ParentActuator = this });
+				channels.Add(shown.FirstOrDefault(c => c.Function == function) ?? new ChannelContainer { Function = function, Identity = function.Id, ParentActuator = this });
 			}
 
 			ChannelList = channels;
