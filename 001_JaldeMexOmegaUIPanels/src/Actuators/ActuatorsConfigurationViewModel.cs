@@ -248,7 +248,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             get
             {
                 return resetPanel
-                    ?? (resetPanel = new DelegateCommand(ResetPanelExecute));
+                    ?? (resetPanel = new DelegateCommand(ResetPanelExecute, HasSelectedPanel));
             }
         }
         public ICommand ResetAllPanels
@@ -265,7 +265,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             {
                 return semiAutomaticAddActuators
                     ?? (semiAutomaticAddActuators =
-                        new DelegateCommand(SemiAutomaticAddActuatorsExecute));
+                        new DelegateCommand(SemiAutomaticAddActuatorsExecute, HasSelectedPanel));
             }
         }
         public ICommand AddActuator
@@ -273,7 +273,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             get
             {
                 return addActuator
-                    ?? (addActuator = new DelegateCommand(AddActuatorExecute));
+                    ?? (addActuator = new DelegateCommand(AddActuatorExecute, HasSelectedPanel));
             }
         }
         public ICommand SemiAutomaticChangeVisibility
@@ -320,12 +320,20 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             return !messages.Any();
         }
 
+        /// <summary>
+        /// The commands acting on the selected panel are enabled only while there is one.
+        /// </summary>
+        private bool HasSelectedPanel()
+        {
+            return SelectedPanel != null;
+        }
+
         public ICommand ActuatorsExpandCommand
         {
             get
             {
                 return actuatorsExpandCommand ?? (actuatorsExpandCommand =
-                           new DelegateCommand<bool>(ActuatorsExpandExecute));
+                           new DelegateCommand<bool?>(state => ActuatorsExpandExecute(state == true), state => HasSelectedPanel()));
             }
         }
         public ICommand ActuatorsNameSortCommand
@@ -646,9 +654,17 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             }
         }
 
+        /// <summary>
+        /// The panel goes with its devices, like DeletePanelExecute's, and its loads come back to
+        /// the catalogue.
+        /// </summary>
         private void ResetPanelExecute()
         {
-            DeletePanelDevices(selectedPanel.DomainPanel);
+            var panelToRemove = SelectedPanel;
+            DeletePanelDevices(panelToRemove.DomainPanel);
+            SelectedPanel = Panels.FirstOrDefault(pan => pan != panelToRemove);
+            Panels.Remove(panelToRemove);
+            LoadsCatalog.InitializeProducts();
         }
 
         private void DeletePanelDevices(Domain parent)
