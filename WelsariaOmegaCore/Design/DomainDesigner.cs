@@ -139,10 +139,14 @@ namespace Welsaria.Omega.Core.Design
 		}
 
 		/// <summary>
-		/// Moves a zone under a new parent.
+		/// Moves a zone under a new parent: under a zone it becomes a subzone, elsewhere a zone.
 		/// </summary>
 		public static void MoveInto(Domain child, Domain newParent)
 		{
+			if (child.DomainType == DomainType.Zone || child.DomainType == DomainType.SubZone)
+			{
+				child.DomainType = newParent.DomainType == DomainType.Zone ? DomainType.SubZone : DomainType.Zone;
+			}
 			child.Parent?.Children.Remove(child);
 			child.Parent = newParent;
 			newParent.Children.Add(child);

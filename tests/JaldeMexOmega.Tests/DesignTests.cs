@@ -14,7 +14,7 @@ namespace JaldeMexOmega.Tests
 {
 	/// <summary>
 	/// The Design screen's logic that loads no WPF type: link compatibility while dragging, multi-floor
-	/// node names, the group address editor's rows.
+	/// node names, the group address editor's rows, what a reopened plan reads back.
 	/// </summary>
 	[Collection(OpenProject.Name)]
 	public class DesignTests
@@ -74,6 +74,29 @@ namespace JaldeMexOmega.Tests
 				Assert.True(installation.GroupAddresses.Single().IsForced);
 				InstallationDesigner.ResetForcedGroupAddresses();
 				Assert.False(installation.GroupAddresses.Single().IsForced);
+			}
+		}
+
+		[Fact]
+		public void ASubzoneAndALinkCardPositionComeBackOnReopen()
+		{
+			using (var project = new OpenProject())
+			{
+				var floor = DomainDesigner.CreateChild(project.Installation.GetBuildings().Single(), "Floor", null);
+				floor.DomainType = DomainType.Floor;
+				var zone = DomainDesigner.CreateChild(floor, "Zone", null);
+				// A zone drawn inside another, as FloorViewModel.UpdateZoneHierarchy moves it.
+				DomainDesigner.MoveInto(DomainDesigner.CreateChild(floor, "Subzone", null), zone);
+				LinkDesigner.SetMap(LinkDesigner.CreateLink(floor, "Link"), floor, 12, 34);
+
+				project.Reopen();
+				floor = project.Installation.GetBuildings().Single().GetChildren().Single();
+				var subzone = floor.GetChildren().Single().GetChildren().Single();
+				Assert.Equal(DomainType.SubZone, subzone.DomainType);
+				Assert.Equal(34, floor.Links.Single().Maps[floor.Id].Y);
+
+				DomainDesigner.MoveInto(subzone, floor);
+				Assert.Equal(DomainType.Zone, subzone.DomainType);
 			}
 		}
 	}

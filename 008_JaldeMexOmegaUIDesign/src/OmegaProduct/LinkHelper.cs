@@ -1055,6 +1055,14 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
                 {
                     var allChannelFloor = linkViewModel.Members.Select(GetFloorDomain).Distinct().ToList();
                     linkViewModel.CoreLink = link;
+                    // The card goes back where it was saved; a multifloor link's view model takes
+                    // the position on the last of its floors, as AddNewLink gives it the second's.
+                    var map = allChannelFloor.Where(f => link.Maps.ContainsKey(f.Id)).Select(f => link.Maps[f.Id]).LastOrDefault();
+                    if (map != null)
+                    {
+                        linkViewModel.X = map.X;
+                        linkViewModel.Y = map.Y;
+                    }
                     // Members on more than one floor make a multifloor link whose node name is the
                     // core link name.
                     if (allChannelFloor.Count > 1)
