@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using JaldeMex.Omega.AppPreferences.AppSettings;
+using JaldeMex.Omega.Configuration;
+using JaldeMex.Omega.Services.AppSettings;
 using JaldeMex.Omega.UI.Design.Controls.GroupAddressesEditor;
+using JaldeMex.Omega.UI.Design.Domains;
 using JaldeMex.Omega.UI.Design.OmegaProduct;
 using Welsaria.Omega.Core.Design;
 using Welsaria.Omega.Core.Library.Catalog;
@@ -97,6 +101,23 @@ namespace JaldeMexOmega.Tests
 
 				DomainDesigner.MoveInto(subzone, floor);
 				Assert.Equal(DomainType.Zone, subzone.DomainType);
+			}
+		}
+
+		[Fact]
+		public void AReopenedProductFindsItsCatalogProduct()
+		{
+			using (var project = new OpenProject())
+			{
+				LibraryManager.Clear();
+				LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
+				CountryCatalog.ReloadCatalogFromFile(CountryCode.FR);
+				var product = CountryCatalog.Instance.CatalogAmbient.First(p => p.ProductId == "MTN617199");
+				FloorViewModel.AddBusDevice(project.Installation.GetBuildings().Single(), product, 1, 2, null);
+
+				project.Reopen();
+				Assert.Same(product, FloorViewModel.RetrieveCatalogProductFromIdBus(project.Installation.GetBusDevices().Single().ProductId));
+				CountryCatalog.Dispose();
 			}
 		}
 	}

@@ -2246,10 +2246,9 @@ namespace JaldeMex.Omega.UI.Design.Domains
 
         public static CatalogProduct RetrieveCatalogProductFromIdBus(string productId)
         {
-            // Matches the concatenation of ProductId and Id. Example: ProductId "A" with Id "7" is
-            // found by "A7".
+            // A device keeps its catalog product's ProductId.
             var busProduct = CountryCatalog.Instance.CatalogAmbient.FirstOrDefault(
-                            prod => prod.ProductId + prod.Id == productId);
+                            prod => prod.ProductId == productId);
             return busProduct;
         }
 
