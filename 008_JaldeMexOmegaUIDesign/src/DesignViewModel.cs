@@ -297,15 +297,14 @@ namespace JaldeMex.Omega.UI.Design
 			{
 				switch (item)
 				{
-					case ZoneViewModel zone when zone.ParentZone != null:
-						FloorViewModel.RemoveSubzone(zone.ParentZone.SubZones, zone);
-						DomainDesigner.DeleteChild(zone.ParentZone.Zone, zone.Zone);
-						break;
 					case ZoneViewModel zone:
 						SelectedFloor.DeleteZone(zone);
 						break;
 					case ProductViewModel product:
 						SelectedFloor.RemoveDeviceFromMap(product);
+						break;
+					case ChannelViewModel member when SelectedFloor.SelectedLink != null:
+						SelectedFloor.RemoveLinkMember(member, SelectedFloor.SelectedLink);
 						break;
 					case LinkViewModel link:
 						foreach (var member in link.Members.ToList())
@@ -387,9 +386,15 @@ namespace JaldeMex.Omega.UI.Design
 					continue;
 				}
 				var cardPoint = new System.Windows.Point(link.X + differenceMouseX, link.Y + differenceMouseY);
-				for (int i = 1; i < members.Count; i++)
+				// As a drag does: a new link is selected and the second member checked against the
+				// first; the others then join the created link's card.
+				SelectedFloor.UnSelectAllLink();
+				SelectedFloor.SelectedLink = new LinkViewModel { Opacity = SelectedFloor.SelectedLinkOpacityForFloor };
+				LinkHelper.CheckLinkMemberCompatibility(members[0], members[1].ParentDevice, null, SelectedFloor.Links);
+				for (int i = 1; i < members.Count && (i == 1 || SelectedFloor.SelectedLink?.CoreLink != null); i++)
 				{
-					LinkHelper.AddOrUpdateLink(SelectedFloor.Floor, SelectedFloor, members[0], members[i], cardPoint, false, out string warning);
+					var first = i == 1 ? members[0] : members[i];
+					LinkHelper.AddOrUpdateLink(SelectedFloor.Floor, SelectedFloor, first, members[i], cardPoint, i > 1, out string warning);
 					if (!string.IsNullOrEmpty(warning))
 					{
 						logger.Warn("Copied link {0}: {1}", link.CoreLink?.Name, warning);
