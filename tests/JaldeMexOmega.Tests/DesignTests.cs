@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using JaldeMex.Omega.AppPreferences.AppSettings;
+using JaldeMex.Omega.Configuration;
+using JaldeMex.Omega.Services.AppSettings;
 using JaldeMex.Omega.UI.Design.Controls.GroupAddressesEditor;
+using JaldeMex.Omega.UI.Design.Domains;
 using JaldeMex.Omega.UI.Design.OmegaProduct;
 using Welsaria.Omega.Core.Design;
 using Welsaria.Omega.Core.Library.Catalog;
@@ -14,7 +18,7 @@ namespace JaldeMexOmega.Tests
 {
 	/// <summary>
 	/// The Design screen's logic that loads no WPF type: link compatibility while dragging, multi-floor
-	/// node names, the group address editor's rows.
+	/// node names, the group address editor's rows, what a reopened plan reads back.
 	/// </summary>
 	[Collection(OpenProject.Name)]
 	public class DesignTests
@@ -74,6 +78,46 @@ namespace JaldeMexOmega.Tests
 				Assert.True(installation.GroupAddresses.Single().IsForced);
 				InstallationDesigner.ResetForcedGroupAddresses();
 				Assert.False(installation.GroupAddresses.Single().IsForced);
+			}
+		}
+
+		[Fact]
+		public void ASubzoneAndALinkCardPositionComeBackOnReopen()
+		{
+			using (var project = new OpenProject())
+			{
+				var floor = DomainDesigner.CreateChild(project.Installation.GetBuildings().Single(), "Floor", null);
+				floor.DomainType = DomainType.Floor;
+				var zone = DomainDesigner.CreateChild(floor, "Zone", null);
+				// A zone drawn inside another, as FloorViewModel.UpdateZoneHierarchy moves it.
+				DomainDesigner.MoveInto(DomainDesigner.CreateChild(floor, "Subzone", null), zone);
+				LinkDesigner.SetMap(LinkDesigner.CreateLink(floor, "Link"), floor, 12, 34);
+
+				project.Reopen();
+				floor = project.Installation.GetBuildings().Single().GetChildren().Single();
+				var subzone = floor.GetChildren().Single().GetChildren().Single();
+				Assert.Equal(DomainType.SubZone, subzone.DomainType);
+				Assert.Equal(34, floor.Links.Single().Maps[floor.Id].Y);
+
+				DomainDesigner.MoveInto(subzone, floor);
+				Assert.Equal(DomainType.Zone, subzone.DomainType);
+			}
+		}
+
+		[Fact]
+		public void AReopenedProductFindsItsCatalogProduct()
+		{
+			using (var project = new OpenProject())
+			{
+				LibraryManager.Clear();
+				LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
+				CountryCatalog.ReloadCatalogFromFile(CountryCode.FR);
+				var product = CountryCatalog.Instance.CatalogAmbient.First(p => p.ProductId == "MTN617199");
+				FloorViewModel.AddBusDevice(project.Installation.GetBuildings().Single(), product, 1, 2, null);
+
+				project.Reopen();
+				Assert.Same(product, FloorViewModel.RetrieveCatalogProductFromIdBus(project.Installation.GetBusDevices().Single().ProductId));
+				CountryCatalog.Dispose();
 			}
 		}
 	}
