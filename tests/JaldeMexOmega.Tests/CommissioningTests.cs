@@ -20,28 +20,42 @@ namespace JaldeMexOmega.Tests
 	public class CommissioningBusTests
 	{
 		[Fact]
-		public async Task SModeConfiguratorWritesTheGroupTableOfADeviceOnTheSimulatedBusThroughEts()
+		public async Task CommissioningWritesTheAddressThenTheGroupTableOfANewDeviceOnTheSimulatedBusThroughEts()
 		{
-			SimulatedBusFile.Use("{ \"usbInterfaces\": [ { \"name\": \"USB\", \"devicePath\": \"usb-1\", \"manufacturerId\": 1, \"individualAddress\": \"1.1.255\" } ], \"devices\": [ { \"individualAddress\": \"1.1.5\", \"maskVersion\": 1968, \"serialNumber\": \"00C8000A0005\", \"programmingMode\": false } ] }");
+			SimulatedBusFile.Use("{ \"usbInterfaces\": [ { \"name\": \"USB\", \"devicePath\": \"usb-1\", \"manufacturerId\": 1, \"individualAddress\": \"1.1.255\" } ], \"devices\": [ { \"individualAddress\": \"15.15.255\", \"maskVersion\": 1968, \"serialNumber\": \"00C8000A0005\", \"programmingMode\": true } ] }");
 			var installation = new Installation();
 			var building = InstallationDesigner.CreateBuilding(installation, "b");
 			var button = new CatalogProduct { Id = "pb", Model = "Push button", BusType = BusType.Knx, Channels = { new Channel { Id = "b1", Type = new ChannelType { Id = "pb", Direction = "Input", Datapoints = { new Datapoint { Id = "Switch", MainCC = new MainCC { DPT = "1.001" } } } } } } };
-			var device = DomainDesigner.CreateKnxDevice(building, button, "pb", new Line { Address = 0x11 }, 0, 5);
-			installation.GroupAddresses.Add(new GroupAddress { Address = 0x0801, DatapointId = "Switch", Function = device.GetFunctions().First() });
+			var device = DomainDesigner.CreateKnxDevice(building, button, "pb", new Line { Address = 0x11 }, 0, 6);
+			var group = new GroupAddress { Address = 0x0801, DatapointId = "Switch", Function = device.GetFunctions().First() };
+			installation.GroupAddresses.Add(group);
 
 			// ETS's stand-in, started by the core's launcher on the simulated USB interface.
 			var ets = new EtsLauncher("dotnet", new[] { Path.Combine(AppContext.BaseDirectory, "ETS5.dll") }, Directory.CreateTempSubdirectory().FullName);
 			ets.StartHiddenEts5(1, "/project=\"p\"", new EtsUsbBusInterface("1.1.255", 1, "usb-1"), "plugin");
 			try
 			{
-				var configurator = new SModeConfigurator(device);
-				Assert.True(await configurator.IsReadyAsync());
-				await configurator.ConfigureAsync(true, false, true, CancellationToken.None, null);
-				configurator.ApplySuccess();
+				// As KnxDeviceHelper commissions: the address only for an unaddressed device, the
+				// parameters unless "address only", never the third flag.
+				async Task Commission(bool addressOnly)
+				{
+					var configurator = new SModeConfigurator(device);
+					Assert.True(await configurator.IsReadyAsync());
+					await configurator.ConfigureAsync(device.BusState == BusDeviceBusState.Unaddressed, !addressOnly, false, CancellationToken.None, null);
+					configurator.ApplySuccess();
+				}
 
-				var table = await EtsRuntimeNetworkFactory.Create().ReadMemoryAsync(0x1105, SModeConfigurator.GroupTableAddress, 3);
-				Assert.Equal(new byte[] { 1, 0x08, 0x01 }, table);
+				var network = EtsRuntimeNetworkFactory.Create();
+				await Commission(true);
+				Assert.True(await network.PingAsync(0x1106));
+				Assert.False(await network.PingAsync(0xFFFF));
+				Assert.Equal(BusDeviceBusState.IA_WRITTEN, device.BusState);
+				Assert.False(group.IsConfigured);
+
+				await Commission(false);
+				Assert.Equal(new byte[] { 1, 0x08, 0x01 }, await network.ReadMemoryAsync(0x1106, SModeConfigurator.GroupTableAddress, 3));
 				Assert.Equal((ushort)1968, ((SModeDevice)device.PhysicalDevice).MaskVersion);
+				Assert.True(group.IsConfigured);
 				Assert.True(BusDeviceDesigner.IsConfigured(device));
 			}
 			finally

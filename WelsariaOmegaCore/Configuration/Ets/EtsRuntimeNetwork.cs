@@ -44,6 +44,15 @@ namespace Welsaria.Omega.Core.Configuration.Ets
             }));
         }
 
+        public Task WriteIndividualAddressAsync(int individualAddress)
+        {
+            return Task.Run(() => OnBus(bus =>
+            {
+                bus.Network.WriteIndividualAddress(Address(individualAddress));
+                return true;
+            }));
+        }
+
         /// <summary>
         /// Reads the object type (property 1) of the objects from index 0 up, until the device has
         /// no further object.

@@ -17,6 +17,11 @@ namespace Welsaria.Omega.Core.Configuration.Ets
         Task WriteMemoryAsync(int individualAddress, ushort memoryAddress, byte[] data);
 
         /// <summary>
+        /// Writes the individual address to the device in programming mode.
+        /// </summary>
+        Task WriteIndividualAddressAsync(int individualAddress);
+
+        /// <summary>
         /// Index of the instance-th interface object (counted from 0) of that object type.
         /// </summary>
         Task<byte> ReadObjectIndex(int individualAddress, ushort objectType, byte instance);

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using NLog;
 using Welsaria.Omega.Core.Configuration.Ets;
+using Welsaria.Omega.Core.Configuration.Ets.Launcher;
 using Welsaria.Omega.Core.Design;
 using Welsaria.Omega.Core.Model;
 
@@ -21,9 +22,10 @@ namespace Welsaria.Omega.Core.Configuration.SMode
 	}
 
 	/// <summary>
-	/// Configures a KNX S-mode device through ETS's runtime network: finds it at its individual
-	/// address, then writes its group address table (count, then two bytes per address, at
-	/// GroupTableAddress) and its parameter values (one byte each, at ParameterAddress).
+	/// Configures a KNX S-mode device through ETS's runtime network: writes its individual address
+	/// to the device in programming mode (withIa) and finds it there, then writes its group address
+	/// table (count, then two bytes per address, at GroupTableAddress; with the parameters or on its
+	/// own with withGroupAddresses) and its parameter values (one byte each, at ParameterAddress).
 	/// </summary>
 	public class SModeConfigurator
 	{
@@ -40,6 +42,7 @@ namespace Welsaria.Omega.Core.Configuration.SMode
 		public const ushort ParameterAddress = 0x4000;
 		private static readonly Logger logger = LogManager.GetCurrentClassLogger();
 		private readonly BusDevice device;
+		private bool addressOnly;
 
 		public SModeConfigurator(BusDevice device)
 		{
@@ -60,31 +63,37 @@ namespace Welsaria.Omega.Core.Configuration.SMode
 		}
 
 		/// <summary>
-		/// True when the device answers at its individual address.
+		/// True when ETS runs with its bus interface, so its runtime network can reach the device
+		/// (a new device answers only once its address is written).
 		/// </summary>
-		public async Task<bool> IsReadyAsync()
+		public Task<bool> IsReadyAsync()
 		{
-			return await EtsRuntimeNetworkFactory.Create().PingAsync(Address);
+			return Task.FromResult(EtsLauncher.Current != null && EtsLauncher.Current.IsRunning);
 		}
 
 		public async Task ConfigureAsync(bool withIa, bool withParameters, bool withGroupAddresses, CancellationToken token, IProgress<Tuple<ProgressStep, int>> progress)
 		{
 			var network = EtsRuntimeNetworkFactory.Create();
 			int address = Address;
+			addressOnly = !withParameters && !withGroupAddresses;
 			progress?.Report(Tuple.Create(ProgressStep.ProgrammingMode, 0));
+			if (withIa)
+			{
+				progress?.Report(Tuple.Create(ProgressStep.IndividualAddress, 30));
+				await network.WriteIndividualAddressAsync(address);
+			}
 			if (!await network.PingAsync(address))
 			{
 				throw new DeviceNotFoundException("Device " + device.Name + " does not answer at " + IndividualAddressExtensions.IaToString(address));
 			}
+			if (withIa)
+			{
+				BusDeviceDesigner.SetBusState(device, BusDeviceBusState.IA_WRITTEN, true);
+			}
 			token.ThrowIfCancellationRequested();
 			var smode = (SModeDevice)device.PhysicalDevice;
 			smode.MaskVersion = await network.ReadMaskVersionAsync(address);
-			if (withIa)
-			{
-				progress?.Report(Tuple.Create(ProgressStep.IndividualAddress, 30));
-				BusDeviceDesigner.SetBusState(device, BusDeviceBusState.IA_WRITTEN, true);
-			}
-			if (withGroupAddresses)
+			if (withParameters || withGroupAddresses)
 			{
 				token.ThrowIfCancellationRequested();
 				progress?.Report(Tuple.Create(ProgressStep.Configuration, 50));
@@ -133,9 +142,12 @@ namespace Welsaria.Omega.Core.Configuration.SMode
 			progress?.Report(Tuple.Create(ProgressStep.Done, 100));
 		}
 
+		/// <summary>
+		/// Configured, or IA_WRITTEN when the last configuration wrote only the address.
+		/// </summary>
 		public void ApplySuccess()
 		{
-			BusDeviceDesigner.SetBusState(device, BusDeviceBusState.Configured, false);
+			BusDeviceDesigner.SetBusState(device, addressOnly ? BusDeviceBusState.IA_WRITTEN : BusDeviceBusState.Configured, false);
 		}
 
 		public void ApplyFailure()

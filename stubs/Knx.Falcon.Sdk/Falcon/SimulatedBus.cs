@@ -297,6 +297,19 @@ namespace Knx.Falcon
 			}
 		}
 
+		internal void WriteIndividualAddress(IndividualAddress address)
+		{
+			lock (state)
+			{
+				foreach (var device in devices.Values.Where(d => d.ProgrammingMode).ToList())
+				{
+					devices.Remove(device.Address);
+					device.Address = address;
+					devices[address] = device;
+				}
+			}
+		}
+
 		internal ushort GetMaskVersion(IndividualAddress address)
 		{
 			lock (state)

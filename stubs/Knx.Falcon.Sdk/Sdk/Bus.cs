@@ -114,5 +114,11 @@ namespace Knx.Falcon.Sdk
 		{
 			return bus.ConnectedBus().HasDevice(address);
 		}
+
+		/// <summary>Broadcasts the address: the device in programming mode takes it.</summary>
+		public void WriteIndividualAddress(IndividualAddress newAddress)
+		{
+			bus.ConnectedBus().WriteIndividualAddress(newAddress);
+		}
 	}
 }
