@@ -11,11 +11,19 @@ namespace Welsaria.Omega.Core.Design
 	{
 		/// <summary>
 		/// Creates a KNX device from a catalog product, named, under the domain, on the line and
-		/// segment, with the device part of its individual address or none.
+		/// segment, with the device part of its individual address or none. A Modbus product's
+		/// device is a Modbus device instead, at the next free slave address of the installation
+		/// with the product's serial line settings.
 		/// </summary>
 		public static BusDevice CreateKnxDevice(Domain domain, CatalogProduct product, string name, Line line, int segment, int? ia)
 		{
 			var device = NewBusDevice(domain, product, name);
+			if (product.BusType == Library.Products.BusType.Modbus)
+			{
+				int address = domain.GetRoot().GetBusDevices(Library.Products.BusType.Modbus).Select(d => (d.PhysicalDevice as ModbusDevice)?.Address ?? 0).Max() + 1;
+				device.PhysicalDevice = new ModbusDevice { Device = device, Address = address, BaudRate = product.BaudRate, Parity = product.Parity, Duplex = product.Duplex };
+				return device;
+			}
 			device.PhysicalDevice = new SModeDevice { Device = device, Line = line, Segment = segment, Ia = ia };
 			return device;
 		}

@@ -1,11 +1,17 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
+using JaldeMex.Omega.CommonProtocol;
+using JaldeMex.Omega.Configuration;
+using Welsaria.Omega.Core.Configuration.Controller;
 using Welsaria.Omega.Core.Configuration.Ets;
 using Welsaria.Omega.Core.Configuration.Ets.Launcher;
 using Welsaria.Omega.Core.Configuration.Ets.Launcher.UserSettings;
+using Welsaria.Omega.Core.Configuration.Modbus;
 using Welsaria.Omega.Core.Configuration.SMode;
 using Welsaria.Omega.Core.Design;
 using Welsaria.Omega.Core.Library.Catalog;
@@ -62,6 +68,28 @@ namespace JaldeMexOmega.Tests
 			{
 				ets.Stop();
 			}
+		}
+	}
+
+	[Collection(OpenProject.Name)]
+	public class CommissioningModbusTests
+	{
+		[Fact]
+		public void TheShippedModbusProductPlacedInDesignGetsAnAddressItsLineSettingsAndAProfileTheControllerKnows()
+		{
+			LibraryManager.Clear();
+			LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
+			var building = InstallationDesigner.CreateBuilding(new Installation(), "b");
+			var product = LibraryManager.Catalog.Single(p => p.BusType == BusType.Modbus);
+			// Design places a product of any other bus through DeviceHelper.CreateDevice (FloorViewModel.AddBusDevice).
+			var devices = new[] { DeviceHelper.CreateDevice(building, product, "device", new Line(), 4), DeviceHelper.CreateDevice(building, product, "device", new Line(), 4) };
+			var controller = DomainDesigner.CreateBusDevice(building, LibraryManager.Catalog.First(p => p.BusType == BusType.Controller), "controller");
+
+			Assert.Equal(new int?[] { 1, 2 }, devices.Select(d => ((ModbusDevice)d.PhysicalDevice).Address));
+			Assert.Equal(19200, ModbusDeviceDesigner.FindBestBaudRate(building.Installation));
+			Assert.StartsWith("Set the device's Modbus slave address to 2, its line to 19200 baud, parity 2", new ModbusConfigurator(devices[1]).GetInstructionDescription(product.Instructions.Single()));
+			var profiles = typeof(NSwagg.ModbusDeviceCreateProfile).GetFields().Select(f => f.GetCustomAttribute<EnumMemberAttribute>()?.Value);
+			Assert.All(new ControllerConfigurator(controller).GetModbusDevices(), d => Assert.Contains(d.Profile, profiles));
 		}
 	}
 }

@@ -13,5 +13,14 @@ namespace Welsaria.Omega.Core.Library.Catalog
 		public string Model { get; set; }
 		public BusType BusType { get; set; }
 		public Mounting Mounting { get; set; }
+
+		/// <summary>
+		/// A Modbus product's serial line settings, given to the devices made from it: baud rate,
+		/// parity (the number of the controller's parity: 0 none, 1 odd, 2 even, 3 none with two
+		/// stop bits) and duplex (H half, F full).
+		/// </summary>
+		public int BaudRate { get; set; }
+		public string Parity { get; set; }
+		public string Duplex { get; set; }
 	}
 }
