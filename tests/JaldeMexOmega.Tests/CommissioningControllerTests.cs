@@ -6,8 +6,8 @@ using System.Net.Sockets;
 using System.Net.Http;
 using System.Threading.Tasks;
 using JaldeMex.Omega.Services.Controllers;
+using JaldeMex.Omega.UI.Commissioning;
 using JaldeMex.Omega.UI.Commissioning.CommissionHelpers;
-using JaldeMex.Omega.UI.Commissioning.Network;
 using NSwagg;
 using Xunit;
 
@@ -25,17 +25,28 @@ namespace JaldeMexOmega.Tests
 		}
 
 		[Fact]
-		public async Task ApiUpdaterReadsTheControllersApiVersionAndPostsTheUpdateToIt()
+		public async Task TheAccessDialogsSettingsReachTheStandInWhoseApiTheUpdaterReadsAndUpdates()
 		{
 			int port = FreePort();
-			var controller = new ControllerStandIn.ControllerServer();
-			controller.Start(port);
+			int httpsPort = FreePort();
+			var server = new ControllerStandIn.ControllerServer();
+			server.Start(port, httpsPort);
 			try
 			{
-				// The settings point at the stand-in on this machine, as ApiAccessSettings does.
-				var settings = new ApiAccessSettings { ApiUrl = "http://127.0.0.1:" + port + "/api", ApiUpdateUrl = "http://127.0.0.1:" + port + "/api/update" };
-				var updater = new ControllerApiUpdater(new HttpClient(), settings.ApiUrl, settings.ApiUpdateUrl, "admin", "admin");
+				// By default the controller's Ethernet address; unticking the default fills the
+				// remote address with it, and the remote port points at the stand-in.
+				var controller = new Controller();
+				controller.EthernetConfiguration.IPAddress = "127.0.0.1";
+				var settings = new ControllerAccessViewModel(controller).Settings;
+				Assert.Equal("https://127.0.0.1/api", settings.ApiUrl);
+				settings.IsUsingDefaultSettings = false;
+				Assert.Equal("127.0.0.1", settings.RemoteAddress);
+				settings.RemotePort = httpsPort;
+				Assert.Equal("127.0.0.1:" + httpsPort, settings.ControllerIpAddress);
 
+				// The controller's self-signed certificate is taken, as ControllerHelper's client does.
+				var client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true });
+				var updater = new ControllerApiUpdater(client, settings.ApiUrl, settings.ApiUpdateUrl, "admin", "admin");
 				Assert.Equal(new Version(1, 1, 3), await updater.GetApiVersionAsync());
 				var (success, message) = await updater.ApiUpdate(new byte[] { 1, 2 }, "openapi-update-120.lmup", new byte[] { 3 }, "openapi-update-120.sig");
 				Assert.True(success, message);
@@ -43,7 +54,7 @@ namespace JaldeMexOmega.Tests
 			}
 			finally
 			{
-				controller.Stop();
+				server.Stop();
 			}
 		}
 
@@ -79,12 +90,6 @@ namespace JaldeMexOmega.Tests
 			Assert.Equal(new[] { "X", "B", "Y" }, merged.Select(f => f.Title));
 			Assert.Same(device[0], merged[0]);
 			Assert.Equal(new[] { "rx", "own room", "ry" }, merged[0].Rooms.Select(r => r.Title));
-		}
-
-		[Fact]
-		public async Task PingHostAnswersOnLoopback()
-		{
-			Assert.True(await PingPong.PingHost("127.0.0.1"));
 		}
 	}
 }

@@ -1,39 +1,41 @@
 using JaldeMex.Omega.Common.Toolkit;
+using Newtonsoft.Json;
 
 namespace JaldeMex.Omega.Services.Controllers
 {
     /// <summary>
-    /// How the program reaches the controller's REST API. The defaults point at this machine;
-    /// the user sets the controller's own address.
+    /// How the program reaches the controller's REST API: over https, by default at the
+    /// controller's Ethernet address (its settings in the Panels screen), else at the remote
+    /// address and port (the Ethernet address while no remote address is set).
     /// </summary>
     public class ApiAccessSettings : NotifyPropertyChangedBase
     {
-        private string apiUrl = "http://127.0.0.1:8080/api";
-        private string apiUpdateUrl = "http://127.0.0.1:8080/update";
-        private string controllerIpAddress = "127.0.0.1";
         private bool isAccessLocked;
         private bool isUsingDefaultSettings = true;
         private bool replaceTouchConfiguration;
-        private string remoteAddress = string.Empty;
+        private string remoteAddress;
         private int remotePort = 443;
 
-        public string ApiUrl
-        {
-            get { return apiUrl; }
-            set { if (apiUrl != value) { apiUrl = value; OnPropertyChanged("ApiUrl"); } }
-        }
+        /// <summary>
+        /// The controller's Ethernet settings, whose address the default settings reach; the
+        /// controller holding these settings sets it.
+        /// </summary>
+        [JsonIgnore]
+        public EthernetConfiguration EthernetConfiguration { get; set; }
 
-        public string ApiUpdateUrl
-        {
-            get { return apiUpdateUrl; }
-            set { if (apiUpdateUrl != value) { apiUpdateUrl = value; OnPropertyChanged("ApiUpdateUrl"); } }
-        }
+        [JsonIgnore]
+        public string ApiUrl => "https://" + ControllerIpAddress + "/api";
 
-        public string ControllerIpAddress
-        {
-            get { return controllerIpAddress; }
-            set { if (controllerIpAddress != value) { controllerIpAddress = value; OnPropertyChanged("ControllerIpAddress"); } }
-        }
+        [JsonIgnore]
+        public string ApiUpdateUrl => ApiUrl + "/update";
+
+        /// <summary>
+        /// Host the raw https calls go to, with ":port" unless the port is 443.
+        /// </summary>
+        [JsonIgnore]
+        public string ControllerIpAddress => IsUsingDefaultSettings || string.IsNullOrEmpty(RemoteAddress)
+            ? EthernetConfiguration?.IPAddress
+            : RemoteAddress + (RemotePort == 443 ? string.Empty : ":" + RemotePort);
 
         public bool IsAccessLocked
         {

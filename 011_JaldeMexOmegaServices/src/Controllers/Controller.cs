@@ -324,6 +324,7 @@ namespace JaldeMex.Omega.Services.Controllers
         {
             // default Data
             Password = "admin";
+            ApiAccessSettings.EthernetConfiguration = EthernetConfiguration;
         }
 
         public Controller(ProjectTypeEnum projectType, Installation installation) : this()
