@@ -18,6 +18,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -102,6 +103,15 @@ namespace ControllerStandIn
             _app = builder.Build();
             _app.Run(HandleAsync);
             _app.StartAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Blocks until the host is asked to stop: its console lifetime takes Ctrl+C and a
+        /// termination signal.
+        /// </summary>
+        public void WaitForShutdown()
+        {
+            _app.WaitForShutdown();
         }
 
         public void Stop()

@@ -3,7 +3,6 @@
 // signal).
 // Usage: ControllerStandIn <port> [<https port>]
 using System;
-using System.Threading;
 
 namespace ControllerStandIn
 {
@@ -29,11 +28,7 @@ namespace ControllerStandIn
                 + (httpsPort > 0 ? $", https on 127.0.0.1:{httpsPort}" : string.Empty)
                 + $", user {ControllerServer.AdminUser}, password {server.AdminPassword}");
 
-            using var stopped = new ManualResetEventSlim();
-            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stopped.Set(); };
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => stopped.Set();
-            stopped.Wait();
-
+            server.WaitForShutdown();
             server.Stop();
             return 0;
         }
