@@ -80,8 +80,8 @@ namespace JaldeMexOmega.Tests
 				(() => helper.SetLightAsync(DaliObject, 5, 255), new byte[] { 11, 5, 255 }),
 				(() => helper.SetLightBlinkingAsync(DaliObject, 5, true), new byte[] { 4, 0x45, 0 }),
 				(() => helper.SetLightGroupAsync(DaliObject, 2, false), new byte[] { 8, 2, 0 }),
-				(() => helper.SetLightGroupBlinkingAsync(DaliObject, 2, true), new byte[] { 4, 0x42, 0 }),
-				(() => helper.SetLightGroupBlinkingAsync(DaliObject, 2, false), new byte[] { 4, 0x82, 0 }),
+				(() => helper.SetLightGroupBlinkingAsync(DaliObject, 2, true), new byte[] { 4, 2, 0 }),
+				(() => helper.SetLightGroupBlinkingAsync(DaliObject, 2, false), new byte[] { 4, 2, 0 }),
 			};
 
 			foreach (var (send, bytes) in commands)

@@ -1,15 +1,36 @@
 using System.Collections.Generic;
+using System.Linq;
 using JaldeMex.Omega.Services.Events;
+using JaldeMex.Omega.Services.KnxTopology;
 using JaldeMex.Omega.UI.Validation.Event;
+using JaldeMex.Omega.UI.Validation.Helpers;
 using JaldeMex.Omega.UI.Validation.Model;
 using JaldeMex.Omega.UI.Validation.Wizard;
 using JaldeMex.Omega.UI.Validation.Wizard.Model;
+using Welsaria.Omega.Core.Design;
+using Welsaria.Omega.Core.Library.Catalog;
+using Welsaria.Omega.Core.Library.Products;
 using Xunit;
 
 namespace JaldeMexOmega.Tests
 {
+	[Collection(OpenProject.Name)]
 	public class ValidationTests
 	{
+		[Fact]
+		public void APanelActuatorWithAnAddressIsAProjectDeviceOnTheBus()
+		{
+			using (var project = new OpenProject())
+			{
+				var panel = project.Installation.GetBuildings().Single().CreatePanel("Switchboard 1");
+				DomainDesigner.CreateBusDevice(panel, new CatalogProduct { Id = "act", Model = "Switch actuator", BusType = BusType.Optimus }, "Actuator");
+				KnxTopologyManager.RefreshIntegratorTopology();
+
+				Assert.Equal("Actuator", DevicesHelper.GetInstallationDevices(project.Installation, false).Single().Name);
+				Assert.Equal("Actuator", DevicesHelper.GetInstallationDevice(project.Installation, "0.0.1").Name);
+			}
+		}
+
 		[Fact]
 		public void LinksIssuesGuideOpensItsToolsAndStepsToItsEnd()
 		{

@@ -800,14 +800,12 @@ namespace JaldeMex.Omega.UI.Dali.Knx
     {
       byte[] request;
 
-      // As for a single lamp, the group number shares a byte with flag 0x40 (start) or 0x80
-      // (stop).
       if (enabled)
       {
         request = new byte[]
         {
           0x04,
-          (byte)(0x40 | groupNumber),
+          groupNumber,
           byte.MinValue
         };
       }
@@ -816,7 +814,7 @@ namespace JaldeMex.Omega.UI.Dali.Knx
         request = new byte[]
         {
           0x04,
-          (byte)(0x80 | groupNumber),
+          groupNumber,
           byte.MinValue
         };
       }

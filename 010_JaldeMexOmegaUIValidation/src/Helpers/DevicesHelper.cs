@@ -14,12 +14,12 @@ namespace JaldeMex.Omega.UI.Validation.Helpers
     public static class DevicesHelper
     {
         /// <summary>
-        /// Every KNX device of the installation that has an individual address; withIcon loads
-        /// each one's picture.
+        /// Every device of the installation that has an individual address (KNX devices and panel
+        /// actuators); withIcon loads each one's picture.
         /// </summary>
         public static List<BusDevice> GetInstallationDevices(Installation installation, bool withIcon)
         {
-            return installation.GetBusDevices(BusType.Knx)
+            return installation.GetBusDevices()
                 .Select(d => ToBusDevice(d, withIcon))
                 .Where(d => d != null)
                 .ToList();
@@ -53,19 +53,31 @@ namespace JaldeMex.Omega.UI.Validation.Helpers
             }
 
             int address = sModeDevice.IndividualAddress.Value;
-            return new BusDevice
+            var busDevice = new BusDevice
             {
                 Name = device.Name,
                 Address = $"{address >> 12}.{(address >> 8) & 0x0F}.{address & 0xFF}",
                 Label = device.CatalogProduct?.Name,
                 ModelLabel = device.CatalogProduct?.Model,
                 ParentName = device.Domain?.Name,
-                Icon = withIcon ? ProductImageHelper.LoadImage(device.CatalogProduct?.References.FirstOrDefault()?.Image, true, ImageSize.Small, true) : null,
                 CoreDevice = device,
                 BusState = device.BusState,
                 MaskVersion = sModeDevice.MaskVersion ?? 0,
                 SerialNumber = sModeDevice.SerialNumber
             };
+            if (withIcon)
+            {
+                LoadIcon(busDevice, device);
+            }
+            return busDevice;
+        }
+
+        /// <summary>
+        /// Apart, so that listing devices without their pictures loads no WPF type.
+        /// </summary>
+        private static void LoadIcon(BusDevice busDevice, Welsaria.Omega.Core.Model.BusDevice device)
+        {
+            busDevice.Icon = ProductImageHelper.LoadImage(device.CatalogProduct?.References.FirstOrDefault()?.Image, true, ImageSize.Small, true);
         }
     }
 }

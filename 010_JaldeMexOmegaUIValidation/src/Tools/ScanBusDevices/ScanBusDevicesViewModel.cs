@@ -513,7 +513,7 @@ namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusDevices
             // Resolved lazily by id, for example for devices restored from saved data. The result
             // is kept on the device.
             if (device.CoreDevice == null)
-                device.CoreDevice = installation.GetBusDevices(BusType.KNX).FirstOrDefault(d => d.Id == device.CoreDeviceId);
+                device.CoreDevice = installation.GetBusDevices().FirstOrDefault(d => d.Id == device.CoreDeviceId);
 
             var parentDomain = device.CoreDevice?.Domain;
             // Devices without a domain stay in the lists but get no tree entry.

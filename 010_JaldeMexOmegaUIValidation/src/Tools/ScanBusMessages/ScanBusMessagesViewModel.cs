@@ -357,7 +357,10 @@ namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusMessages
                                 }
                                 sb.Append(" - ");
                                 sb.Append(ga.Address);
-                                destinationDescription = new DestinationDescription(dp, sb.ToString());
+                                // The translator reads the datapoint's type ("9.001"), which the
+                                // function's datapoint of that id carries.
+                                string dpt = ga.Function.GetDatapoints().FirstOrDefault(d => d.Id == dp)?.MainCC.DPT;
+                                destinationDescription = new DestinationDescription(dpt, sb.ToString());
                                 // Add cannot collide here, because this branch runs only after the
                                 // lookup for the same key missed.
                                 foundConnectionCodes.Add(groupAddress, destinationDescription);
