@@ -2,11 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using JaldeMex.Omega.Configuration;
 using JaldeMex.Omega.Services.Standalone;
 using JaldeMex.Omega.UI.Dali.Controls;
 using JaldeMex.Omega.UI.Dali.Knx;
 using Knx.Bus.Common;
 using Knx.Falcon.Sdk;
+using Welsaria.Omega.Core.Design;
+using Welsaria.Omega.Core.Library.Catalog;
+using Welsaria.Omega.Core.Model;
 using Xunit;
 
 namespace JaldeMexOmega.Tests
@@ -89,6 +93,19 @@ namespace JaldeMexOmega.Tests
 				await send();
 				Assert.Equal(bytes, Read(218, 1, PropertyDataType.Generic03));
 			}
+		}
+
+		[Fact]
+		public void TheShippedDaliGroupLoadFitsTheGatewaysGroupChannels()
+		{
+			LibraryManager.Clear();
+			LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
+			LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+			var building = InstallationDesigner.CreateBuilding(new Installation(), "Building");
+			var gateway = DomainDesigner.CreateBusDevice(building.CreatePanel("Switchboard 1"), LibraryManager.Catalog.First(p => p.Id == "MTN6725-0001"), "Gateway");
+			var group = DomainDesigner.CreatePowerDevice(building, LibraryManager.PowerProducts.First(p => p.Id == "power.dali-group"), "Hall");
+
+			Assert.Equal(ConnectabilityStatus.COMPLIANT, PowerDesigner.IsConnectable(group, gateway.Functions[0], false));
 		}
 
 		[Fact]
