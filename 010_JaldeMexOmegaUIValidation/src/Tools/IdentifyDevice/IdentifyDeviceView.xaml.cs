@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace JaldeMex.Omega.UI.Validation.Tools.IdentifyDevice
@@ -11,6 +12,18 @@ namespace JaldeMex.Omega.UI.Validation.Tools.IdentifyDevice
         public IdentifyDeviceView()
         {
             InitializeComponent();
+            IsVisibleChanged += OnIsVisibleChanged;
+        }
+
+        /// <summary>
+        /// Hiding the tool (another tool or screen shown) stops listening to the bus.
+        /// </summary>
+        private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (!(bool)e.NewValue && DataContext is IdentifyDeviceViewModel viewModel)
+            {
+                viewModel.BusMessagesIdentificationViewModel.LeaveView();
+            }
         }
     }
 }

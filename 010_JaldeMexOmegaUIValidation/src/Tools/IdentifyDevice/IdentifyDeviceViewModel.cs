@@ -28,8 +28,8 @@ namespace JaldeMex.Omega.UI.Validation.Tools.IdentifyDevice
             projectName = data?.ProjectName ?? ProjectManagerService.CurrentProject.Project.ProjectName;
 
             ProgModeIdentificationViewModel = new ProgModeIdentificationViewModel(data?.LineScanned ?? "1.1", data?.ProgMoDevices);
-            BusMessagesIdentificationViewModel = new BusMessagesIdentificationViewModel(data?.BusMessagesDevices);
-            IndividualAddressCheckViewModel = new IndividualAddressCheckViewModel(data?.IndividualDevice);
+            BusMessagesIdentificationViewModel = new BusMessagesIdentificationViewModel(installation, data?.BusMessagesDevices);
+            IndividualAddressCheckViewModel = new IndividualAddressCheckViewModel(installation, data?.IndividualDevice);
         }
 
         public ProgModeIdentificationViewModel ProgModeIdentificationViewModel { get; }
@@ -37,13 +37,18 @@ namespace JaldeMex.Omega.UI.Validation.Tools.IdentifyDevice
         public IndividualAddressCheckViewModel IndividualAddressCheckViewModel { get; }
 
         /// <summary>
-        /// The sub-tool shown; null shows the choice of sub-tools.
+        /// The sub-tool shown; null shows the choice of sub-tools. Leaving the bus messages tool
+        /// stops its listening.
         /// </summary>
         public object SelectedViewModel
         {
             get => selectedViewModel;
             set
             {
+                if (value != BusMessagesIdentificationViewModel)
+                {
+                    BusMessagesIdentificationViewModel.LeaveView();
+                }
                 selectedViewModel = value;
                 OnPropertyChanged(nameof(SelectedViewModel));
             }
