@@ -178,7 +178,8 @@ namespace Welsaria.Omega.Core.Design
 				BusType = product.BusType
 			};
 			domain.Devices.Add(device);
-			// One function per channel of the product, with the channel type's default preset.
+			// One function per channel of the product, with the channel type's default preset and
+			// parameters.
 			foreach (var channel in product.Channels)
 			{
 				device.Functions.Add(new BusFunction
@@ -187,6 +188,7 @@ namespace Welsaria.Omega.Core.Design
 					Name = channel.Name ?? channel.Id,
 					ChannelId = channel.Id,
 					PresetId = channel.Type.Presets.FirstOrDefault(p => p.IsDefault)?.Id ?? channel.Type.Presets.FirstOrDefault()?.Id,
+					Parameters = channel.Type.Parameters.Select(p => new BusParameter { Id = p.Id, Value = p.Value, IsVisible = p.IsVisible, Definition = p.Definition }).ToList(),
 					Device = device
 				});
 			}

@@ -46,6 +46,9 @@ namespace JaldeMex.Omega.UI.Design.Controls
 		private Canvas plan;
 		private Point? lastCenter;
 
+		// A move was seen since the press: the release ends a drag, not a click.
+		private bool dragging;
+
 		/// <summary>
 		/// The control that shows the channel on a loaded plan, or null.
 		/// </summary>
@@ -101,11 +104,24 @@ namespace JaldeMex.Omega.UI.Design.Controls
 			rectangle.SetBinding(System.Windows.Shapes.Shape.FillProperty, new System.Windows.Data.Binding("Background") { RelativeSource = System.Windows.Data.RelativeSource.TemplatedParent });
 			rectangle.SetValue(System.Windows.Shapes.Shape.StrokeProperty, Brushes.Gray);
 			Template = new ControlTemplate(typeof(ProductChannelControl)) { VisualTree = rectangle };
-			DragStarted += (s, e) => { if (!SceneMode && !MultifloorLinkCreationMode) RaiseEvent(new RoutedEventArgs(StartedEvent, this)); };
-			DragDelta += (s, e) => { if (!SceneMode && !MultifloorLinkCreationMode) RaiseEvent(new RoutedEventArgs(DeltaEvent, this)); };
+			// The drag (and its rubber line) starts with the first move, so a press released
+			// without one is a click only.
+			DragStarted += (s, e) => dragging = false;
+			DragDelta += (s, e) =>
+			{
+				if (!SceneMode && !MultifloorLinkCreationMode)
+				{
+					if (!dragging)
+					{
+						dragging = true;
+						RaiseEvent(new RoutedEventArgs(StartedEvent, this));
+					}
+					RaiseEvent(new RoutedEventArgs(DeltaEvent, this));
+				}
+			};
 			DragCompleted += (s, e) =>
 			{
-				if (SceneMode || MultifloorLinkCreationMode || (e.HorizontalChange == 0 && e.VerticalChange == 0))
+				if (SceneMode || MultifloorLinkCreationMode || !dragging)
 				{
 					RaiseEvent(new RoutedEventArgs(MouseClickEvent, this));
 				}

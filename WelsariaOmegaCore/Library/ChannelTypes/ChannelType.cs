@@ -43,6 +43,12 @@ namespace Welsaria.Omega.Core.Library.ChannelTypes
 		public List<ChannelTypePreset> Presets { get; set; } = new List<ChannelTypePreset>();
 
 		/// <summary>
+		/// Parameters of the channel with their default values; each function made on the channel
+		/// gets its own copy.
+		/// </summary>
+		public List<Model.BusParameter> Parameters { get; set; } = new List<Model.BusParameter>();
+
+		/// <summary>
 		/// Load kinds (PowerDeviceType names) an actuator channel of this type can drive.
 		/// </summary>
 		public List<string> PowerDeviceTypes { get; set; } = new List<string>();
