@@ -725,5 +725,21 @@ namespace JaldeMex.Omega.UI.Design
             DesignCanvas.AddHandler(ProductChannelControl.MouseClickEvent, new RoutedEventHandler(HandleChannelClickedSceneMode));
             this.project.CurrentOpenSidePanel = Services.ProjectManagement.SidePanelEnum.SceneCatalogSidePanel;
         }
+
+        /// <summary>
+        /// Leaves scene mode: what ScenesMenuButton_Checked set is undone, links show again as the
+        /// eye and the filter say, and no side panel is saved as open.
+        /// </summary>
+        private void ScenesMenuButton_Unchecked(object sender, RoutedEventArgs e)
+        {
+            this.DesignOptions.SceneMode = false;
+            ProductChannelControl.SceneMode = false;
+
+            designViewModel.NotifySceneParamChanged -= this.DesignViewModel_NotifySceneParamChanged;
+            DesignCanvas.RemoveHandler(ProductChannelControl.MouseClickEvent, new RoutedEventHandler(HandleChannelClickedSceneMode));
+            designViewModel.Floors.ToList().ForEach(f => f.HideShowLinks(!designViewModel.IsEyeChecked));
+            this.UpdateSelectedItem(null, null, null);
+            this.project.CurrentOpenSidePanel = Services.ProjectManagement.SidePanelEnum.SidePanelNone;
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
+using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Common.Controls.Toaster;
 using JaldeMex.Omega.Common.Toolkit;
 using JaldeMex.Omega.Services.Events;
@@ -13,6 +14,7 @@ using JaldeMex.Omega.UI.Design.Scene;
 using JaldeMex.Omega.UI.Design.Scene.Catalog;
 using NLog;
 using Welsaria.Omega.Core.Design;
+using Welsaria.Omega.Core.Library.Catalog;
 using Welsaria.Omega.Core.Model;
 
 namespace JaldeMex.Omega.UI.Design
@@ -55,8 +57,16 @@ namespace JaldeMex.Omega.UI.Design
 			CopiedLoads = new List<Tuple<ProductViewModel, int>>();
 			CopiedBuses = new List<Tuple<ProductViewModel, int>>();
 			MultifloorChannelVM = new MultifloorChannelViewModel();
+			// The link filter offers the catalog's categories and "other" (links of uncategorised
+			// products), the ones FloorViewModel.FilterLinks filters by.
+			LinkFilters = LibraryManager.Categories.Select(c => new CheckInput(c.Name, c.Id, false))
+				.Concat(new[] { new CheckInput("Other", "other", false) }).ToList();
 			SelectedFilters = ProjectManagerService.GetBlob<List<string>>(installation, LinkFiltersBlobId) as List<string>;
+			CheckSelectedFilters();
 			AddNewFloor = new DelegateCommand(ExecuteAddNewFloor);
+			EditFloor = new DelegateCommand(ExecuteEditFloor, () => SelectedFloor != null);
+			AddScene = new DelegateCommand(ExecuteAddScene);
+			ApplySceneTemplate = new DelegateCommand<string>(ExecuteApplySceneTemplate, t => SelectedScene != null);
 			DeleteSelection = new DelegateCommand(() => DeleteItems(SelectedFloor?.SelectedItems.ToList() ?? new List<SelectableItem>(), true));
 			SelectedFloor = Floors.FirstOrDefault();
 		}
@@ -134,6 +144,11 @@ namespace JaldeMex.Omega.UI.Design
 		/// </summary>
 		public List<string> SelectedFilters { get; set; }
 
+		/// <summary>
+		/// The link filter's choices: Label is shown, Description is the category id.
+		/// </summary>
+		public List<CheckInput> LinkFilters { get; }
+
 		public List<SelectableItem> SelectedItemsForCopy { get; set; }
 
 		public List<LinkViewModel> SelectedLinksForCopy { get; set; }
@@ -146,6 +161,19 @@ namespace JaldeMex.Omega.UI.Design
 		public List<Tuple<ProductViewModel, int>> CopiedBuses { get; set; }
 
 		public ICommand AddNewFloor { get; }
+
+		/// <summary>
+		/// Opens the floor dialog on the selected floor and keeps what it gives.
+		/// </summary>
+		public ICommand EditFloor { get; }
+
+		public ICommand AddScene { get; }
+
+		/// <summary>
+		/// Fills the selected scene from a template of the whole building: Arrive, Leave, LightsOn,
+		/// LightsOff, BlindsUp or BlindsDown (SceneHelper's templates).
+		/// </summary>
+		public ICommand ApplySceneTemplate { get; }
 
 		public ICommand DeleteSelection { get; }
 
@@ -177,6 +205,62 @@ namespace JaldeMex.Omega.UI.Design
 		}
 
 		/// <summary>
+		/// Makes a scene: a link on the building and the installation's scene on it, numbered with
+		/// the others (SceneDesigner.ApplyScenes makes the link a scene link). It joins the scene
+		/// list and becomes the one edited; channels are then added by clicking them.
+		/// </summary>
+		private void ExecuteAddScene()
+		{
+			var installation = omegaProject.Installation;
+			var link = LinkDesigner.CreateLink(DefaultBuilding, "Scene " + (installation.Scenes.Count + 1));
+			installation.Scenes.Add(new Welsaria.Omega.Core.Model.Scene { Id = link.Id, Name = link.Name, Link = link });
+			SceneDesigner.ApplyScenes(installation);
+			var scene = new SceneViewModel(link);
+			Scenes.Add(scene);
+			SceneCatalog.AllProducts.Add(scene);
+			SceneCatalog.SelectedCatalogItem = scene;
+			if (SelectedFloor != null)
+			{
+				SceneHelper.SceneAnimation(SelectedFloor, true);
+			}
+		}
+
+		private void ExecuteApplySceneTemplate(string template)
+		{
+			switch (template)
+			{
+				case "Arrive":
+					SceneHelper.ApplyEnterBuildingTemplate(Floors, SelectedScene, Scenes);
+					break;
+				case "Leave":
+					SceneHelper.ApplyLeaveBuildingTemplate(Floors, SelectedScene, Scenes);
+					break;
+				case "LightsOn":
+				case "LightsOff":
+					SceneHelper.ApplyLightBuildingTemplate(Floors, SelectedScene, Scenes, template == "LightsOff");
+					break;
+				case "BlindsUp":
+				case "BlindsDown":
+					SceneHelper.ApplyBlindBuildingTemplate(Floors, SelectedScene, Scenes, template == "BlindsDown");
+					break;
+			}
+			SelectedScene.OnPropertyChanged("MemberValues");
+			NotifySceneParamChanged?.Invoke(this, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// Gives each scene the channels of the floors whose functions are members of its link.
+		/// </summary>
+		private void LoadSceneMembers()
+		{
+			var channels = Floors.SelectMany(f => f.GetAllProducts()).SelectMany(p => p.Channels).ToList();
+			foreach (var scene in Scenes)
+			{
+				scene.LoadMembers(channels);
+			}
+		}
+
+		/// <summary>
 		/// Reads every floor's zones, products and links from the core (a floor picked later, the
 		/// scene marks and the screenshots need them), then the multi-floor links kept on the
 		/// building, each shown on the floors of its members.
@@ -188,6 +272,7 @@ namespace JaldeMex.Omega.UI.Design
 				floor.UpdateProductsAndLinks();
 			}
 			LinkHelper.InitializeLinks(DefaultBuilding, new ObservableCollection<ProductViewModel>(Floors.SelectMany(f => f.GetAllProducts())), Floors.ToList());
+			LoadSceneMembers();
 			Filtering();
 		}
 
@@ -224,14 +309,27 @@ namespace JaldeMex.Omega.UI.Design
 		public void SelectFilterFromBlob()
 		{
 			SelectedFilters = ProjectManagerService.GetBlob<List<string>>(omegaProject.Installation, LinkFiltersBlobId) as List<string>;
+			CheckSelectedFilters();
 			Filtering();
 		}
 
 		/// <summary>
-		/// Saves the changed link filter and applies it.
+		/// Checks the filter's choices that are saved; with none saved, every one (all links show).
+		/// </summary>
+		private void CheckSelectedFilters()
+		{
+			foreach (var filter in LinkFilters)
+			{
+				filter.IsChecked = SelectedFilters == null || SelectedFilters.Contains(filter.Description);
+			}
+		}
+
+		/// <summary>
+		/// Takes the checked choices as the link filter, saves it and applies it.
 		/// </summary>
 		public void CategoriesChanged()
 		{
+			SelectedFilters = LinkFilters.Where(f => f.IsChecked).Select(f => f.Description).ToList();
 			ProjectManagerService.SaveBlob(omegaProject.Installation, LinkFiltersBlobId, SelectedFilters);
 			Filtering();
 		}
@@ -418,6 +516,25 @@ namespace JaldeMex.Omega.UI.Design
 				Floors.Add(floor);
 				omegaProject.Project.Floors = Floors.Count;
 				SelectedFloor = floor;
+			}
+		}
+
+		private void ExecuteEditFloor()
+		{
+			var floorInformation = new Floor.FloorInformation(omegaProject.ProjectMetadata.Path, Floors.Select(f => f.Name), SelectedFloor);
+			var window = new JaldeMex.Omega.Common.Controls.ModalDialogWindow(View != null ? System.Windows.Window.GetWindow(View) : null, floorInformation, true,
+				string.Empty, JaldeMex.Omega.Common.Controls.DialogButtons.None);
+			floorInformation.ViewModel.CloseModal = window.Close;
+			window.ShowDialog();
+			if (floorInformation.ViewModel.ButtonResult == JaldeMex.Omega.Common.Controls.DialogButtonResult.Ok)
+			{
+				var domain = SelectedFloor.Floor;
+				domain.Name = floorInformation.ViewModel.Name;
+				domain.Description = floorInformation.ViewModel.Description;
+				DomainDesigner.SetImage(domain, floorInformation.ViewModel.Plan);
+				SelectedFloor.Name = domain.Name;
+				SelectedFloor.Description = domain.Description;
+				SelectedFloor.Plan = JaldeMex.Omega.Modules.Import.Import.ByteArrayToBitmapImage(domain.Image);
 			}
 		}
 

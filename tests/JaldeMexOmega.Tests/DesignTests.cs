@@ -1,8 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using JaldeMex.Omega.Configuration;
+using JaldeMex.Omega.Services.ProjectManagement;
+using JaldeMex.Omega.UI.Design;
 using JaldeMex.Omega.UI.Design.Controls.GroupAddressesEditor;
 using JaldeMex.Omega.UI.Design.OmegaProduct;
+using JaldeMex.Omega.UI.Design.Parameters;
 using Welsaria.Omega.Core.Design;
 using Welsaria.Omega.Core.Library.Catalog;
 using Welsaria.Omega.Core.Library.ChannelTypes;
@@ -14,7 +18,8 @@ namespace JaldeMexOmega.Tests
 {
 	/// <summary>
 	/// The Design screen's logic that loads no WPF type: link compatibility while dragging, multi-floor
-	/// node names, the group address editor's rows.
+	/// node names, the group address editor's rows, scenes, channel parameters and presets, the link
+	/// filter.
 	/// </summary>
 	[Collection(OpenProject.Name)]
 	public class DesignTests
@@ -74,6 +79,76 @@ namespace JaldeMexOmega.Tests
 				Assert.True(installation.GroupAddresses.Single().IsForced);
 				InstallationDesigner.ResetForcedGroupAddresses();
 				Assert.False(installation.GroupAddresses.Single().IsForced);
+			}
+		}
+
+		[Fact]
+		public void AMadeSceneIsListedWithItsMembersAndValuesWhenTheProjectIsShownAgain()
+		{
+			using (var project = new OpenProject())
+			{
+				var building = project.Installation.GetBuildings().Single();
+				var design = new DesignViewModel(new OmegaProject(new ProjectMetadata(), new Project(), project.Installation, null));
+				design.AddScene.Execute(null);
+
+				var scene = project.Installation.GetScenes().Single();
+				Assert.Equal(LinkType.Scene, scene.Link.LinkType);
+				Assert.Equal(1, scene.Number);
+				Assert.Same(scene, design.Scenes.Single().Scene);
+				Assert.Same(design.Scenes.Single(), design.SceneCatalog.SelectedCatalogItem);
+
+				var actuator = Place(building, "sw", "Output", "1.001");
+				var button = Place(building, "pb", "Input", "1.001");
+				scene.Link.AddConnectionMember(new BusLinkMember(actuator.Channels[0].BusFunction));
+				SceneDesigner.SetActuatorValue(scene, actuator.Channels[0].Function, 1, "1");
+
+				var shown = new DesignViewModel(new OmegaProject(new ProjectMetadata(), new Project(), project.Installation, null)).Scenes.Single();
+				shown.LoadMembers(new[] { button.Channels[0], actuator.Channels[0] });
+				Assert.Same(actuator.Channels[0], shown.Members.Single());
+				Assert.EndsWith(": 1", shown.MemberValues.Single());
+			}
+		}
+
+		[Fact]
+		public void APushButtonsChannelsGetTheirParametersAndTheChosenPresetSetsThem()
+		{
+			using (var project = new OpenProject())
+			{
+				LibraryManager.Clear();
+				LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
+				LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+				var device = DomainDesigner.CreateBusDevice(project.Installation.GetBuildings().Single(), LibraryManager.Catalog.Single(p => p.Id == "MTN617199"), "Button");
+				Assert.Equal("Toggle", new ActivationProcessor(device).GetProcessingParameter("2", "ButtonFunction").Value);
+
+				var product = new ProductViewModel { Device = device };
+				product.Channels.Add(new ChannelViewModel(device.Functions[1], product));
+				var panel = new ProductParametersViewModel(product, null);
+				panel.ChannelSelectionChanged.Execute(product.Channels[0]);
+				Assert.Equal("pushbutton.toggle", panel.SelectedPreset.Id);
+				panel.SelectedPreset = device.Functions[1].Channel.Type.Presets.Single(p => p.Id == "pushbutton.off");
+				// What ApplyPreset does before ChannelHelper refreshes the product (which loads WPF).
+				BusFunctionDesigner.ApplyPreset(device.Functions[1], panel.SelectedPreset, new ActivationProcessor(device), true);
+
+				Assert.Equal("pushbutton.off", device.Functions[1].PresetId);
+				Assert.Equal("Off", new ActivationProcessor(device).GetProcessingParameter("2", "ButtonFunction").Value);
+				Assert.Equal("Toggle", new ActivationProcessor(device).GetProcessingParameter("1", "ButtonFunction").Value);
+			}
+		}
+
+		[Fact]
+		public void TheLinkFilterOffersTheCategoriesAndKeepsTheCheckedOnes()
+		{
+			using (var project = new OpenProject())
+			{
+				var design = new DesignViewModel(new OmegaProject(new ProjectMetadata(), new Project(), project.Installation, null));
+				var other = design.LinkFilters.Single(f => f.Description == "other");
+				Assert.True(other.IsChecked);
+
+				other.IsChecked = false;
+				design.CategoriesChanged();
+
+				Assert.Empty(design.SelectedFilters);
+				Assert.False(new DesignViewModel(new OmegaProject(new ProjectMetadata(), new Project(), project.Installation, null)).LinkFilters.Single(f => f.Description == "other").IsChecked);
 			}
 		}
 	}
