@@ -256,7 +256,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             get
             {
                 return resetAllPanels
-                    ?? (resetAllPanels = new DelegateCommand(ResetAllPanelsExecute));
+                    ?? (resetAllPanels = new DelegateCommand(ResetAllPanelsExecute, HasSelectedPanel));
             }
         }
         public ICommand SemiAutomaticAddActuators
