@@ -109,10 +109,13 @@ namespace JaldeMexOmega.Tests
 		}
 
 		[Fact]
-		public void AMadeSceneIsListedWithItsMembersAndValuesWhenTheProjectIsShownAgain()
+		public void AMadeSceneTakesTheCatalogsLightAndPushButtonAndIsListedWithItsValuesWhenTheProjectIsShownAgain()
 		{
 			using (var project = new OpenProject())
 			{
+				LibraryManager.Clear();
+				LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
+				LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
 				var building = project.Installation.GetBuildings().Single();
 				var design = new DesignViewModel(new OmegaProject(new ProjectMetadata(), new Project(), project.Installation, null));
 				design.AddScene.Execute(null);
@@ -123,14 +126,21 @@ namespace JaldeMexOmega.Tests
 				Assert.Same(scene, design.Scenes.Single().Scene);
 				Assert.Same(design.Scenes.Single(), design.SceneCatalog.SelectedCatalogItem);
 
-				var actuator = Place(building, "sw", "Output", "1.001");
-				var button = Place(building, "pb", "Input", "1.001");
-				scene.Link.AddConnectionMember(new BusLinkMember(actuator.Channels[0].BusFunction));
-				SceneDesigner.SetActuatorValue(scene, actuator.Channels[0].Function, 1, "1");
+				// The check SceneHelper makes before a clicked channel joins: the light has a free
+				// scene slot, the push button sends scene numbers.
+				var light = FloorViewModel.AddPowerDevice(building, LibraryManager.PowerProducts.Single(p => p.Id == "LOAD-LIGHT"), 1, 2);
+				var button = (BusFunction) FloorViewModel.AddBusDevice(building, LibraryManager.Catalog.Single(p => p.Id == "MTN617199"), 3, 4, null).Functions[0];
+				Assert.True(SceneDesigner.CreateEngine(scene).IsValidSceneFunction(light));
+				Assert.True(SceneDesigner.CreateEngine(scene).IsValidSceneFunction(button));
+				scene.Link.AddConnectionMember(new PowerLinkMember(light));
+				scene.Link.AddConnectionMember(new BusLinkMember(button));
+				SceneDesigner.SetActuatorValue(scene, light, 1, "1");
 
 				var shown = new DesignViewModel(new OmegaProject(new ProjectMetadata(), new Project(), project.Installation, null)).Scenes.Single();
-				shown.LoadMembers(new[] { button.Channels[0], actuator.Channels[0] });
-				Assert.Same(actuator.Channels[0], shown.Members.Single());
+				var product = new ProductViewModel { Load = light };
+				product.Channels.Add(new ChannelViewModel(light, product));
+				shown.LoadMembers(product.Channels);
+				Assert.Same(product.Channels[0], shown.Members.Single());
 				Assert.EndsWith(": 1", shown.MemberValues.Single());
 			}
 		}
