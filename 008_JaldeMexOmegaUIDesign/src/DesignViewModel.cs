@@ -503,20 +503,30 @@ namespace JaldeMex.Omega.UI.Design
 		}
 
 		/// <summary>
-		/// Opens the floor dialog and adds the floor it describes to the building.
+		/// Shows the floor dialog, on the floor given or for a new one (null); what it was given, or
+		/// null when it was not confirmed.
 		/// </summary>
-		private void ExecuteAddNewFloor()
+		private Floor.FloorInformationViewModel ShowFloorInformation(FloorViewModel floor)
 		{
-			var floorInformation = new Floor.FloorInformation(omegaProject.ProjectMetadata.Path, Floors.Select(f => f.Name));
+			var floorInformation = new Floor.FloorInformation(omegaProject.ProjectMetadata.Path, Floors.Select(f => f.Name), floor);
 			var window = new JaldeMex.Omega.Common.Controls.ModalDialogWindow(View != null ? System.Windows.Window.GetWindow(View) : null, floorInformation, true,
 				string.Empty, JaldeMex.Omega.Common.Controls.DialogButtons.None);
 			floorInformation.ViewModel.CloseModal = window.Close;
 			window.ShowDialog();
-			if (floorInformation.ViewModel.ButtonResult == JaldeMex.Omega.Common.Controls.DialogButtonResult.Ok)
+			return floorInformation.ViewModel.ButtonResult == JaldeMex.Omega.Common.Controls.DialogButtonResult.Ok ? floorInformation.ViewModel : null;
+		}
+
+		/// <summary>
+		/// Opens the floor dialog and adds the floor it describes to the building.
+		/// </summary>
+		private void ExecuteAddNewFloor()
+		{
+			var floorInformation = ShowFloorInformation(null);
+			if (floorInformation != null)
 			{
-				var domain = DomainDesigner.CreateChild(DefaultBuilding, floorInformation.ViewModel.Name, floorInformation.ViewModel.Description);
+				var domain = DomainDesigner.CreateChild(DefaultBuilding, floorInformation.Name, floorInformation.Description);
 				domain.DomainType = DomainType.Floor;
-				DomainDesigner.SetImage(domain, floorInformation.ViewModel.Plan);
+				DomainDesigner.SetImage(domain, floorInformation.Plan);
 				var floor = new FloorViewModel(domain, omegaProject, true);
 				Floors.Add(floor);
 				omegaProject.Project.Floors = Floors.Count;
@@ -526,17 +536,13 @@ namespace JaldeMex.Omega.UI.Design
 
 		private void ExecuteEditFloor()
 		{
-			var floorInformation = new Floor.FloorInformation(omegaProject.ProjectMetadata.Path, Floors.Select(f => f.Name), SelectedFloor);
-			var window = new JaldeMex.Omega.Common.Controls.ModalDialogWindow(View != null ? System.Windows.Window.GetWindow(View) : null, floorInformation, true,
-				string.Empty, JaldeMex.Omega.Common.Controls.DialogButtons.None);
-			floorInformation.ViewModel.CloseModal = window.Close;
-			window.ShowDialog();
-			if (floorInformation.ViewModel.ButtonResult == JaldeMex.Omega.Common.Controls.DialogButtonResult.Ok)
+			var floorInformation = ShowFloorInformation(SelectedFloor);
+			if (floorInformation != null)
 			{
 				var domain = SelectedFloor.Floor;
-				domain.Name = floorInformation.ViewModel.Name;
-				domain.Description = floorInformation.ViewModel.Description;
-				DomainDesigner.SetImage(domain, floorInformation.ViewModel.Plan);
+				domain.Name = floorInformation.Name;
+				domain.Description = floorInformation.Description;
+				DomainDesigner.SetImage(domain, floorInformation.Plan);
 				SelectedFloor.Name = domain.Name;
 				SelectedFloor.Description = domain.Description;
 				SelectedFloor.Plan = JaldeMex.Omega.Modules.Import.Import.ByteArrayToBitmapImage(domain.Image);
