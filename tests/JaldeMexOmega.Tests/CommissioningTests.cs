@@ -26,9 +26,10 @@ namespace JaldeMexOmega.Tests
 	public class CommissioningBusTests
 	{
 		[Fact]
-		public async Task CommissioningWritesTheAddressThenTheGroupTableOfANewDeviceOnTheSimulatedBusThroughEts()
+		public async Task CommissioningWritesTheAddressOnceTheProgrammingButtonIsPressedThenTheGroupTableOfANewDeviceOnTheSimulatedBusThroughEts()
 		{
-			SimulatedBusFile.Use("{ \"usbInterfaces\": [ { \"name\": \"USB\", \"devicePath\": \"usb-1\", \"manufacturerId\": 1, \"individualAddress\": \"1.1.255\" } ], \"devices\": [ { \"individualAddress\": \"15.15.255\", \"maskVersion\": 1968, \"serialNumber\": \"00C8000A0005\", \"programmingMode\": true } ] }");
+			string bus = "{ \"usbInterfaces\": [ { \"name\": \"USB\", \"devicePath\": \"usb-1\", \"manufacturerId\": 1, \"individualAddress\": \"1.1.255\" } ], \"devices\": [ { \"individualAddress\": \"15.15.255\", \"maskVersion\": 1968, \"serialNumber\": \"00C8000A0005\", \"programmingMode\": PM } ] }";
+			SimulatedBusFile.Use(bus.Replace("PM", "false"));
 			var installation = new Installation();
 			var building = InstallationDesigner.CreateBuilding(installation, "b");
 			var button = new CatalogProduct { Id = "pb", Model = "Push button", BusType = BusType.Knx, Channels = { new Channel { Id = "b1", Type = new ChannelType { Id = "pb", Direction = "Input", Datapoints = { new Datapoint { Id = "Switch", MainCC = new MainCC { DPT = "1.001" } } } } } } };
@@ -42,16 +43,28 @@ namespace JaldeMexOmega.Tests
 			try
 			{
 				// As KnxDeviceHelper commissions: the address only for an unaddressed device, the
-				// parameters unless "address only", never the third flag.
+				// parameters unless "address only", never the third flag; a failure applied.
 				async Task Commission(bool addressOnly)
 				{
 					var configurator = new SModeConfigurator(device);
 					Assert.True(await configurator.IsReadyAsync());
-					await configurator.ConfigureAsync(device.BusState == BusDeviceBusState.Unaddressed, !addressOnly, false, CancellationToken.None, null);
+					try
+					{
+						await configurator.ConfigureAsync(device.BusState == BusDeviceBusState.Unaddressed, !addressOnly, false, CancellationToken.None, null);
+					}
+					catch (DeviceNotFoundException)
+					{
+						configurator.ApplyFailure();
+						throw;
+					}
 					configurator.ApplySuccess();
 				}
 
+				// The programming button not yet pressed: the device is not found, then pressed,
+				// the next commission writes the address.
 				var network = EtsRuntimeNetworkFactory.Create();
+				await Assert.ThrowsAsync<DeviceNotFoundException>(() => Commission(true));
+				SimulatedBusFile.Use(bus.Replace("PM", "true"));
 				await Commission(true);
 				Assert.True(await network.PingAsync(0x1106));
 				Assert.False(await network.PingAsync(0xFFFF));

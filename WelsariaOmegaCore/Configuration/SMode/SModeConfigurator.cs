@@ -150,9 +150,16 @@ namespace Welsaria.Omega.Core.Configuration.SMode
 			BusDeviceDesigner.SetBusState(device, addressOnly ? BusDeviceBusState.IA_WRITTEN : BusDeviceBusState.Configured, false);
 		}
 
+		/// <summary>
+		/// ToConfigure, or left unaddressed when no address was written (no device was in
+		/// programming mode), so the next commissioning writes it again.
+		/// </summary>
 		public void ApplyFailure()
 		{
-			BusDeviceDesigner.SetBusState(device, BusDeviceBusState.ToConfigure, false);
+			if (device.BusState != BusDeviceBusState.Unaddressed)
+			{
+				BusDeviceDesigner.SetBusState(device, BusDeviceBusState.ToConfigure, false);
+			}
 		}
 
 		private byte[] ParameterBytes()
