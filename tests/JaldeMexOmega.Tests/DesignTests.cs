@@ -205,4 +205,45 @@ namespace JaldeMexOmega.Tests
 			}
 		}
 	}
+
+	/// <summary>
+	/// The advanced device parameters: the device's parameters listed for their templates and a
+	/// changed one written to the device.
+	/// </summary>
+	[Collection(OpenProject.Name)]
+	public class DesignAdvancedParametersTests
+	{
+		[Fact]
+		public void TheAdvancedParametersListThePushButtonsParametersAndWriteAChangedOneToItsChannel()
+		{
+			using (var project = new OpenProject())
+			{
+				LibraryManager.Clear();
+				LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
+				var device = DomainDesigner.CreateBusDevice(project.Installation.GetBuildings().Single(), LibraryManager.Catalog.Single(p => p.Id == "MTN617199"), "Button");
+				var product = new ProductViewModel { Device = device };
+				product.Channels.Add(new ChannelViewModel(device.Functions[1], product));
+				var advanced = new AdvancedDeviceParameterViewModel(product, null, new ActivationProcessor(device));
+
+				Assert.Equal(4, advanced.Parameters.Count);
+				var function = advanced.Parameters.Single(p => p.ChannelId == "2" && p.Id == "ButtonFunction");
+				Assert.Equal(new[] { "Toggle", "On", "Off" }, function.Values);
+				Assert.Null(advanced.Parameters.First(p => p.Id == "LongPressTime").Values);
+
+				// What ParamSelectionChanged (ApplyParameter) does before ChannelHelper refreshes the
+				// product (which loads WPF).
+				function.Value = "Off";
+				var processor = new ActivationProcessor(device);
+				var processing = processor.GetProcessingParameter(function.ChannelId, function.Id);
+				processing.Value = function.Value;
+				processor.AddUpdatedParameter(processing, true);
+				processor.Commit();
+				// The parameters panel shows the second button's new value.
+				var panel = new ProductParametersViewModel(product, null);
+				panel.ChannelSelectionChanged.Execute(product.Channels[0]);
+				Assert.Equal("Off", panel.Parameters.Cast<BusParameter>().Single(p => p.Id == "ButtonFunction").Value);
+				Assert.Equal("Toggle", new ActivationProcessor(device).GetProcessingParameter("1", "ButtonFunction").Value);
+			}
+		}
+	}
 }

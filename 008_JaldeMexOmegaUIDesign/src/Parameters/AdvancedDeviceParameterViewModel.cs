@@ -12,9 +12,9 @@ using Welsaria.Omega.Core.Library.Catalog;
 namespace JaldeMex.Omega.UI.Design.Parameters
 {
 	/// <summary>
-	/// The advanced parameters of a device: its preset (Presets, SelectedPreset) and parameter
-	/// values, written through the device's activation processor; the product's channels are
-	/// refreshed after each change.
+	/// The advanced parameters of a device: its preset (Presets, SelectedPreset) and the visible
+	/// parameters of its functions (Parameters), written through the device's activation processor;
+	/// the product's channels are refreshed after each change.
 	/// </summary>
 	public class AdvancedDeviceParameterViewModel : NotifyPropertyChangedBase
 	{
@@ -29,6 +29,7 @@ namespace JaldeMex.Omega.UI.Design.Parameters
 			this.floor = floor;
 			this.processor = processor;
 			Presets = new ObservableCollection<ComboItem>();
+			Parameters = new ObservableCollection<ProductParameters>();
 			if (product?.Device != null)
 			{
 				foreach (var preset in product.Device.Product.Presets)
@@ -38,6 +39,14 @@ namespace JaldeMex.Omega.UI.Design.Parameters
 					if (preset.Id.ToString() == product.Device.PresetId?.ToString())
 					{
 						selectedPreset = item;
+					}
+				}
+				foreach (var function in product.Device.GetFunctions())
+				{
+					foreach (var parameter in function.GetParameters(true))
+					{
+						Parameters.Add(new ProductParameters { ChannelId = function.ChannelId, Id = parameter.Id, Name = function.Name + ": " + parameter.Definition.Name,
+							Value = parameter.Value, Values = parameter.Definition.Type?.EnumValues });
 					}
 				}
 			}
@@ -53,6 +62,11 @@ namespace JaldeMex.Omega.UI.Design.Parameters
 		}
 
 		/// <summary>
+		/// The visible parameters of the device's functions, each with its channel.
+		/// </summary>
+		public ObservableCollection<ProductParameters> Parameters { get; }
+
+		/// <summary>
 		/// Writes a changed parameter (a ProductParameters) to the device.
 		/// </summary>
 		public ICommand ParamSelectionChanged { get; }
@@ -64,7 +78,7 @@ namespace JaldeMex.Omega.UI.Design.Parameters
 
 		private void ApplyParameter(ProductParameters parameter)
 		{
-			var processing = processor.GetProcessingParameter(null, parameter.Id);
+			var processing = processor.GetProcessingParameter(parameter.ChannelId, parameter.Id);
 			if (processing == null)
 			{
 				return;

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Welsaria.Omega.Core.Library.ParameterTypes
 {
 	public enum ParameterTypeType
@@ -21,6 +23,11 @@ namespace Welsaria.Omega.Core.Library.ParameterTypes
 	{
 		public ParameterTypeType Type { get; set; }
 		public RangeParameter RangeParameter { get; set; }
+
+		/// <summary>
+		/// The values an enum parameter can take, null for other types.
+		/// </summary>
+		public List<string> EnumValues { get; set; }
 	}
 
 	public class ParameterDefinition
