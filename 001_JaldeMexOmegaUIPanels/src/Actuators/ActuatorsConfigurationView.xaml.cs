@@ -386,8 +386,8 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
                             // The displaced load is sent to the catalog while channel.LoadAdded
                             // still refers to it, before the channel is given the dragged load.
                             actuatorConfViewModel.AddDevicetoCatalog(channel.LoadAdded);
-                            actuatorConfViewModel.AddDeviceToActuator(loadProduct, channel);
                             actuatorConfViewModel.RemoveDeviceFromSemiAutoPanel(loadProduct);
+                            actuatorConfViewModel.AddDeviceToActuator(loadProduct, channel);
                         }
                         else
                         {
