@@ -61,15 +61,16 @@ namespace Welsaria.Omega.Core.Design
 		}
 
 		/// <summary>
-		/// Creates a device of a product that needs no bus address (controller, power supply).
+		/// Creates a device of a product that needs no bus address (controller, power supply), or
+		/// a panel actuator or KNX product put in a panel.
 		/// </summary>
 		public static BusDevice CreateBusDevice(Domain domain, CatalogProduct product, string name)
 		{
 			var device = NewBusDevice(domain, product, name);
-			if (product.BusType == Library.Products.BusType.Optimus)
+			if (product.BusType == Library.Products.BusType.Optimus || product.BusType == Library.Products.BusType.Knx)
 			{
-				// A panel actuator is a KNX device (its extensions name it by its DeviceId); line
-				// and address come later.
+				// A panel actuator (its extensions name it by its DeviceId) or a KNX product (a
+				// DALI gateway) is a KNX device; line and address come later, from the topology.
 				device.PhysicalDevice = new SModeDevice { Device = device };
 			}
 			return device;

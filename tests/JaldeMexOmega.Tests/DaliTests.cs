@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using JaldeMex.Omega.Configuration;
+using JaldeMex.Omega.Services.KnxTopology;
 using JaldeMex.Omega.Services.Standalone;
 using JaldeMex.Omega.UI.Dali.Controls;
 using JaldeMex.Omega.UI.Dali.Knx;
+using JaldeMex.Omega.UI.Panels.ActuatorCatalog;
+using JaldeMex.Omega.UI.Panels.Domains;
 using Knx.Bus.Common;
 using Knx.Falcon.Sdk;
 using Welsaria.Omega.Core.Design;
@@ -96,16 +99,25 @@ namespace JaldeMexOmega.Tests
 		}
 
 		[Fact]
-		public void TheShippedDaliGroupLoadFitsTheGatewaysGroupChannels()
+		public void AGatewayAddedToAPanelGetsAnAddressAndItsGroupChannelsTakeTheShippedDaliGroupLoad()
 		{
-			LibraryManager.Clear();
-			LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
-			LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
-			var building = InstallationDesigner.CreateBuilding(new Installation(), "Building");
-			var gateway = DomainDesigner.CreateBusDevice(building.CreatePanel("Switchboard 1"), LibraryManager.Catalog.First(p => p.Id == "MTN6725-0001"), "Gateway");
-			var group = DomainDesigner.CreatePowerDevice(building, LibraryManager.PowerProducts.First(p => p.Id == "power.dali-group"), "Hall");
+			using (var project = new OpenProject())
+			{
+				LibraryManager.Clear();
+				LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
+				LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+				var building = project.Installation.GetBuildings().Single();
+				var panel = new Panel(building.CreatePanel("Switchboard 1"));
+				// AddActuatorExecute's actuator for the gateway chosen in the add-actuator dialog.
+				var gateway = new ActuatorViewModel(panel.DomainPanel, LibraryManager.Catalog.First(p => p.Id == "MTN6725-0001"), panel, null, new ActuatorsUrlConfig()).Actuator;
+				var group = DomainDesigner.CreatePowerDevice(building, LibraryManager.PowerProducts.First(p => p.Id == "power.dali-group"), "Hall");
+				KnxTopologyManager.RefreshIntegratorTopology();
 
-			Assert.Equal(ConnectabilityStatus.COMPLIANT, PowerDesigner.IsConnectable(group, gateway.Functions[0], false));
+				// The address the DALI tab reads.
+				var smode = (SModeDevice)gateway.PhysicalDevice;
+				Assert.Equal("0.0.1", LineDesigner.AddressToString(smode.Line.Address) + "." + smode.Ia);
+				Assert.Equal(ConnectabilityStatus.COMPLIANT, PowerDesigner.IsConnectable(group, gateway.Functions[0], false));
+			}
 		}
 
 		[Fact]

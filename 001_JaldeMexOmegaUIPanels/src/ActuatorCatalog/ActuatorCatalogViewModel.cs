@@ -9,8 +9,8 @@ using Welsaria.Omega.Core.Model;
 namespace JaldeMex.Omega.UI.Panels.ActuatorCatalog
 {
 	/// <summary>
-	/// The actuators of the catalogue (masters, extensions and other panel devices) offered by the
-	/// add-actuator dialog.
+	/// The actuators of the catalogue (masters, extensions, and the DIN products whose channels
+	/// drive a load kind, such as a DALI gateway) offered by the add-actuator dialog.
 	/// </summary>
 	public class ActuatorCatalogViewModel : NotifyPropertyChangedBase
 	{
@@ -38,7 +38,8 @@ namespace JaldeMex.Omega.UI.Panels.ActuatorCatalog
 		public void InitializeProducts()
 		{
 			Products.Clear();
-			foreach (CatalogProduct product in LibraryManager.Catalog.Where(p => p.BusType == BusType.Optimus || p.BusType == BusType.Extension))
+			foreach (CatalogProduct product in LibraryManager.Catalog.Where(p => p.BusType == BusType.Optimus || p.BusType == BusType.Extension
+				|| (p.Mounting == Mounting.DIN && p.Channels.Any(c => c.Type.PowerDeviceTypes.Count > 0))))
 			{
 				Products.Add(new CatalogProductViewModel
 				{
