@@ -11,8 +11,8 @@ namespace Welsaria.Omega.Core.Model
 		Storey = Floor,
 		Level = Floor,
 		Room,
-		Zone,
-		SubZone,
+		// The Design screen's zone is the first commit's room, its subzone a group of rooms.
+		Zone = Room,
 		Area,
 		AreaGroup,
 		AreaPart,
@@ -21,6 +21,7 @@ namespace Welsaria.Omega.Core.Model
 		ElectricalDistribution = Panel,
 		GroupRooms,
 		Group = GroupRooms,
+		SubZone = GroupRooms,
 		Plant
 	}
 }
