@@ -11,7 +11,7 @@ namespace Welsaria.Omega.Core.Model
 		Storey = Floor,
 		Level = Floor,
 		Room,
-		// The Design screen's zone is the first commit's room, its subzone a group of rooms.
+		// The Design screen's zone is a room, its subzone a group of rooms.
 		Zone = Room,
 		Area,
 		AreaGroup,
