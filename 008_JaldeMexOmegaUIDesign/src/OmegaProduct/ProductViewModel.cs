@@ -165,7 +165,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
 			{
 				Device = busDevice;
 				ProductId = busDevice.ProductId;
-				ProductModel = FloorViewModel.RetrieveCatalogProductFromIdBus(busDevice.ProductId);
+				ProductModel = busDevice.CatalogProduct;
 				X = busDevice.X;
 				Y = busDevice.Y;
 				foreach (var function in busDevice.GetFunctions())
