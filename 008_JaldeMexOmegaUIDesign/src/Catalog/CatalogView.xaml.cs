@@ -31,7 +31,7 @@ namespace JaldeMex.Omega.UI.Design.Catalog
 			{
 				LoadModel = p,
 				Label = p.Name,
-				IconMediumSource = ProductImageHelper.LoadImage(p.References.FirstOrDefault()?.Image, false, ImageSize.Medium, true)
+				IconMediumSource = ProductImageHelper.LoadImage(p.Icon?.ImageMedium, false, ImageSize.Medium, true)
 			}));
 		}
 

@@ -189,11 +189,9 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
 				var channel = new ChannelViewModel(powerDevice.GetFunctions().FirstOrDefault(), this) { CanShow = !isEyeChecked };
 				Channels.Add(channel);
 				ChannelsDescription.Add(new ChannelDescriptionViewModel(channel));
+				// The preset's icon, else the load's own, which the loads catalog shows on drop.
 				var preset = powerDevice.Product?.Channels.FirstOrDefault()?.Type.Presets.FirstOrDefault(p => p.Id == powerDevice.PresetId);
-				if (preset != null)
-				{
-					IconRepresentation.IconSource = ProductImageHelper.LoadIcon(preset.Icon.ImageMedium, true);
-				}
+				IconRepresentation.IconSource = ProductImageHelper.LoadIcon(preset?.Icon.ImageMedium ?? powerDevice.Product?.Icon?.ImageMedium, true);
 			}
 		}
 
