@@ -1825,6 +1825,7 @@ namespace JaldeMex.Omega.UI.Design.Domains
                 {
                     device.Name = device.Device.Name;
                 }
+                device.Id = device.Device.Id;
                 foreach (var function in device.Device.GetFunctions())
                 {
                     var channel = new ChannelViewModel(function, device) { CanShow = !isEyeChecked };
@@ -1869,6 +1870,7 @@ namespace JaldeMex.Omega.UI.Design.Domains
                 {
                     device.Name = device.Load.Name;
                 }
+                device.Id = device.Load.Id;
 
                 var function = device.Load.GetFunctions().FirstOrDefault();
                 device.Channels.Add(new ChannelViewModel(function, device) { CanShow = !isEyeChecked });
