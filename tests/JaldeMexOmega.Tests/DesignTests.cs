@@ -163,6 +163,27 @@ namespace JaldeMexOmega.Tests
 		}
 
 		[Fact]
+		public void APlacedProductAndLoadKeepTheNamesTheyWereGivenOnReopen()
+		{
+			using (var project = new OpenProject())
+			{
+				LibraryManager.Clear();
+				LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
+				LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+				var building = project.Installation.GetBuildings().Single();
+				// As FloorViewModel.AddDeviceToMap makes the core device or load, then names the product.
+				var gateway = new ProductViewModel { Device = FloorViewModel.AddBusDevice(building, LibraryManager.Catalog.Single(p => p.Id == "MTN6725-0001"), 1, 2, null) };
+				gateway.Name = "KNX DALI gateway 1";
+				var light = new ProductViewModel { Load = FloorViewModel.AddPowerDevice(building, LibraryManager.PowerProducts.Single(p => p.Id == "LOAD-LIGHT"), 3, 4) };
+				light.Name = "Light 1";
+
+				project.Reopen();
+				Assert.Equal("KNX DALI gateway 1", project.Installation.GetBusDevices().Single().Name);
+				Assert.Equal("Light 1", project.Installation.GetPowerDevices().Single().Name);
+			}
+		}
+
+		[Fact]
 		public void APushButtonsChannelsGetTheirParametersAndTheChosenPresetSetsThem()
 		{
 			using (var project = new OpenProject())

@@ -41,6 +41,13 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
 				if (name != value)
 				{
 					name = value;
+					// The name given on the plan is the core device's or load's, kept in the project.
+					var core = (AbstractDevice)Device ?? Load;
+					if (core != null && core.Name != value)
+					{
+						core.Name = value;
+						core.Save();
+					}
 					OnPropertyChanged("Name");
 					OnPropertyChanged("DisplayedName");
 				}
