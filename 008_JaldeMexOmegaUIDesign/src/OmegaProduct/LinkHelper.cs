@@ -1007,8 +1007,8 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
         // Create link view model and fill the collection on each floor the link applies
         public static void InitializeLinks(Domain domain, ObservableCollection<ProductViewModel> allProducts, List<FloorViewModel> floors)
         {
-            // Builds one view model per core link.
-            var allLinks = domain.GetLinks();
+            // Builds one view model per core link; scenes are listed by the scene panel, not drawn.
+            var allLinks = domain.GetLinks().Where(l => l.LinkType != LinkType.Scene);
             foreach (var link in allLinks)
             {
                 // For each link in core model we create associted link view model
