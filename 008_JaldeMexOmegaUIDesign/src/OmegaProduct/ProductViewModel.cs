@@ -41,6 +41,13 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
 				if (name != value)
 				{
 					name = value;
+					// The name given on the plan is the core device's or load's, kept in the project.
+					var core = (AbstractDevice)Device ?? Load;
+					if (core != null && core.Name != value)
+					{
+						core.Name = value;
+						core.Save();
+					}
 					OnPropertyChanged("Name");
 					OnPropertyChanged("DisplayedName");
 				}
@@ -165,7 +172,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
 			{
 				Device = busDevice;
 				ProductId = busDevice.ProductId;
-				ProductModel = FloorViewModel.RetrieveCatalogProductFromIdBus(busDevice.ProductId);
+				ProductModel = busDevice.CatalogProduct;
 				X = busDevice.X;
 				Y = busDevice.Y;
 				foreach (var function in busDevice.GetFunctions())
@@ -189,11 +196,9 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
 				var channel = new ChannelViewModel(powerDevice.GetFunctions().FirstOrDefault(), this) { CanShow = !isEyeChecked };
 				Channels.Add(channel);
 				ChannelsDescription.Add(new ChannelDescriptionViewModel(channel));
+				// The preset's icon, else the load's own, which the loads catalog shows on drop.
 				var preset = powerDevice.Product?.Channels.FirstOrDefault()?.Type.Presets.FirstOrDefault(p => p.Id == powerDevice.PresetId);
-				if (preset != null)
-				{
-					IconRepresentation.IconSource = ProductImageHelper.LoadIcon(preset.Icon.ImageMedium, true);
-				}
+				IconRepresentation.IconSource = ProductImageHelper.LoadIcon(preset?.Icon.ImageMedium ?? powerDevice.Product?.Icon?.ImageMedium, true);
 			}
 		}
 
