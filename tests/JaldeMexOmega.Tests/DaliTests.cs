@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using JaldeMex.Omega.Configuration;
 using JaldeMex.Omega.Services.KnxTopology;
 using JaldeMex.Omega.Services.Standalone;
 using JaldeMex.Omega.UI.Dali.Controls;
@@ -103,9 +102,7 @@ namespace JaldeMexOmega.Tests
 		{
 			using (var project = new OpenProject())
 			{
-				LibraryManager.Clear();
-				LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
-				LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+				OpenProject.LoadShippedCatalog();
 				var building = project.Installation.GetBuildings().Single();
 				var panel = new Panel(building.CreatePanel("Switchboard 1"));
 				// AddActuatorExecute's actuator for the gateway chosen in the add-actuator dialog.

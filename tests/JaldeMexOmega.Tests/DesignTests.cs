@@ -113,9 +113,7 @@ namespace JaldeMexOmega.Tests
 		{
 			using (var project = new OpenProject())
 			{
-				LibraryManager.Clear();
-				LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
-				LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+				OpenProject.LoadShippedCatalog();
 				var building = project.Installation.GetBuildings().Single();
 				var design = new DesignViewModel(new OmegaProject(new ProjectMetadata(), new Project(), project.Installation, null));
 				design.AddScene.Execute(null);
@@ -167,9 +165,7 @@ namespace JaldeMexOmega.Tests
 		{
 			using (var project = new OpenProject())
 			{
-				LibraryManager.Clear();
-				LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
-				LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+				OpenProject.LoadShippedCatalog();
 				var building = project.Installation.GetBuildings().Single();
 				// As FloorViewModel.AddDeviceToMap makes the core device or load, then names the product.
 				var gateway = new ProductViewModel { Device = FloorViewModel.AddBusDevice(building, LibraryManager.Catalog.Single(p => p.Id == "MTN6725-0001"), 1, 2, null) };
@@ -188,9 +184,7 @@ namespace JaldeMexOmega.Tests
 		{
 			using (var project = new OpenProject())
 			{
-				LibraryManager.Clear();
-				LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
-				LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+				OpenProject.LoadShippedCatalog();
 				var device = DomainDesigner.CreateBusDevice(project.Installation.GetBuildings().Single(), LibraryManager.Catalog.Single(p => p.Id == "MTN617199"), "Button");
 				Assert.Equal("Toggle", new ActivationProcessor(device).GetProcessingParameter("2", "ButtonFunction").Value);
 

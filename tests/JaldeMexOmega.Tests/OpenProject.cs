@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using JaldeMex.Omega.Configuration;
+using Welsaria.Omega.Core.Library.Catalog;
 using Welsaria.Omega.Core.Model;
 using Xunit;
 
@@ -30,6 +32,16 @@ namespace JaldeMexOmega.Tests
 		}
 
 		public Installation Installation => DatabaseFactory.CurrentInstallation;
+
+		/// <summary>
+		/// Loads the device catalog and the loads the program ships, as the program starts.
+		/// </summary>
+		public static void LoadShippedCatalog()
+		{
+			LibraryManager.Clear();
+			LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
+			LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+		}
 
 		/// <summary>
 		/// Closes the project file and opens it again, as a later session would.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using JaldeMex.Omega.Configuration;
 using JaldeMex.Omega.UI.Panels.ActuatorCatalog;
 using JaldeMex.Omega.UI.Panels.ActuatorModal;
 using JaldeMex.Omega.UI.Panels.Domains;
@@ -24,9 +23,7 @@ namespace JaldeMexOmega.Tests
 	{
 		private static Domain NewBuilding()
 		{
-			LibraryManager.Clear();
-			LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
-			LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+			OpenProject.LoadShippedCatalog();
 			return InstallationDesigner.CreateBuilding(new Installation(), "Building");
 		}
 

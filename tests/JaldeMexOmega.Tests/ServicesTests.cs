@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using JaldeMex.Omega.AppPreferences.AppSettings;
-using JaldeMex.Omega.Configuration;
 using JaldeMex.Omega.Modules.AESEncrypteDecrypte;
 using JaldeMex.Omega.Services.AppSettings;
 using JaldeMex.Omega.Services.Commissioning;
@@ -87,9 +86,7 @@ namespace JaldeMexOmega.Tests
 		[Fact]
 		public void CountryCatalogShowsOnlyTheProductsOfTheCountry()
 		{
-			LibraryManager.Clear();
-			LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
-			LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+			OpenProject.LoadShippedCatalog();
 			CountryCatalog.ReloadCatalogFromFile(CountryCode.FR);
 
 			Assert.Equal("1.0.0", CountryCatalog.Instance.CatalogVersion);
@@ -135,9 +132,7 @@ namespace JaldeMexOmega.Tests
 		{
 			using (var project = new OpenProject())
 			{
-				LibraryManager.Clear();
-				LibraryManager.LoadDirectory(ConfigSettings.DevicesCatalogFolderPath);
-				LibraryManager.LoadGlobalLibraries(ConfigSettings.LoadsCatalogFolderPath);
+				OpenProject.LoadShippedCatalog();
 
 				// As Controller.AddCoreController places it (its image needs WPF, so not through it).
 				CatalogProduct product = LibraryManager.Catalog.First(p => p.BusType == BusType.Specific && p.Model.Contains(ControllerReference.Homelynk.ToModel()));
