@@ -130,6 +130,10 @@ namespace JaldeMexOmega.Tests
 				var button = (BusFunction) FloorViewModel.AddBusDevice(building, LibraryManager.Catalog.Single(p => p.Id == "MTN617199"), 3, 4, null).Functions[0];
 				Assert.True(SceneDesigner.CreateEngine(scene).IsValidSceneFunction(light));
 				Assert.True(SceneDesigner.CreateEngine(scene).IsValidSceneFunction(button));
+				// The blind has the channel type and datapoint SceneHelper reads for a blind.
+				var blind = FloorViewModel.AddPowerDevice(building, LibraryManager.PowerProducts.Single(p => p.Id == "LOAD-BLIND"), 5, 6);
+				Assert.NotEmpty(blind.Channel.Type.Presets);
+				Assert.Equal(SceneValueType.SlidingBlind, SceneDesigner.GetSceneValueType(blind));
 				scene.Link.AddConnectionMember(new PowerLinkMember(light));
 				scene.Link.AddConnectionMember(new BusLinkMember(button));
 				SceneDesigner.SetActuatorValue(scene, light, 1, "1");

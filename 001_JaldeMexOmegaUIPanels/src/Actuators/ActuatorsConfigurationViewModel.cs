@@ -649,7 +649,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
                     DeletePanelDevices(panel.DomainPanel);
                 }
 
-                SelectedFloor = Floors.First();
+                SelectedFloor = Floors.FirstOrDefault();
                 Panels.Clear();
             }
         }

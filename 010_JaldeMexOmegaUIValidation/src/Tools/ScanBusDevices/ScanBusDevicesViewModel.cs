@@ -521,7 +521,7 @@ namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusDevices
                 return;
 
 
-            // Floor maps to Area, Room to Area/Line, Group to Area/Line/Room, and Line to Cabinet.
+            // Floor maps to Area, Room to Area/Line, Group to Area/Line/Room, and Line or Panel to Cabinet.
             // Existing nodes are reused by type and name, otherwise created under their parent.
             // Other domain types add nothing.
             switch (parentDomain.DomainType)
@@ -554,6 +554,7 @@ namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusDevices
                     break;
                 }
                 case DomainType.Line:
+                case DomainType.Panel:
                 {
                     var lineItem = root.Children.FirstOrDefault(i => i.Type == TreeViewItemType.Cabinet && i.Name == parentDomain.Name) ??
                                    new ProjectTreeViewItem(root, TreeViewItemType.Cabinet, parentDomain.Name, onUi);
