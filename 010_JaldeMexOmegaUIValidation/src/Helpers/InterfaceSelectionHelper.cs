@@ -1,10 +1,8 @@
 using System.Threading.Tasks;
-using System.Windows;
 using JaldeMex.Omega.Common.Controls;
 using JaldeMex.Omega.Services.Standalone;
 using JaldeMex.Omega.Services.Standalone.EtsManagement;
-using JaldeMex.Omega.Services.Standalone.NetworkInterfaces;
-using JaldeMex.Omega.UI.Validation.Resources;
+using JaldeMex.Omega.UI.Validation.Tools.IdentifyDevice;
 
 namespace JaldeMex.Omega.UI.Validation.Helpers
 {
@@ -16,7 +14,8 @@ namespace JaldeMex.Omega.UI.Validation.Helpers
     {
         /// <summary>
         /// ETS is ended first. With no interface selected, the only one found is taken, else the
-        /// user picks one; false only when the user cancels that choice.
+        /// user picks one in the programming-mode identification's dialog; false only when the user
+        /// cancels that choice.
         /// </summary>
         public static async Task<bool> GetOrInitializeInterfaceAsync()
         {
@@ -27,23 +26,7 @@ namespace JaldeMex.Omega.UI.Validation.Helpers
             }
 
             InterfaceHelper.SelectedInterface = await Task.Run(InterfaceHelper.SelectInterface);
-            return InterfaceHelper.SelectedInterface != null || ShowInterfaceSelectionModal() != DialogButtonResult.Cancel;
-        }
-
-        private static DialogButtonResult ShowInterfaceSelectionModal()
-        {
-            InterfaceModal modal = new InterfaceModal();
-            ModalDialogWindow dialog = new ModalDialogWindow(Application.Current.MainWindow, modal, true, Resources_Validation.titleSelectInterface);
-            modal.interfaceModalViewModel.OnButtonClicked += dialog.OnRequestClose;
-            dialog.ShowDialog(true);
-
-            DialogButtonResult result = modal.interfaceModalViewModel.DialogResult;
-            if (result == DialogButtonResult.OK || result == DialogButtonResult.Next)
-            {
-                InterfaceHelper.SelectedInterface = modal.interfaceModalViewModel.SelectedInterface;
-            }
-
-            return result;
+            return InterfaceHelper.SelectedInterface != null || ProgModeIdentificationViewModel.ShowInterfaceSelectionModal() != DialogButtonResult.Cancel;
         }
     }
 }

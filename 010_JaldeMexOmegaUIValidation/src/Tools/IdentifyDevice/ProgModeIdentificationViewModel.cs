@@ -389,7 +389,7 @@ namespace JaldeMex.Omega.UI.Validation.Tools.IdentifyDevice
 
             return true;
         }
-        private static DialogButtonResult ShowInterfaceSelectionModal()
+        internal static DialogButtonResult ShowInterfaceSelectionModal()
         {
             InterfaceModal modal = new InterfaceModal();
             ModalDialogWindow dialog = new ModalDialogWindow(Application.Current.MainWindow, modal, true, Resources_Validation.titleSelectInterface);
