@@ -12,7 +12,7 @@ namespace JaldeMex.Omega.KNX
 		/// </summary>
 		public BusDevice CopyDevice(Domain domain, BusDevice device, Line line, int segment)
 		{
-			return DomainDesigner.CopyKnxDevice(domain, device, line, 1);
+			return DomainDesigner.CopyKnxDevice(domain, device, line, segment);
 		}
 	}
 }
