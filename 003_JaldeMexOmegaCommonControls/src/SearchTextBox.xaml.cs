@@ -48,7 +48,11 @@ namespace JaldeMex.Omega.Common.Controls
             SearchTextBlock.Visibility = Visibility.Visible;
             MagnifyingGlassButton.Visibility = Visibility.Visible;
             EraseButton.Visibility = Visibility.Hidden;
-            Keyboard.ClearFocus();
+            // Focus is only dropped while it is still inside this control.
+            if (Keyboard.FocusedElement is DependencyObject focused && IsAncestorOf(focused))
+            {
+                Keyboard.ClearFocus();
+            }
             RaiseSearchEvent();
         }
 
