@@ -55,6 +55,10 @@ namespace JaldeMex.Omega.Services.Standalone.NetworkInterfaces
             get => this.server;
             set
             {
+                if (this.server != value)
+                {
+                    this.IpAddress = null;
+                }
                 this.server = value;
                 this.OnPropertyChanged(nameof(Server));
             }
