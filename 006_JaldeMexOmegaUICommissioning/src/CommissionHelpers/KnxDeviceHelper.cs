@@ -184,12 +184,12 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                             if (deviceNext2 != null)
                             {
                                 commissioningVM.SelectedDeviceToCommission = deviceNext2;
-                                await CommissionDeviceAsync(commissioningVM, deviceNext2, installation, withParameters, true, forTesting, false, clearProject);
+                                await CommissionDeviceAsync(commissioningVM, deviceNext2, installation, withParameters, true, forTesting, false, clearProject, justApp: justApp);
                             }
                         }
                         else
                         {
-                            await CommissionDeviceAsync(commissioningVM, deviceNext, installation, withParameters, true, forTesting, false, clearProject);
+                            await CommissionDeviceAsync(commissioningVM, deviceNext, installation, withParameters, true, forTesting, false, clearProject, justApp: justApp);
                         }
                     }
                 }
