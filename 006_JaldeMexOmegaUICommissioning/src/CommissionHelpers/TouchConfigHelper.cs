@@ -49,7 +49,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             // already present.
             foreach (var appFloor in app)
             {
-                if (!floors.Exists(f =>
+                if (!((IDictionary<string, object>) appFloor.AdditionalProperties).ContainsKey("ecid") || !floors.Exists(f =>
                     ((IDictionary<string, object>) f.AdditionalProperties).ContainsKey("ecid") &&
                     ((IDictionary<string, object>) f.AdditionalProperties)["ecid"].ToString() ==
                     ((IDictionary<string, object>) appFloor.AdditionalProperties)["ecid"].ToString() ))
@@ -91,7 +91,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
             foreach (var appRoom in app)
             {
-                if (!rooms.Exists(f =>
+                if (!((IDictionary<string, object>) appRoom.AdditionalProperties).ContainsKey("ecid") || !rooms.Exists(f =>
                     ((IDictionary<string, object>) f.AdditionalProperties).ContainsKey("ecid") &&
                     ((IDictionary<string, object>) f.AdditionalProperties)["ecid"].ToString() ==
                     ((IDictionary<string, object>) appRoom.AdditionalProperties)["ecid"].ToString()))
@@ -132,7 +132,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
             foreach (var appWidget in app)
             {
-                if (!widgets.Exists(f =>
+                if (!((IDictionary<string, object>) appWidget.AdditionalProperties).ContainsKey("ecid") || !widgets.Exists(f =>
                     ((IDictionary<string, object>) f.AdditionalProperties).ContainsKey("ecid") &&
                     ((IDictionary<string, object>) f.AdditionalProperties)["ecid"].ToString() ==
                     ((IDictionary<string, object>) appWidget.AdditionalProperties)["ecid"].ToString()))
