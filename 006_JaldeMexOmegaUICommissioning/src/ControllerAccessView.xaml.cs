@@ -27,7 +27,8 @@ namespace JaldeMex.Omega.UI.Commissioning
         /// </summary>
         private void Port_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            var text = ((TextBox)sender).Text + e.Text;
+            var box = (TextBox)sender;
+            var text = box.Text.Remove(box.SelectionStart, box.SelectionLength).Insert(box.SelectionStart, e.Text);
             e.Handled = !(int.TryParse(text, out var value) && value > 0 && value <= 65535);
         }
 
