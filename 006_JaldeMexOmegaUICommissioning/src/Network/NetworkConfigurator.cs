@@ -62,8 +62,8 @@ namespace JaldeMex.Omega.UI.Commissioning.Network
             // Controller may already be reachable
             if (await PingController())
             {
-                // Reached without changing any adapter, so there is nothing to restore later.
-                ControllerNetwork = null;
+                // Reached without changing any adapter now. Settings kept from an earlier search
+                // stay, since that adapter may still hold the default address.
                 return true;
             }
 
@@ -87,6 +87,10 @@ namespace JaldeMex.Omega.UI.Commissioning.Network
                     token.ThrowIfCancellationRequested();
                     await SetIpSettingsByNetwork(ControllerNetwork, token);
                     ControllerNetwork = null;
+                }
+                catch (PasswordException)
+                {
+                    throw;
                 }
                 catch (Exception)
                 {
@@ -143,10 +147,14 @@ namespace JaldeMex.Omega.UI.Commissioning.Network
                     device.ActionText2 = "Restoring configuration of " + nic.Description + "...";
                     await SetIpSettingsByNetwork(tmpNetwork, token);
                 }
+                catch (PasswordException)
+                {
+                    ControllerNetwork = tmpNetwork;
+                    throw;
+                }
                 catch (Exception)
                 {
-                    // A PasswordException from the ping is also caught here. After the restore,
-                    // the scan moves on to the next adapter.
+                    // After the restore, the scan moves on to the next adapter.
                     device.ActionText2 = "Restoring configuration of " + nic.Description + "...";
                     await SetIpSettingsByNetwork(tmpNetwork, token);
                 }
