@@ -390,7 +390,7 @@ namespace HidLib
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.Path == null ? 0 : StringComparer.CurrentCulture.GetHashCode(this.Path);
         }
         #endregion
 
