@@ -33,7 +33,7 @@ namespace HidLib
         private int Interval;
 
         // Returns a list of all connected devices available to the session
-        public List<HidDevice> Available { get { return this.DeviceList; } }
+        public List<HidDevice> Available { get { lock(this.ListMutex) { return new List<HidDevice>(this.DeviceList); } } }
         #endregion
 
         #region Events
