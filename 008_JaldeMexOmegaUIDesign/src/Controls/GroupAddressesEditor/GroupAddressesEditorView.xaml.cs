@@ -74,6 +74,7 @@ namespace JaldeMex.Omega.UI.Design.Controls.GroupAddressesEditor
                     // only sort key.
                     cv.SortDescriptions.Clear();
                     cv.SortDescriptions.Add(new SortDescription(addressColumnName, sortDirection));
+                    e.Handled = true;
                 }
             }
         }
