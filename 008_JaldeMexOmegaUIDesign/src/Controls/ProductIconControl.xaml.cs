@@ -37,16 +37,14 @@ namespace JaldeMex.Omega.UI.Design.Controls
     /// </summary>
     private void ProductIconControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
+      var oldIcon = e.OldValue as ProductIconRepresentation;
+      if (oldIcon != null)
+      {
+        oldIcon.PropertyChanged -= Icon_PropertyChanged;
+      }
       if (Icon != null)
       {
-        if (DataContext != null)
-        {
-          Icon.PropertyChanged += Icon_PropertyChanged;
-        }
-        else
-        {
-          Icon.PropertyChanged -= Icon_PropertyChanged;
-        }
+        Icon.PropertyChanged += Icon_PropertyChanged;
       }
     }
 
