@@ -117,6 +117,7 @@ namespace JaldeMex.Omega.UI.Design.Controls
     private void OnProductMouseUp(object sender, MouseButtonEventArgs e)
     {
       product.MouseMove -= OnProductMouseMove;
+      product.MouseLeave -= OnProductMouseLeave;
       product.MouseUp -= OnProductMouseUp;
       RaiseEvent(new RoutedEventArgs(ProductMouseUpEvent, this));
       e.Handled = true;
