@@ -39,6 +39,9 @@ namespace JaldeMex.Omega.UI.Design.Controls
       // to it.
       this.Product.DisplayWidth = this.ActualWidth;
       this.Product.DisplayHeight = this.ActualHeight;
+      this.Product.PropertyChanged -= OnContextPropertyChanged;
+      this.Product.PropertyChanged += OnContextPropertyChanged;
+      UpdateBorder();
     }
 
     private void ProductLoadControl_Unloaded(object sender, RoutedEventArgs e)
@@ -50,8 +53,8 @@ namespace JaldeMex.Omega.UI.Design.Controls
     }
 
     /// <summary>
-    /// Requires a ProductViewModel with at least one channel, because Product.Channels[0] is read
-    /// unconditionally.
+    /// A ProductViewModel context needs at least one channel, because Product.Channels[0] is read
+    /// for it.
     /// </summary>
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
@@ -62,6 +65,10 @@ namespace JaldeMex.Omega.UI.Design.Controls
       UpdateBorder();
       // The controls of the previous product are replaced, not stacked under the new ones.
       PART_Grid.Children.Clear();
+      if (Product == null)
+      {
+        return;
+      }
 
       var channel = Product.Channels[0];
       var channelControl = new ProductChannelControl { DataContext = channel };
