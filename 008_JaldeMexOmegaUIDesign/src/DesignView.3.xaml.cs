@@ -654,6 +654,7 @@ namespace JaldeMex.Omega.UI.Design
                         // With no usable target the rubber line is removed and no link is made.
                         DesignCanvas.Children.Remove(newLine);
                         newLine = null;
+                        firstMember = null;
                         return;
                     }
 
