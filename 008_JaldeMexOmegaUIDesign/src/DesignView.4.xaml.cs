@@ -649,7 +649,7 @@ namespace JaldeMex.Omega.UI.Design
 		/// <param name="e"></param>
 		private void Grid_MouseUp(object sender, MouseButtonEventArgs e)
 		{
-			if (SelectionButton.IsChecked.Value)
+			if (SelectionButton.IsChecked.Value && mouseDown)
 			{
 				// When the mouse is released, capture everything that is currently in the drag selection box.
 				mouseDown = false;
