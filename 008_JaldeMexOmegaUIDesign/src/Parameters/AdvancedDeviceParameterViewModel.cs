@@ -94,15 +94,15 @@ namespace JaldeMex.Omega.UI.Design.Parameters
 		}
 
 		/// <summary>
-		/// Applies the newly selected preset (SelectedPreset) in place of the previous one.
+		/// Applies the newly selected preset unless the device already has it.
 		/// </summary>
-		public void PresetSelectionChangedExecute(ComboItem previous)
+		public void PresetSelectionChangedExecute(ComboItem selected)
 		{
-			if (SelectedPreset == null || SelectedPreset.Value == previous?.Value)
+			if (selected == null || selected.Value == product.Device.PresetId?.ToString())
 			{
 				return;
 			}
-			var preset = product.Device.Product.Presets.FirstOrDefault(p => p.Id.ToString() == SelectedPreset.Value);
+			var preset = product.Device.Product.Presets.FirstOrDefault(p => p.Id.ToString() == selected.Value);
 			if (preset == null)
 			{
 				return;

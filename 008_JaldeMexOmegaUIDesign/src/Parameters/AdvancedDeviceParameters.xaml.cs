@@ -146,11 +146,11 @@ namespace JaldeMex.Omega.UI.Design.Parameters
             // chosen.
             if (viewModel.PresetSelectionChangedCanExecute(null))
             {
-                // Only the previous preset is passed on. A first selection removes nothing, so no
+                // Only the newly chosen preset is passed on. A cleared selection adds nothing, so no
                 // call is made.
-                if (e.RemovedItems.Count > 0)
+                if (e.AddedItems.Count > 0)
                 {
-                    viewModel.PresetSelectionChangedExecute(e.RemovedItems[0] as ComboItem);
+                    viewModel.PresetSelectionChangedExecute(e.AddedItems[0] as ComboItem);
                 }
             }
         }
