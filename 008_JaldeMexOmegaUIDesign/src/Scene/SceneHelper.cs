@@ -386,7 +386,7 @@ namespace JaldeMex.Omega.UI.Design.Scene
             {
                 // The filter is deferred, so each channel is tested when the loop reaches it,
                 // after earlier iterations have already changed scene flags.
-                IEnumerable<ChannelViewModel> channelsToAdd = floor.GetAllProducts().SelectMany(c => c.Channels).Where(channel =>
+                IEnumerable<ChannelViewModel> channelsToAdd = floor.GetAllProducts().SelectMany(c => c.Channels.ToList()).Where(channel =>
                 {
                     if (channel.IsSceneCompatible)
                     {
@@ -440,7 +440,7 @@ namespace JaldeMex.Omega.UI.Design.Scene
             {
                 // Every compatible channel is a candidate. The None check below drops those
                 // without scene values.
-                IEnumerable<ChannelViewModel> channelsToAdd = floor.GetAllProducts().SelectMany(c => c.Channels).Where(c => c.IsSceneCompatible);
+                IEnumerable<ChannelViewModel> channelsToAdd = floor.GetAllProducts().SelectMany(c => c.Channels.ToList()).Where(c => c.IsSceneCompatible);
 
                 foreach (ChannelViewModel channelToAdd in channelsToAdd)
                 {
@@ -635,7 +635,7 @@ namespace JaldeMex.Omega.UI.Design.Scene
         {
             // This is deferred and filters on IsSceneCompatible as it stands when enumerated. It
             // covers Switch and Dimmer only.
-            return floor.GetAllProducts().SelectMany(c => c.Channels).Where(channel =>
+            return floor.GetAllProducts().SelectMany(c => c.Channels.ToList()).Where(channel =>
             {
                 if (channel.IsSceneCompatible)
                 {
@@ -655,7 +655,7 @@ namespace JaldeMex.Omega.UI.Design.Scene
         private static IEnumerable<ChannelViewModel> GetBlinds(this FloorViewModel floor)
         {
             // Float values are excluded here, unlike the arriving template.
-            return floor.GetAllProducts().SelectMany(c => c.Channels).Where(channel =>
+            return floor.GetAllProducts().SelectMany(c => c.Channels.ToList()).Where(channel =>
             {
                 if (channel.IsSceneCompatible)
                 {
