@@ -11,7 +11,7 @@ namespace JaldeMex.Omega.CommonProtocol
     {
         public static BusDevice CopyDevice(Domain domain, BusDevice device, Line line, int segment)
         {
-            return DomainDesigner.CopyKnxDevice(domain, device, line, 1);
+            return DomainDesigner.CopyKnxDevice(domain, device, line, segment);
         }
 
         /// <summary>
