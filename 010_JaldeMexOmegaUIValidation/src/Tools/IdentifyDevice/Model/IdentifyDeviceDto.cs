@@ -31,9 +31,7 @@ namespace JaldeMex.Omega.UI.Validation.Tools.IdentifyDevice.Model
             DateTime xDate = DateTime.Parse(((BusDevice)x).LastTimestamp);
             DateTime yDate = DateTime.Parse(((BusDevice)y).LastTimestamp);
 
-            if (xDate < yDate)
-                return 1;
-            return -1;
+            return yDate.CompareTo(xDate);
         }
     }
 }
