@@ -340,8 +340,8 @@ namespace JaldeMex.Omega.Services.Controllers
 
         /// <summary>
         /// Each call attaches the handlers again, so a second call on the same instance makes every
-        /// change save and mark twice. Only accounts already in the collection get a per-account
-        /// handler.
+        /// change save and mark twice. Accounts already in the collection get a per-account
+        /// handler here; accounts added later get one when they are added.
         /// </summary>
         public void AddSubscriptions()
         {
@@ -399,6 +399,20 @@ namespace JaldeMex.Omega.Services.Controllers
 
         private void UserAccounts_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.OldItems != null)
+            {
+                foreach (UserAccount user in e.OldItems)
+                {
+                    user.PropertyChanged -= Configuration_PropertyChanged;
+                }
+            }
+            if (e.NewItems != null)
+            {
+                foreach (UserAccount user in e.NewItems)
+                {
+                    user.PropertyChanged += Configuration_PropertyChanged;
+                }
+            }
             Configuration_PropertyChanged(sender, new PropertyChangedExEventArgs(nameof(UserAccounts), typeof(ObservableCollection<UserAccount>)));
         }
 
