@@ -51,7 +51,8 @@ namespace JaldeMex.Omega.Services.Controllers
                 using (var textReader = new JsonTextReader(new StreamReader(new MemoryStream(blob))))
                 {
                     serviceControler = JsonConvert.DeserializeObject<Controller>(Serializer.Deserialize<string>(textReader));
-                    simulationControler = JsonConvert.DeserializeObject<Controller>(Serializer.Deserialize<string>(textReader));
+                    string simulationJson = Serializer.Deserialize<string>(textReader);
+                    simulationControler = simulationJson == null ? serviceControler : JsonConvert.DeserializeObject<Controller>(simulationJson);
                     if (serviceControler != null)
                     {
                         serviceControler.AddCoreController(replaceControllerType);
