@@ -507,7 +507,7 @@ namespace JaldeMex.Omega.Services.ProjectManagement.ProjectInformation
                         // characters not allowed in file names, since the name becomes a file
                         // name.
                         RemoveErrorMessage("ProjectName");
-                        if (projects != null && projects.Any(p => p.Name.Equals(ProjectName, StringComparison.InvariantCultureIgnoreCase)
+                        if (projects != null && projects.Any(p => p.Name.Equals(ProjectName?.Trim(), StringComparison.InvariantCultureIgnoreCase)
                                                                     && p.Id != initialProjectParameterGuid))
                         {
                             result = Resources_ProjectManagement.projectInformationModalExistingProjectNameError;
