@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using JaldeMex.Omega.Services.Standalone;
+using JaldeMex.Omega.Services.Standalone.EtsManagement;
 using JaldeMex.Omega.Services.Standalone.Helper;
 using JaldeMex.Omega.Services.Standalone.NetworkInterfaces;
 using Knx.Bus.Common;
@@ -79,6 +81,11 @@ namespace JaldeMexOmega.Tests
 			form.IndividualAddress = "1.1.1";
 			Assert.Empty(form[nameof(form.Server)] + form[nameof(form.Port)] + form[nameof(form.IndividualAddress)]);
 			Assert.True(form.IsValid());
+
+			// An edited entry given another server lets go of the old address, so OK looks the new one up.
+			var edited = new AddInterfaceViewModel(new DisplayConnectionInterface { Server = "127.0.0.1", IpAddress = IPAddress.Loopback, Port = 3671 });
+			edited.Server = "knx-gateway.local";
+			Assert.Null(edited.IpAddress);
 		}
 	}
 }
