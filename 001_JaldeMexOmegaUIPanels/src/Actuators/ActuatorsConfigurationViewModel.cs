@@ -686,12 +686,12 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
         {
             // The dialog is sized from the main window: half its width and seven eighths of its
             // height. For example, a 1600 by 900 window gives 800 by 787.5.
-            double mainAppWindow = Application.Current.MainWindow.ActualWidth
+            double appWindowWidth = Application.Current.MainWindow.ActualWidth
                                    - (Application.Current.MainWindow.ActualWidth / 2);
             double appWindowHeight = Application.Current.MainWindow.ActualHeight
                 - (Application.Current.MainWindow.ActualHeight / 8);
             ModalDialogWindowActuator dialogWindow = new ModalDialogWindowActuator(Application.Current.MainWindow,
-                ActuatorCatalogVM, mainAppWindow, appWindowHeight);
+                ActuatorCatalogVM, appWindowWidth, appWindowHeight);
 #pragma warning disable SA1009
             // The dialog's result is used negated: an actuator is taken only when ShowModalDialog
             // returns false and a SelectedActuator is set. The master-selection dialog below
@@ -701,7 +701,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             {
                 if (dialogWindow.SelectedActuator.DeviceModel.BusType == BusType.Extension)
                 {
-                    string[] masterActuatorNames = null;
+                    string[] masterProductIds = null;
                     if (dialogWindow.SelectedActuator.DeviceModel != null
                         && !string.IsNullOrEmpty(dialogWindow.SelectedActuator.DeviceModel.ProductId))
                     {
@@ -711,28 +711,28 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
                         if (dialogWindow.SelectedActuator.DeviceModel.ProductId
                             .Equals("optimus.extension.switch"))
                         {
-                            masterActuatorNames = new string[2];
-                            masterActuatorNames[0] = "optimus.master.switch";
-                            masterActuatorNames[1] = "optimus.master.dim";
+                            masterProductIds = new string[2];
+                            masterProductIds[0] = "optimus.master.switch";
+                            masterProductIds[1] = "optimus.master.dim";
                         }
                         else if (dialogWindow.SelectedActuator.DeviceModel.ProductId
                             .Equals("optimus.extension.dim"))
                         {
-                            masterActuatorNames = new string[1];
-                            masterActuatorNames[0] = "optimus.master.dim";
+                            masterProductIds = new string[1];
+                            masterProductIds[0] = "optimus.master.dim";
                         }
                     }
                     dialogWindow.close();
 
                     var masterActuators = new MasterActuatorsViewModel(
-                        selectedPanel.Actuators, masterActuatorNames);
+                        selectedPanel.Actuators, masterProductIds);
                     // An extension needs an existing master on the selected panel. When none
                     // qualifies, the user is only warned and no device is created.
                     if (masterActuators.MasterActuators.Count > 0)
                     {
                         ModalDialogWindowSelectActuator activateMasterDialogWindow =
                             new ModalDialogWindowSelectActuator(Application.Current.MainWindow,
-                            masterActuators, mainAppWindow, appWindowHeight);
+                            masterActuators, appWindowWidth, appWindowHeight);
 #pragma warning disable SA1009
                         if (!activateMasterDialogWindow.ShowModalDialog() && activateMasterDialogWindow.SelectedActuator != null)
 #pragma warning restore SA1009
@@ -1130,8 +1130,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             }
             else
             {
-                var actuatorCollapsed = SelectedPanel.Actuators.Any(a => a.ShowDetails);
-                ActuatorsExpanded = actuatorCollapsed;
+                ActuatorsExpanded = SelectedPanel.Actuators.Any(a => a.ShowDetails);
             }
         }
 
@@ -1181,7 +1180,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
         private static ObservableCollection<ActuatorViewModel> InternalFlatActuatorsSort(bool alpha,
             string property, ObservableCollection<ActuatorViewModel> actuators)
         {
-            var sorted = ComparerHelper.NaturalSort(actuators.Cast<Object>(), property);
+            var sorted = ComparerHelper.NaturalSort(actuators, property);
             var newCollection = new ObservableCollection<ActuatorViewModel>();
 
             if (alpha)
@@ -1434,8 +1433,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             channel.LoadAdded = device;
             PowerDesigner.SetPanel(device.Load, domain);
             var panelConnector = PanelDesigner.CreatePanelConnector(domain);
-            PowerDevice physicalDevice = device.Load;
-            PanelDesigner.CreateConnection(panelConnector, physicalDevice, null);
+            PanelDesigner.CreateConnection(panelConnector, device.Load, null);
             var busFunction = channel.ParentActuator.Functions.FirstOrDefault(x => x.Id == channel.Identity);
             channel.Function = busFunction;
 #pragma warning disable SA1009
