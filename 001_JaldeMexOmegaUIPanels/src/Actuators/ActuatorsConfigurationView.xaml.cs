@@ -285,14 +285,14 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
 
             // GetData returns null when the drag carries no "Product", and the cast passes that
             // null through.
-            var load = (LoadsProductViewModel)data.GetData("Product"); ;
+            var load = (LoadsProductViewModel)data.GetData("Product");
 
             if (load != null)
             {
                 this.actuatorConfViewModel.AddLoadToLoadList(load);
             }
 
-            var source = data.GetData("source"); ;
+            var source = data.GetData("source");
             // Only drags started from a channel (Thumb_MouseDown) carry "channelOrigin".
             var channelOrigin = (ChannelContainer)data.GetData("channelOrigin");
             if (source != null)
@@ -365,7 +365,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             {
                 // The position is taken relative to ContainerGrid, the element whose adorner layer
                 // holds the ghost image.
-                Point position = e.GetPosition((UIElement)this.ContainerGrid);
+                Point position = e.GetPosition(this.ContainerGrid);
                 this.adorner.UpdatePosition(position);
                 adornerLayer.Update(this.adorner.AdornedElement);
             }
@@ -452,9 +452,9 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             if (data == null) { return; }
 
             ChannelContainer channel = (ChannelContainer)((FrameworkElement)sender).DataContext;
-            LoadsProductViewModel loadProduct = (LoadsProductViewModel)data.GetData("Product"); ;
+            LoadsProductViewModel loadProduct = (LoadsProductViewModel)data.GetData("Product");
 
-            var selector = data.GetData("source"); ;
+            var selector = data.GetData("source");
             var originChannel = (ChannelContainer)data.GetData("channelOrigin");
 
             if (selector != null)
@@ -583,15 +583,14 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
                 {
                     RemoveAdorner();
                     Image dragImage = new Image() { Source = adornerImage };
-                    FrameworkElement captureDeltaOutline = dragImage;
-                    captureDeltaOutline.Opacity = 0.8;
+                    dragImage.Opacity = 0.8;
                     // The ghost image takes the icon's own size, unlike the load drag, which
                     // snapshots the element at its rendered size.
-                    captureDeltaOutline.Width = dragImage.Source.Width;
-                    captureDeltaOutline.Height = dragImage.Source.Height;
+                    dragImage.Width = dragImage.Source.Width;
+                    dragImage.Height = dragImage.Source.Height;
 
 
-                    DragDropAdorner dropAdorner = new DragDropAdorner(this, captureDeltaOutline, true);
+                    DragDropAdorner dropAdorner = new DragDropAdorner(this, dragImage, true);
                     SetAdorner(dropAdorner);
 
                 }
@@ -614,7 +613,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             {
                 return;
             }
-            var loadProduct = (LoadsProductViewModel)data.GetData("Product"); ;
+            var loadProduct = (LoadsProductViewModel)data.GetData("Product");
 
             if (loadProduct != null)
             {
