@@ -129,7 +129,7 @@ namespace JaldeMex.Omega.UI.Panels
                             try
                             {
                                 Thread.Sleep(50);
-                                Dispatcher.Invoke((Action)(() =>
+                                Dispatcher.Invoke(() =>
                                 {
                                     foreach (TabItem item in e.RemovedItems)
                                     {
@@ -148,7 +148,7 @@ namespace JaldeMex.Omega.UI.Panels
                                     }
 
                                     SetNewTabContent(e.AddedItems);
-                                }));
+                                });
                                 // Completing the source lets the await below resume. SetException
                                 // rethrows there, into the outer catch, which clears the cursor.
                                 tcs.SetResult(null);
@@ -331,8 +331,8 @@ namespace JaldeMex.Omega.UI.Panels
             }
             if (tabHelp != null)
             {
-                var aboutwindow = new ModalDialogWindow(Application.Current.MainWindow, tabHelp, withHeader: true, title: Resources_Panel.txtHelp, buttons: DialogButtons.Default, closeButtonEnabled: true);
-                aboutwindow.ShowDialog();
+                var helpWindow = new ModalDialogWindow(Application.Current.MainWindow, tabHelp, withHeader: true, title: Resources_Panel.txtHelp, buttons: DialogButtons.Default, closeButtonEnabled: true);
+                helpWindow.ShowDialog();
             }
         }
     }
