@@ -22,13 +22,13 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             foreach (var deviceFloor in device)
             {
                 // An entry without an ecid cannot be matched, so it is kept unchanged.
-                if (((IDictionary<string, object>) deviceFloor.AdditionalProperties)
+                if (deviceFloor.AdditionalProperties
                     .ContainsKey("ecid"))
                 {
                     var appFloor = app.FirstOrDefault(f =>
-                        ((IDictionary<string, object>) f.AdditionalProperties).ContainsKey("ecid") &&
-                        ((IDictionary<string, object>) f.AdditionalProperties)["ecid"].ToString() ==
-                        ((IDictionary<string, object>) deviceFloor.AdditionalProperties)["ecid"].ToString());
+                        f.AdditionalProperties.ContainsKey("ecid") &&
+                        f.AdditionalProperties["ecid"].ToString() ==
+                        deviceFloor.AdditionalProperties["ecid"].ToString());
                     // A device entry whose ecid is not in the project is left out.
                     if (appFloor != null)
                     {
@@ -49,10 +49,10 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             // already present.
             foreach (var appFloor in app)
             {
-                if (!((IDictionary<string, object>) appFloor.AdditionalProperties).ContainsKey("ecid") || !floors.Exists(f =>
-                    ((IDictionary<string, object>) f.AdditionalProperties).ContainsKey("ecid") &&
-                    ((IDictionary<string, object>) f.AdditionalProperties)["ecid"].ToString() ==
-                    ((IDictionary<string, object>) appFloor.AdditionalProperties)["ecid"].ToString() ))
+                if (!appFloor.AdditionalProperties.ContainsKey("ecid") || !floors.Exists(f =>
+                    f.AdditionalProperties.ContainsKey("ecid") &&
+                    f.AdditionalProperties["ecid"].ToString() ==
+                    appFloor.AdditionalProperties["ecid"].ToString() ))
                 {
                     floors.Add(appFloor);
                 }
@@ -70,12 +70,12 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
             foreach (var deviceRoom in device)
             {
-                if (((IDictionary<string, object>) deviceRoom.AdditionalProperties).ContainsKey("ecid"))
+                if (deviceRoom.AdditionalProperties.ContainsKey("ecid"))
                 {
                     var appRoom = app.FirstOrDefault(f =>
-                        ((IDictionary<string, object>) f.AdditionalProperties).ContainsKey("ecid") &&
-                        ((IDictionary<string, object>) f.AdditionalProperties)["ecid"].ToString() ==
-                        ((IDictionary<string, object>) deviceRoom.AdditionalProperties)["ecid"].ToString());
+                        f.AdditionalProperties.ContainsKey("ecid") &&
+                        f.AdditionalProperties["ecid"].ToString() ==
+                        deviceRoom.AdditionalProperties["ecid"].ToString());
                     if (appRoom != null)
                     {
                         deviceRoom.Title = appRoom.Title;
@@ -91,10 +91,10 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
             foreach (var appRoom in app)
             {
-                if (!((IDictionary<string, object>) appRoom.AdditionalProperties).ContainsKey("ecid") || !rooms.Exists(f =>
-                    ((IDictionary<string, object>) f.AdditionalProperties).ContainsKey("ecid") &&
-                    ((IDictionary<string, object>) f.AdditionalProperties)["ecid"].ToString() ==
-                    ((IDictionary<string, object>) appRoom.AdditionalProperties)["ecid"].ToString()))
+                if (!appRoom.AdditionalProperties.ContainsKey("ecid") || !rooms.Exists(f =>
+                    f.AdditionalProperties.ContainsKey("ecid") &&
+                    f.AdditionalProperties["ecid"].ToString() ==
+                    appRoom.AdditionalProperties["ecid"].ToString()))
                 {
                     rooms.Add(appRoom);
                 }
@@ -112,12 +112,12 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
             foreach (var deviceWidget in device)
             {
-                if (((IDictionary<string, object>) deviceWidget.AdditionalProperties).ContainsKey("ecid"))
+                if (deviceWidget.AdditionalProperties.ContainsKey("ecid"))
                 {
                     var appWidget = app.FirstOrDefault(f =>
-                        ((IDictionary<string, object>) f.AdditionalProperties).ContainsKey("ecid") &&
-                        ((IDictionary<string, object>) f.AdditionalProperties)["ecid"].ToString() ==
-                        ((IDictionary<string, object>) deviceWidget.AdditionalProperties)["ecid"].ToString());
+                        f.AdditionalProperties.ContainsKey("ecid") &&
+                        f.AdditionalProperties["ecid"].ToString() ==
+                        deviceWidget.AdditionalProperties["ecid"].ToString());
                     if (appWidget != null)
                     {
                         deviceWidget.Title = appWidget.Title;
@@ -132,10 +132,10 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
             foreach (var appWidget in app)
             {
-                if (!((IDictionary<string, object>) appWidget.AdditionalProperties).ContainsKey("ecid") || !widgets.Exists(f =>
-                    ((IDictionary<string, object>) f.AdditionalProperties).ContainsKey("ecid") &&
-                    ((IDictionary<string, object>) f.AdditionalProperties)["ecid"].ToString() ==
-                    ((IDictionary<string, object>) appWidget.AdditionalProperties)["ecid"].ToString()))
+                if (!appWidget.AdditionalProperties.ContainsKey("ecid") || !widgets.Exists(f =>
+                    f.AdditionalProperties.ContainsKey("ecid") &&
+                    f.AdditionalProperties["ecid"].ToString() ==
+                    appWidget.AdditionalProperties["ecid"].ToString()))
                 {
                     widgets.Add(appWidget);
                 }
