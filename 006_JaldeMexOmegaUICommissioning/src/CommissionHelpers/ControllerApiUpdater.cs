@@ -83,8 +83,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             request.Headers.TryAddWithoutValidation("X-Requested-With", "XMLHttpRequest");
             //add auth headers.
             string value = _userName + ":" + _userPassword;
-            Byte[] asciiBytes = Encoding.UTF8.GetBytes(value);
-            string base64 = Convert.ToBase64String(asciiBytes);
+            string base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(value));
 
             request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", base64);
 
