@@ -106,28 +106,28 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                 if (smodeConfigurator != null)
                 {
-                    bool temp = false;
+                    bool isReady = false;
                     // Polls the ETS side up to 20 times, with a 10 s pause after every failed
                     // attempt, the last one included. A tool that never gets ready therefore costs
                     // about 200 s before the error is shown. Cancellation is checked only between
                     // attempts, not during the pause, and an exception from IsReadyAsync counts as
                     // a failed attempt.
-                    for (int i = 0; i < 20 && !temp && !device.CancellationToken.Token.IsCancellationRequested; i++)
+                    for (int i = 0; i < 20 && !isReady && !device.CancellationToken.Token.IsCancellationRequested; i++)
                     {
                         try
                         {
-                            temp = await smodeConfigurator.IsReadyAsync();
+                            isReady = await smodeConfigurator.IsReadyAsync();
                         }
                         catch (Exception ex)
                         {
                             logger.Error("exception inside IsreadyAsync(): " + ex.ToString());
                         }
 
-                        if (temp) continue;
+                        if (isReady) continue;
                         await Task.Delay(10000);
                     }
 
-                    if (temp)
+                    if (isReady)
                     {
                         logger.Info("((SModeConfigurator) conf).IsReady, as expected");
                     }
