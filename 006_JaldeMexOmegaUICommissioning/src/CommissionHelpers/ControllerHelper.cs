@@ -857,7 +857,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                     if (device.ControllerData?.UserAccounts != null && device.ControllerData.UserAccounts.Any() && device.ControllerData != null)
                     {
                         var creationError = false;
-                        var degradedMode = string.Empty;
+                        var accountErrorMessage = string.Empty;
                         foreach (var account in device.ControllerData.UserAccounts)
                         {
                             if (account.Messages.Count == 0)
@@ -884,21 +884,21 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                                         logger.Error($"User account: {account.UserName}");
 
                                         creationError = true;
-                                        degradedMode = $"User account \"{account.UserName}\" already exists!";
+                                        accountErrorMessage = $"User account \"{account.UserName}\" already exists!";
                                         continue;
                                     }
 
                                     // Any other refusal is an error too, not a success.
                                     logger.Error($"User account: {account.UserName} {ex}");
                                     creationError = true;
-                                    degradedMode = $"User account \"{account.UserName}\": {ex.Message}";
+                                    accountErrorMessage = $"User account \"{account.UserName}\": {ex.Message}";
                                 }
                                 catch (Exception ex)
                                 {
                                     logger.Error(Resources_Commissioning.txtUpgradeFW + ex.ToString());
 
                                     creationError = true;
-                                    degradedMode = Resources_Commissioning.txtUpgradeFW;
+                                    accountErrorMessage = Resources_Commissioning.txtUpgradeFW;
                                     continue;
                                 }
                             }
@@ -906,7 +906,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                         if (device.ControllerData.UserAccounts.Count > 0 && creationError)
                         {
-                            report.ReportAddError(Resources_Commissioning.txtUserAccount, degradedMode);
+                            report.ReportAddError(Resources_Commissioning.txtUserAccount, accountErrorMessage);
                         }
                         else if (device.ControllerData.UserAccounts.Count > 0)
                         {
@@ -1364,20 +1364,20 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                             CustomizeAddressForScheduler(grpaddrInDevice, knxApi, groupAddressNames);
                         }
 
-                        var knxObjCreate = new NSwagg.Scheduler{
+                        var scheduler = new NSwagg.Scheduler{
                             Object = Strings.GaToString(grpaddrInDevice.Address),
                             Active = true,
                             End_day = 31,
                             Start_day = 1,
                             Sortorder = null,
                             Start_month = 1,
-                            Name = busDevice.Name + "_managed_by_econfigure",
+                            Name = busDevice.Name + "_" + ManagedTag,
                             End_month = 12
                         };
 
                         try
                         {
-                            await schedulerApi.SchedulerPostAsync(knxObjCreate);
+                            await schedulerApi.SchedulerPostAsync(scheduler);
                         }
                         catch (NSwagg.ApiException)
                         {
@@ -1410,7 +1410,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
         private static async Task GroupAddressesSet(IEnumerable<ControllerGroupAddress> groupAddressesFromOmega, NSwagg.Api.KnxApi knxApi, DeviceViewModel device, IDictionary<int, string> groupAddressNames)
         {
-            var grpaddrReadFromController = new List<NSwagg.KnxGrpObj>();
+            var groupAddressesToSave = new List<NSwagg.KnxGrpObj>();
 
             foreach (var grpAddrOmegaObject in groupAddressesFromOmega)
             {
@@ -1425,19 +1425,19 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                 if (grpAddrOmegaObject.DataType == KnxDataType.W4KKnxDataTypes_DT_VALUE_TIME3)
                 {
-                    var hex = omegaGa.Function.Channel.Type.Datapoints.FirstOrDefault(d => d.Id == omegaGa.DatapointId).MainCC.DPT;
-                    if (hex != null && hex.StartsWith("17.") && omegaGa.Link.LinkType == LinkType.Scene)
+                    var dpt = omegaGa.Function.Channel.Type.Datapoints.FirstOrDefault(d => d.Id == omegaGa.DatapointId).MainCC.DPT;
+                    if (dpt != null && dpt.StartsWith("17.") && omegaGa.Link.LinkType == LinkType.Scene)
                     {
                         CustomizeSceneGroupAddress(omegaGa, knxObjCreate);
                     }
                 }
 
-                grpaddrReadFromController.Add(knxObjCreate);
+                groupAddressesToSave.Add(knxObjCreate);
             }
 
-            if (grpaddrReadFromController.Count > 0)
+            if (groupAddressesToSave.Count > 0)
             {
-                var result = await knxApi.KnxGrpsSaveAsync(grpaddrReadFromController);
+                var result = await knxApi.KnxGrpsSaveAsync(groupAddressesToSave);
                 foreach (var item in result)
                 {
                     var address = Strings.StringToGa(item.Address);
@@ -1693,7 +1693,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             };
         }
 
-        private static NSwagg.Widgets CreateWidgetForApiFromScene(string name, int order, Dictionary<string, string> listOfScenes, int sceneNb)
+        private static NSwagg.Widgets CreateWidgetForApiFromScene(string name, int sceneId, Dictionary<string, string> objects, int sceneNb)
         {
             var uuid = GenerateUUID();
             var systemcontrolled = new List<string>{"General"};
@@ -1706,8 +1706,8 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                 Systems = systemcontrolled,
                 Uid = uuid,
                 Type = "se-scene",
-                Objects = listOfScenes,
-                AdditionalProperties = {{"ecid", order}}
+                Objects = objects,
+                AdditionalProperties = {{"ecid", sceneId}}
             };
             return widget;
         }
@@ -1751,10 +1751,10 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                 // Check if the floor was already created by another widget
                 if (floors.Exists(f => f.Title == floorName))
                 {
-                    var existingFolo = floors.FirstOrDefault(f => f.Title == floorName);
-                    if (existingFolo != null)
+                    var existingFloor = floors.FirstOrDefault(f => f.Title == floorName);
+                    if (existingFloor != null)
                     {
-                        var existingRooms = existingFolo.Rooms;
+                        var existingRooms = existingFloor.Rooms;
                         if (existingRooms.Any(r => r.Title == roomName))
                         {
                             var existingRoom = existingRooms.FirstOrDefault(r => r.Title == roomName);
