@@ -497,7 +497,7 @@ namespace JaldeMex.Omega.UI.Commissioning
                             var modbusParity = (ModbusParity)int.Parse(parity);
                             if (projectController.ModbusConfiguration.Parity != modbusParity)
                             {
-                                projectController.ModbusConfiguration.Parity = (ModbusParity)int.Parse(parity);
+                                projectController.ModbusConfiguration.Parity = modbusParity;
                                 if (controllerBusDevice != null)
                                 {
                                     BusDeviceDesigner.SetBusState(controllerBusDevice, BusDeviceBusState.InstallationVerification);
@@ -771,8 +771,7 @@ namespace JaldeMex.Omega.UI.Commissioning
             }
             // Commissioning starts from the first device in the sorted order. This requires at
             // least one selected device in the shown list.
-            var selectedDevice = SelectedDevices[0];
-            SelectedDeviceToCommission = selectedDevice;
+            SelectedDeviceToCommission = SelectedDevices[0];
 
             Task etsTask = null;
 
@@ -997,7 +996,7 @@ namespace JaldeMex.Omega.UI.Commissioning
         {
             if (ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, Resources.Resources_Commissioning.AchtungResetConfState, true, Resources.Resources_Commissioning.warning, DialogButtons.OkCancel, DialogIcon.Error) == DialogButtonResult.Ok)
             {
-                var isControllerListed = false;
+                var anyDeviceReset = false;
                 // For each selected device: restore the start state, add it to the uncommissioned
                 // list, clear the commissioned flag, then unconfigure it. Removal from the
                 // commissioned list happens in a separate pass further down.
@@ -1007,14 +1006,14 @@ namespace JaldeMex.Omega.UI.Commissioning
                     AllDroppedDevices.Add(vm);
                     vm.IsCommissioned = false;
                     vm.ApplyUnconfigure();
-                    isControllerListed = true;
+                    anyDeviceReset = true;
                 }
 
                 // A controller that stays commissioned but is not selected is also put back into
                 // installation verification and moved to the uncommissioned list. The break is
                 // required, because UnconfigureDevice removes from AllCommissionedDevices while
                 // this foreach is still enumerating it.
-                if (isControllerListed)
+                if (anyDeviceReset)
                 {
                     var controller = ControllerManager.GetControllerDevice();
                     if (controller != null)
@@ -1075,9 +1074,9 @@ namespace JaldeMex.Omega.UI.Commissioning
 
         private void ResetPhysicalDeviceExecute()
         {
-            ResetPhysicalDeviceAsync();
+            ResetPhysicalDevices();
         }
-        public void ResetPhysicalDeviceAsync()
+        public void ResetPhysicalDevices()
         {
             // For a physical reset with at least one device selected, an unselected controller is
             // unconfigured first. After that the run goes through the commissioned list with
@@ -1145,7 +1144,7 @@ namespace JaldeMex.Omega.UI.Commissioning
         /// </summary>
         public void ApplyDeviceIsCommissioned(DeviceViewModel device)
         {
-            var value = true;
+            var isCommissioned = true;
             SModeConfigurator conf = null;
             if (device.WelsariaDevice != null && device.WelsariaDevice.BusType == BusType.Enocean)
             {
@@ -1157,7 +1156,7 @@ namespace JaldeMex.Omega.UI.Commissioning
                     {
                         if (sw.MasterId == dVM.WelsariaDevice.Id)
                         {
-                            value = false;
+                            isCommissioned = false;
                             break;
                         }
                     }
@@ -1166,9 +1165,9 @@ namespace JaldeMex.Omega.UI.Commissioning
 
             // The device is deselected whether commissioning succeeded or failed.
             device.IsSelected = false;
-            device.IsCommissioned = value;
+            device.IsCommissioned = isCommissioned;
 
-            if (value)
+            if (isCommissioned)
             {
                 if (conf != null)
                 {
