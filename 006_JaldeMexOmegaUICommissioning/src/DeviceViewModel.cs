@@ -222,7 +222,7 @@ namespace JaldeMex.Omega.UI.Commissioning
         {
             get
             {
-                return this.floorNb; ;
+                return this.floorNb;
             }
             set
             {
@@ -662,7 +662,7 @@ namespace JaldeMex.Omega.UI.Commissioning
             // Save only for controller devices.
             if (this.ControllerData != null)
             {
-                ((AbstractDevice)this.WelsariaDevice).Save();
+                this.WelsariaDevice.Save();
             }
 
             // Cleared last, after the bus state change, so bindings see the flag drop once the
