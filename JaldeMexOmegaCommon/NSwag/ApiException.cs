@@ -1,6 +1,6 @@
 using System;
 
-namespace NSwagg
+namespace NSwag
 {
     /// <summary>
     /// The controller answered with a status code outside 2xx (401 for wrong credentials, 404 for

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-namespace NSwagg
+namespace NSwag
 {
     /// <summary>
     /// An application installed on the controller; hidden ones get no icon on its start page.

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace NSwagg
+namespace NSwag
 {
     /// <summary>
     /// REST client for the controller's API. Every call goes to BaseUrl (for example

@@ -3,7 +3,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 
-namespace NSwagg
+namespace NSwag
 {
     /// <summary>
     /// A request carrying the controller's Basic credentials, taken from <see cref="User"/> and

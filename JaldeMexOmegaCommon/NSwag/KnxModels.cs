@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-namespace NSwagg
+namespace NSwag
 {
     /// <summary>
     /// How the controller reaches the KNX bus: KNXnet/IP routing on a multicast address, or a

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
-namespace NSwagg
+namespace NSwag
 {
     /// <summary>
     /// The controller's Modbus RTU line.

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace NSwagg
+namespace NSwag
 {
     /// <summary>
     /// The controller's LAN interface.

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace NSwagg
+namespace NSwag
 {
     /// <summary>
     /// A scheduler acting on one group address ("main/middle/sub") over a span of the year.

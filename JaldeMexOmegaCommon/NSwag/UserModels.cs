@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace NSwagg
+namespace NSwag
 {
     /// <summary>
     /// A user account on the controller, keyed by its login.

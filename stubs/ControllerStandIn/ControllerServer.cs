@@ -1,4 +1,4 @@
-// Stands in for the controller device's REST API (the server behind the NSwagg client) and for
+// Stands in for the controller device's REST API (the server behind the NSwag client) and for
 // the raw calls the commissioning makes to the controller (swagger.json, the API update upload,
 // the cloud connector, the KNX IoT third party API connector, automatic updates and the system
 // information page). It keeps what it is sent and answers from that: PUT and POST store, GET

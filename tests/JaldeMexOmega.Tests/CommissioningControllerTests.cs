@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using JaldeMex.Omega.Services.Controllers;
 using JaldeMex.Omega.UI.Commissioning;
 using JaldeMex.Omega.UI.Commissioning.CommissionHelpers;
-using NSwagg;
+using NSwag;
 using Xunit;
 
 namespace JaldeMexOmega.Tests

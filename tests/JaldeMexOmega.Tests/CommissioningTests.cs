@@ -101,7 +101,7 @@ namespace JaldeMexOmega.Tests
 			Assert.Equal(new int?[] { 1, 2 }, devices.Select(d => ((ModbusDevice)d.PhysicalDevice).Address));
 			Assert.Equal(19200, ModbusDeviceDesigner.FindBestBaudRate(building.Installation));
 			Assert.StartsWith("Set the device's Modbus slave address to 2, its line to 19200 baud, parity 2", new ModbusConfigurator(devices[1]).GetInstructionDescription(product.Instructions.Single()));
-			var profiles = typeof(NSwagg.ModbusDeviceCreateProfile).GetFields().Select(f => f.GetCustomAttribute<EnumMemberAttribute>()?.Value);
+			var profiles = typeof(NSwag.ModbusDeviceCreateProfile).GetFields().Select(f => f.GetCustomAttribute<EnumMemberAttribute>()?.Value);
 			Assert.All(new ControllerConfigurator(controller).GetModbusDevices(), d => Assert.Contains(d.Profile, profiles));
 		}
 	}

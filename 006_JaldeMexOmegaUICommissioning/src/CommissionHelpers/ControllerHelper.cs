@@ -93,17 +93,17 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                 };
                 var httpClient = new HttpClient(handler);
 
-                var api = new NSwagg.Client(httpClient);
+                var api = new NSwag.Client(httpClient);
                 api.BaseUrl = device.ControllerData.ApiAccessSettings.ApiUrl;
 
-                var networkApi = new NSwagg.Api.NetworkApi(api);
-                var deviceApi = new NSwagg.Api.DeviceApi(api);
-                var knxApi = new NSwagg.Api.KnxApi(api);
-                var modbusApi = new NSwagg.Api.ModbusApi(api);
-                var touchApi = new NSwagg.Api.TouchApi(api);
-                var appsApi = new NSwagg.Api.AppsApi(api);
-                var usersApi = new NSwagg.Api.UsersApi(api);
-                var schedulerApi = new NSwagg.Api.SchedulerApi(api);
+                var networkApi = new NSwag.Api.NetworkApi(api);
+                var deviceApi = new NSwag.Api.DeviceApi(api);
+                var knxApi = new NSwag.Api.KnxApi(api);
+                var modbusApi = new NSwag.Api.ModbusApi(api);
+                var touchApi = new NSwag.Api.TouchApi(api);
+                var appsApi = new NSwag.Api.AppsApi(api);
+                var usersApi = new NSwag.Api.UsersApi(api);
+                var schedulerApi = new NSwag.Api.SchedulerApi(api);
 
                 if ((!device.ControllerData.PasswordIsValid) && (!device.ControllerData.PasswordIsChanging))
                 {
@@ -113,8 +113,8 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                     return false;
                 }
 
-                NSwagg.HttpRequestMessageWithAuth.User = DefaultPassword;
-                NSwagg.HttpRequestMessageWithAuth.Password = password;
+                NSwag.HttpRequestMessageWithAuth.User = DefaultPassword;
+                NSwag.HttpRequestMessageWithAuth.Password = password;
 
                 try
                 {
@@ -162,7 +162,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                             await deviceApi.DeviceUserAdminPatch(device.ControllerData.Password, device.ControllerData.PasswordNew);
                             report.ReportAddSuccess(Resources_Commissioning.txtAdminPasswordSet);
                         }
-                        catch (NSwagg.ApiException ex)
+                        catch (NSwag.ApiException ex)
                         {
                             logger.Error($"Error when changing admin password, status code: {ex.StatusCode}");
                             report.ReportAddError(Resources_Commissioning.txtAdminPasswordSet, "");
@@ -180,7 +180,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                         device.ControllerData.PasswordNew = string.Empty;
                         device.ControllerData.PasswordNewRepeat = string.Empty;
                         device.ControllerData.PasswordIsChanging = false;
-                        NSwagg.HttpRequestMessageWithAuth.Password = password;
+                        NSwag.HttpRequestMessageWithAuth.Password = password;
                     }
                     else
                     {
@@ -196,7 +196,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                     CommonFunctionsHelper.UpdateActionText(device, Resources_Commissioning.SuccessfulConnection, "", "");
 
                     device.CancellationToken.Token.ThrowIfCancellationRequested();
-                    NSwagg.DeviceConfigAPI apiResponse = null;
+                    NSwag.DeviceConfigAPI apiResponse = null;
 
                     device.Progress = 10;
 
@@ -204,7 +204,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                     {
                         apiResponse = await deviceApi.DeviceConfigApiGetAsync();
                     }
-                    catch (NSwagg.ApiException ex)
+                    catch (NSwag.ApiException ex)
                     {
                         logger.Error(ex.ToString());
 
@@ -240,7 +240,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                                 statusCode = 200;
                             }
-                            catch (NSwagg.ApiException exception)
+                            catch (NSwag.ApiException exception)
                             {
                                 statusCode = exception.StatusCode;
                             }
@@ -257,11 +257,11 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                     try
                     {
-                        await deviceApi.DeviceConfigApiSetAsync(new NSwagg.DeviceConfigAPI{
+                        await deviceApi.DeviceConfigApiSetAsync(new NSwag.DeviceConfigAPI{
                             Enabled = true
                         });
                     }
-                    catch (NSwagg.ApiException ex)
+                    catch (NSwag.ApiException ex)
                     {
                         logger.Error($"Error when setting ApiSetResponse to previous state, status code: {ex.StatusCode}");
                     }
@@ -384,7 +384,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                     // Set also date and time parameters
                     logger.Info("HL API call : date config");
-                    var deviceDateApiTime = new NSwagg.DeviceDateTime{
+                    var deviceDateApiTime = new NSwag.DeviceDateTime{
                         Timezone = device.ControllerData.DateTimeConfiguration.Zone,
                         Firstday = null,
                         Datetime = DateTime.Now
@@ -395,7 +395,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                         await deviceApi.DeviceDatetimeSetAsync(deviceDateApiTime);
                         report.ReportAddSuccess(Resources_Commissioning.txtDateSet);
                     }
-                    catch (NSwagg.ApiException ex)
+                    catch (NSwag.ApiException ex)
                     {
                         logger.Error($"Error when setting datetime, status code: {ex.StatusCode}");
                         report.ReportAddError(Resources_Commissioning.txtDateSet, "");
@@ -424,7 +424,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                             await SetType3ApiConnectivity(httpClient, hostAddress, false, cloudConnectivity);
                             report.ReportAddSuccess(reportText);
                         }
-                        catch (NSwagg.ApiException ex)
+                        catch (NSwag.ApiException ex)
                         {
                             logger.Error($"Error when enabling/disabling Cloud connector, status code: {ex.StatusCode}");
                             report.ReportAddError(reportText, "");
@@ -486,7 +486,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                             await deviceApi.DeviceHostnameAsync(generatedName);
                             report.ReportAddSuccess(Resources_Commissioning.txtNamingDevice);
                         }
-                        catch (NSwagg.ApiException ex)
+                        catch (NSwag.ApiException ex)
                         {
                             logger.Error($"Error when setting name, status code: {ex.StatusCode}");
                             report.ReportAddError(Resources_Commissioning.txtNamingDevice, "");
@@ -504,11 +504,11 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                     device.Progress = 32;
 
-                    NSwagg.DeviceConfigGeneralLanguage language;
+                    NSwag.DeviceConfigGeneralLanguage language;
                     if (!Enum.TryParse(device.ControllerData.Language, true, out language))
-                        language = NSwagg.DeviceConfigGeneralLanguage._default;
+                        language = NSwag.DeviceConfigGeneralLanguage._default;
 
-                    var deviceGeneralSettings = new NSwagg.DeviceConfigGeneral{
+                    var deviceGeneralSettings = new NSwag.DeviceConfigGeneral{
                         Autoadd = false,
                         Language = language
                     };
@@ -518,7 +518,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                         await deviceApi.DeviceConfigGeneralSetAsync(deviceGeneralSettings);
                         report.ReportAddSuccess(Resources_Commissioning.txtControllersettings);
                     }
-                    catch (NSwagg.ApiException ex)
+                    catch (NSwag.ApiException ex)
                     {
                         logger.Error($"Error when setting language, status code: {ex.StatusCode}");
                         report.ReportAddError(Resources_Commissioning.txtControllersettings, "");
@@ -552,7 +552,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                         report.ReportAddSuccess(Resources_Commissioning.txtGroupAddressSet);
                     }
-                    catch (NSwagg.ApiException ex)
+                    catch (NSwag.ApiException ex)
                     {
                         logger.Error($"Error when setting group address, status code: {ex.StatusCode}");
                         report.ReportAddError(Resources_Commissioning.txtGroupAddressSet, "");
@@ -579,7 +579,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                         report.ReportAddSuccess(Resources_Commissioning.txtSchedulerSet);
                     }
-                    catch (NSwagg.ApiException ex)
+                    catch (NSwag.ApiException ex)
                     {
                         logger.Error($"Error when setting schedullers, status code: {ex.StatusCode}");
                         report.ReportAddError(Resources_Commissioning.txtSchedulerSet, "");
@@ -611,7 +611,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                         try
                         {
-                            var floors = new List<NSwagg.Floors>();
+                            var floors = new List<NSwag.Floors>();
                             var appConfig = await GetWidgetsFromInstallation(floors, conf, installation, knxApi, device, groupAddressNames);
 
                             if (replaceTouchConfiguration)
@@ -637,7 +637,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                                 errorUsingAPi = true;
                             }
                         }
-                        catch (NSwagg.ApiException ex)
+                        catch (NSwag.ApiException ex)
                         {
                             if (controllerFirmwareSupportsTouchUpdate &&
                                 !replaceTouchConfiguration &&
@@ -669,12 +669,12 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                     // 70% till 75%
                     CommonFunctionsHelper.UpdateActionText(device, Resources_Commissioning.statusControllerKnx, "", "");
 
-                    var knxConnectionSettings = new NSwagg.KnxConnectionSettings{
+                    var knxConnectionSettings = new NSwag.KnxConnectionSettings{
                         Mcast = "224.0.23.12",
                         Knxip = true,
                         Cpath = string.Empty,
                         Eibaddr = device.ControllerData.KnxConfiguration.KnxAddress,
-                        Cmode = NSwagg.KnxConnectionSettingsCmode._0
+                        Cmode = NSwag.KnxConnectionSettingsCmode._0
                     };
 
                     try
@@ -682,7 +682,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                         await knxApi.KnxConnectionSetAsync(knxConnectionSettings);
                         report.ReportAddSuccess(Resources_Commissioning.txtKnxConnection);
                     }
-                    catch (NSwagg.ApiException ex)
+                    catch (NSwag.ApiException ex)
                     {
                         logger.Error($"Error when setting KNX network parameters, status code: {ex.StatusCode}");
                         report.ReportAddError(Resources_Commissioning.txtKnxConnection, "");
@@ -707,11 +707,11 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
                     var modbusDevices = conf.GetModbusDevices().ToList();
 
-                    var modbusConfig = new NSwagg.ModbusRtuSettings{
+                    var modbusConfig = new NSwag.ModbusRtuSettings{
                         Duplex = device.ControllerData.ModbusConfiguration.DuplexMode,
                         Enabled = modbusDevices.Count > 0,
                         Parity = device.ControllerData.ModbusConfiguration.Parity,
-                        Baudrate = (NSwagg.ModbusRtuSettingsBaudrate)device.ControllerData.ModbusConfiguration.Bitrate
+                        Baudrate = (NSwag.ModbusRtuSettingsBaudrate)device.ControllerData.ModbusConfiguration.Bitrate
                     };
 
                     try
@@ -719,7 +719,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                         await modbusApi.ModbusRtuSetAsync(modbusConfig);
                         report.ReportAddSuccess(Resources_Commissioning.txtModbusConnection);
                     }
-                    catch (NSwagg.ApiException ex)
+                    catch (NSwag.ApiException ex)
                     {
                         logger.Error($"Error when setting KNX modubus parameters, status code: {ex.StatusCode}");
                         report.ReportAddError(Resources_Commissioning.txtModbusConnection, "");
@@ -746,11 +746,11 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                             if (modbusDevice != null)
                             {
                                 // Update the other modbus device properties
-                                await modbusApi.ModbusDevicePatchAsync(new NSwagg.ModbusDevice{
+                                await modbusApi.ModbusDevicePatchAsync(new NSwag.ModbusDevice{
                                     Name = GetModbusDeviceName(modbusDevice),
                                     Slave = modbusDevice.Slave,
                                     Pollinterval = modbusDevice.Pollinterval,
-                                    Proto = modbusDevice.Proto == "rtu" ? NSwagg.ModbusDeviceCreateProto.Rtu : NSwagg.ModbusDeviceCreateProto.Tcp
+                                    Proto = modbusDevice.Proto == "rtu" ? NSwag.ModbusDeviceCreateProto.Rtu : NSwag.ModbusDeviceCreateProto.Tcp
                                 }, controllerModbusDevice.Id.Value);
                             }
                             else
@@ -764,17 +764,17 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                             if (currentControllerModbusDevices.Any(c => GetModbusDeviceIdFromName(c) == modbusDevice.DeviceId))
                                 continue;
 
-                            await modbusApi.ModbusDevicePostAsync(new NSwagg.ModbusDevice{
+                            await modbusApi.ModbusDevicePostAsync(new NSwag.ModbusDevice{
                                 Profile = GetModbusDeviceProfile(modbusDevice).ToString(),
                                 Name = GetModbusDeviceName(modbusDevice),
                                 Slave = modbusDevice.Slave,
                                 Pollinterval = modbusDevice.Pollinterval,
-                                Proto = modbusDevice.Proto == "rtu" ? NSwagg.ModbusDeviceCreateProto.Rtu : NSwagg.ModbusDeviceCreateProto.Tcp
+                                Proto = modbusDevice.Proto == "rtu" ? NSwag.ModbusDeviceCreateProto.Rtu : NSwag.ModbusDeviceCreateProto.Tcp
                             }, 0);
                         }
                         report.ReportAddSuccess(Resources_Commissioning.txtModbusDevicesSet);
                     }
-                    catch (NSwagg.ApiException ex)
+                    catch (NSwag.ApiException ex)
                     {
                         logger.Error($"Error when setting KNX modubus devices, status code: {ex.StatusCode}");
                         report.ReportAddError(Resources_Commissioning.txtModbusDevicesSet, "");
@@ -802,7 +802,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                         await networkApi.NetworkLanSetAsync(hlNetworkConfig);
                         report.ReportAddSuccess(Resources_Commissioning.txtNetworkSettings);
                     }
-                    catch (NSwagg.ApiException ex)
+                    catch (NSwag.ApiException ex)
                     {
                         logger.Error($"Error when setting IP parameters, status code: {ex.StatusCode}");
                         report.ReportAddError(Resources_Commissioning.txtNetworkSettings, "");
@@ -835,7 +835,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                         await appsApi.AppsPostAsync(appList);
                         report.ReportAddSuccess(Resources_Commissioning.txtActivateApps);
                     }
-                    catch (NSwagg.ApiException ex)
+                    catch (NSwag.ApiException ex)
                     {
                         logger.Error($"Error when hiding icons, status code: {ex.StatusCode}");
                         report.ReportAddError(Resources_Commissioning.txtActivateApps, "");
@@ -862,21 +862,21 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                         {
                             if (account.Messages.Count == 0)
                             {
-                                var user = new NSwagg.User
+                                var user = new NSwag.User
                                 {
                                     Password = account.Password,
                                     Login = account.UserName,
-                                    Access_trends = NSwagg.UserAccessType._2,
-                                    Access_schedulers = NSwagg.UserAccessType._2,
+                                    Access_trends = NSwag.UserAccessType._2,
+                                    Access_schedulers = NSwag.UserAccessType._2,
                                     Name = account.UserName,
-                                    Access_vis = NSwagg.UserAccessType._2,
+                                    Access_vis = NSwag.UserAccessType._2,
                                 };
 
                                 try
                                 {
                                     await usersApi.UserPostAsync(user);
                                 }
-                                catch(NSwagg.ApiException ex)
+                                catch(NSwag.ApiException ex)
                                 {
                                     if (ex.StatusCode == 409)
                                     {
@@ -938,7 +938,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                             await deviceApi.DeviceRebootAsync();
                             report.ReportAddSuccess(Resources_Commissioning.txtChangeIP);
                         }
-                        catch(NSwagg.ApiException ex)
+                        catch(NSwag.ApiException ex)
                         {
                             logger.Error($"Error when rebooting device, status code: {ex.StatusCode}");
                             report.ReportAddError(Resources_Commissioning.txtChangeIP, "");
@@ -961,7 +961,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                         {
                             await deviceApi.DeviceConfigApiSetAsync(apiResponse);
                         }
-                        catch (NSwagg.ApiException ex)
+                        catch (NSwag.ApiException ex)
                         {
                             logger.Error($"Error when setting ApiSetResponse to previous state, status code: {ex.StatusCode}");
                         }
@@ -1098,16 +1098,16 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             return $"{modbusDevice.Name} {ManagedTag} #{modbusDevice.DeviceId}";
         }
 
-        private static int? GetModbusDeviceIdFromName(NSwagg.ModbusDevice modbusDevice)
+        private static int? GetModbusDeviceIdFromName(NSwag.ModbusDevice modbusDevice)
         {
             if (int.TryParse(modbusDevice.Name.Split('#').LastOrDefault(), out var deviceId))
                 return deviceId;
             return null;
         }
 
-        private static NSwagg.ModbusDeviceCreateProfile GetModbusDeviceProfile(ControllerModbusDevice modbusDevice)
+        private static NSwag.ModbusDeviceCreateProfile GetModbusDeviceProfile(ControllerModbusDevice modbusDevice)
         {
-            var member = typeof(NSwagg.ModbusDeviceCreateProfile).GetMembers().FirstOrDefault(c =>
+            var member = typeof(NSwag.ModbusDeviceCreateProfile).GetMembers().FirstOrDefault(c =>
             {
                 var attributes = c.GetCustomAttributes(typeof(EnumMemberAttribute), false);
                 return attributes.Length != 0 && ((EnumMemberAttribute)attributes[0]).Value == modbusDevice.Profile;
@@ -1116,10 +1116,10 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             if (member == null)
                 throw new Exception("Unsupported Modbus profile: " + modbusDevice.Profile);
 
-            return (NSwagg.ModbusDeviceCreateProfile)Enum.Parse(typeof(NSwagg.ModbusDeviceCreateProfile), member.Name);
+            return (NSwag.ModbusDeviceCreateProfile)Enum.Parse(typeof(NSwag.ModbusDeviceCreateProfile), member.Name);
         }
 
-        private static Version GetControllerVersion(NSwagg.DeviceInfo infos)
+        private static Version GetControllerVersion(NSwag.DeviceInfo infos)
         {
             try
             {
@@ -1152,94 +1152,94 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             controllerFirmwareSupportsTouchUpdate = firmwareVersion >= MinimalControllerVersionForTouchUpdate;
         }
 
-        private static NSwagg.KnxDt KnxDataTypeToKnxDt(KnxDataType kdt)
+        private static NSwag.KnxDt KnxDataTypeToKnxDt(KnxDataType kdt)
         {
             switch (kdt)
             {
                 case KnxDataType.W4KKnxDataTypes_DT_1BIT:
-                    return NSwagg.KnxDt._0;
+                    return NSwag.KnxDt._0;
                 case KnxDataType.W4KKnxDataTypes_DT_1BITCONTROLLED:
-                    return NSwagg.KnxDt._1;
+                    return NSwag.KnxDt._1;
                 case KnxDataType.W4KKnxDataTypes_DT_4BITSIGNEDMAGNITUDE:
-                    return NSwagg.KnxDt._2;
+                    return NSwag.KnxDt._2;
                 case KnxDataType.W4KKnxDataTypes_DT_8BITSIGNEDMAGNITUDE:
-                    return NSwagg.KnxDt._3;
+                    return NSwag.KnxDt._3;
                 case KnxDataType.W4KKnxDataTypes_DT_8BITUNSIGNEDMAGNITUDE:
-                    return NSwagg.KnxDt._4;
+                    return NSwag.KnxDt._4;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_1_UCOUNT:
-                    return NSwagg.KnxDt._5;
+                    return NSwag.KnxDt._5;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_1_UCOUNT_8BIT:
-                    return NSwagg.KnxDt._6;
+                    return NSwag.KnxDt._6;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_2_UCOUNT:
-                    return NSwagg.KnxDt._7;
+                    return NSwag.KnxDt._7;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_2_UCOUNT_8BIT:
-                    return NSwagg.KnxDt._8;
+                    return NSwag.KnxDt._8;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_TEMP:
-                    return NSwagg.KnxDt._9;
+                    return NSwag.KnxDt._9;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_TEMPD:
-                    return NSwagg.KnxDt._10;
+                    return NSwag.KnxDt._10;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_TEMPF:
-                    return NSwagg.KnxDt._11;
+                    return NSwag.KnxDt._11;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_TEMPF_8BIT:
-                    return NSwagg.KnxDt._12;
+                    return NSwag.KnxDt._12;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_LUX:
-                    return NSwagg.KnxDt._13;
+                    return NSwag.KnxDt._13;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_WSP:
-                    return NSwagg.KnxDt._14;
+                    return NSwag.KnxDt._14;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_PRESSURE:
-                    return NSwagg.KnxDt._15;
+                    return NSwag.KnxDt._15;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_PRESSURE_8BIT:
-                    return NSwagg.KnxDt._16;
+                    return NSwag.KnxDt._16;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_TIME1:
-                    return NSwagg.KnxDt._17;
+                    return NSwag.KnxDt._17;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_TIME2:
-                    return NSwagg.KnxDt._18;
+                    return NSwag.KnxDt._18;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_TIME3:
-                    return NSwagg.KnxDt._19;
+                    return NSwag.KnxDt._19;
                 case KnxDataType.W4KKnxDataTypes_DT_VALUE_AMPLITUDE:
-                    return NSwagg.KnxDt._20;
+                    return NSwag.KnxDt._20;
                 case KnxDataType.W4KKnxDataTypes_DT_SCALING:
-                    return NSwagg.KnxDt._21;
+                    return NSwag.KnxDt._21;
                 case KnxDataType.W4KKnxDataTypes_DT_ANGLE:
-                    return NSwagg.KnxDt._22;
+                    return NSwag.KnxDt._22;
                 case KnxDataType.W4KKnxDataTypes_DT_PERCENT_U8:
-                    return NSwagg.KnxDt._23;
+                    return NSwag.KnxDt._23;
                 case KnxDataType.W4KKnxDataTypes_DT_DECIPERCENT_U8:
-                    return NSwagg.KnxDt._24;
+                    return NSwag.KnxDt._24;
                 case KnxDataType.W4KKnxDataTypes_DT_PERCENT_V8:
-                    return NSwagg.KnxDt._25;
+                    return NSwag.KnxDt._25;
                 case KnxDataType.W4KKnxDataTypes_DT_PERCENT_V16:
-                    return NSwagg.KnxDt._26;
+                    return NSwag.KnxDt._26;
                 case KnxDataType.W4KKnxDataTypes_DT_PERCENT_V32:
-                    return NSwagg.KnxDt._27;
+                    return NSwag.KnxDt._27;
                 case KnxDataType.W4KKnxDataTypes_DT_REL_SIGNED:
-                    return NSwagg.KnxDt._28;
+                    return NSwag.KnxDt._28;
                 case KnxDataType.W4KKnxDataTypes_DT_DEG_KELVIN:
-                    return NSwagg.KnxDt._29;
+                    return NSwag.KnxDt._29;
                 case KnxDataType.W4KKnxDataTypes_DT_DEG_KELVIN_REL16:
-                    return NSwagg.KnxDt._30;
+                    return NSwag.KnxDt._30;
                 case KnxDataType.W4KKnxDataTypes_DT_DEG_KELVIN_REL32:
-                    return NSwagg.KnxDt._31;
+                    return NSwag.KnxDt._31;
                 case KnxDataType.W4KKnxDataTypes_DT_DEG_KELVIN_REL_SIGNED:
-                    return NSwagg.KnxDt._32;
+                    return NSwag.KnxDt._32;
                 case KnxDataType.W4KKnxDataTypes_DT_KELVIN_PER_PERCENT:
-                    return NSwagg.KnxDt._33;
+                    return NSwag.KnxDt._33;
                 case KnxDataType.W4KKnxDataTypes_DT_PERCENT_PER_SECOND:
-                    return NSwagg.KnxDt._34;
+                    return NSwag.KnxDt._34;
                 case KnxDataType.W4KKnxDataTypes_DT_DELTA_HOURS:
-                    return NSwagg.KnxDt._35;
+                    return NSwag.KnxDt._35;
                 case KnxDataType.W4KKnxDataTypes_DT_DELTA_MINUTES:
-                    return NSwagg.KnxDt._36;
+                    return NSwag.KnxDt._36;
                 case KnxDataType.W4KKnxDataTypes_DT_DELTA_SECONDS:
-                    return NSwagg.KnxDt._37;
+                    return NSwag.KnxDt._37;
                 case KnxDataType.W4KKnxDataTypes_DT_STEPS_PER_SECOND:
-                    return NSwagg.KnxDt._38;
+                    return NSwag.KnxDt._38;
                 default:
-                    return NSwagg.KnxDt._0;
+                    return NSwag.KnxDt._0;
             }
         }
 
-        private static async Task WaitForControllerToReboot(NSwagg.Api.DeviceApi testApi, CancellationToken cancelToken)
+        private static async Task WaitForControllerToReboot(NSwag.Api.DeviceApi testApi, CancellationToken cancelToken)
         {
             var retries = 0;
 
@@ -1296,22 +1296,22 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                     await testApi.DeviceConfigApiGetAsync();
                     return true;
                 }
-                catch (NSwagg.ApiException)
+                catch (NSwag.ApiException)
                 {
                     return false;
                 }
             }
         }
 
-        private static async void CustomizeAddressForScheduler(GroupAddress groupAddress, NSwagg.Api.KnxApi knxApi, IDictionary<int, string> groupAddressNames)
+        private static async void CustomizeAddressForScheduler(GroupAddress groupAddress, NSwag.Api.KnxApi knxApi, IDictionary<int, string> groupAddressNames)
         {
-            var knxObjCreate = new NSwagg.KnxGrpObj{
+            var knxObjCreate = new NSwag.KnxGrpObj{
                 Address = Strings.GaToString(groupAddress.Address),
-                Datatype = NSwagg.KnxDt._19,
+                Datatype = NSwag.KnxDt._19,
                 Units = "",
                 Name = groupAddressNames[groupAddress.Address],
                 Tags = ManagedTags,
-                Enums = new NSwagg.Enums()
+                Enums = new NSwag.Enums()
             };
             knxObjCreate.Enums.AdditionalProperties.Add("0", "auto");
             knxObjCreate.Enums.AdditionalProperties.Add("1", "comfort");
@@ -1323,7 +1323,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             {
                 await knxApi.KnxGrpPutAsync(knxObjCreate, knxObjCreate.Address);
             }
-            catch (NSwagg.ApiException ex)
+            catch (NSwag.ApiException ex)
             {
                 if (ex.StatusCode != 200)
                 {
@@ -1333,11 +1333,11 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             }
         }
 
-        private static bool IsManagedByEconfigure(NSwagg.Scheduler scheduler) => scheduler.Name.EndsWith(ManagedTag);
+        private static bool IsManagedByEconfigure(NSwag.Scheduler scheduler) => scheduler.Name.EndsWith(ManagedTag);
 
-        private static bool IsManagedByEconfigure(NSwagg.KnxGrpObj address) => int.Parse(address.Address.Split('/')[0]) < 13;
+        private static bool IsManagedByEconfigure(NSwag.KnxGrpObj address) => int.Parse(address.Address.Split('/')[0]) < 13;
 
-        private static async Task DeleteManagedSchedulers(NSwagg.Api.SchedulerApi schedulerApi)
+        private static async Task DeleteManagedSchedulers(NSwag.Api.SchedulerApi schedulerApi)
         {
             var schedulers = await schedulerApi.SchedulerListAsync();
 
@@ -1347,7 +1347,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
         }
 
 
-        private static async Task SetSchedulersAsync(NSwagg.Api.SchedulerApi schedulerApi, NSwagg.Api.KnxApi knxApi, DeviceViewModel device, IDictionary<int, string> groupAddressNames)
+        private static async Task SetSchedulersAsync(NSwag.Api.SchedulerApi schedulerApi, NSwag.Api.KnxApi knxApi, DeviceViewModel device, IDictionary<int, string> groupAddressNames)
         {
             var busDevices = device.Parent.Installation.GetBusDevices(BusType.OPC);
             foreach (var busDevice in busDevices)
@@ -1364,7 +1364,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                             CustomizeAddressForScheduler(grpaddrInDevice, knxApi, groupAddressNames);
                         }
 
-                        var scheduler = new NSwagg.Scheduler{
+                        var scheduler = new NSwag.Scheduler{
                             Object = Strings.GaToString(grpaddrInDevice.Address),
                             Active = true,
                             End_day = 31,
@@ -1379,7 +1379,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                         {
                             await schedulerApi.SchedulerPostAsync(scheduler);
                         }
-                        catch (NSwagg.ApiException)
+                        catch (NSwag.ApiException)
                         {
                             logger.Error("Something wrong happened when posting virtual device " + busDevice.Name + ".");
                         }
@@ -1393,7 +1393,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 
         }
 
-        private static async Task DeleteManagedGroupAddresses(NSwagg.Api.KnxApi knxApi)
+        private static async Task DeleteManagedGroupAddresses(NSwag.Api.KnxApi knxApi)
         {
             var groupAddresses = await knxApi.KnxGrpsListAsync();
 
@@ -1408,14 +1408,14 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             }
         }
 
-        private static async Task GroupAddressesSet(IEnumerable<ControllerGroupAddress> groupAddressesFromOmega, NSwagg.Api.KnxApi knxApi, DeviceViewModel device, IDictionary<int, string> groupAddressNames)
+        private static async Task GroupAddressesSet(IEnumerable<ControllerGroupAddress> groupAddressesFromOmega, NSwag.Api.KnxApi knxApi, DeviceViewModel device, IDictionary<int, string> groupAddressNames)
         {
-            var groupAddressesToSave = new List<NSwagg.KnxGrpObj>();
+            var groupAddressesToSave = new List<NSwag.KnxGrpObj>();
 
             foreach (var grpAddrOmegaObject in groupAddressesFromOmega)
             {
                 var omegaGa = grpAddrOmegaObject.GroupAddress;
-                var knxObjCreate = new NSwagg.KnxGrpObj{
+                var knxObjCreate = new NSwag.KnxGrpObj{
                     Address = Strings.GaToString(omegaGa.Address),
                     Datatype = KnxDataTypeToKnxDt(grpAddrOmegaObject.DataType),
                     Units = grpAddrOmegaObject.Unit,
@@ -1449,7 +1449,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
         }
 
         // Only scenes addresses can be set with scene values
-        private static async Task SetSceneGroupAddress(GroupAddress ga, NSwagg.Api.KnxApi knxApi, DeviceViewModel device, IDictionary<int, string> groupAddressNames)
+        private static async Task SetSceneGroupAddress(GroupAddress ga, NSwag.Api.KnxApi knxApi, DeviceViewModel device, IDictionary<int, string> groupAddressNames)
         {
             if (device.ControllerGroupAddresses.FirstOrDefault(grp => grp.Address == ga.Address) != null)
             {
@@ -1457,9 +1457,9 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                 return;
             }
 
-            var knxobjcreate = new NSwagg.KnxGrpObj{
+            var knxobjcreate = new NSwag.KnxGrpObj{
                 Address = Strings.GaToString(ga.Address),
-                Datatype = NSwagg.KnxDt._19,
+                Datatype = NSwag.KnxDt._19,
                 Units = "",
                 Name = groupAddressNames[ga.Address],
                 Tags = ManagedTags
@@ -1473,21 +1473,21 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                 device.ControllerGroupAddresses.Add(ga);
                 Console.WriteLine("grp address for scene: " + knxobjcreate.Address);
             }
-            catch (NSwagg.ApiException)
+            catch (NSwag.ApiException)
             {
                 logger.Error("error in grp address for scene: " + knxobjcreate.Address);
                 Console.WriteLine("error in grp address for scene: " + knxobjcreate.Address);
             }
         }
 
-        private static void CustomizeSceneGroupAddress(GroupAddress ga, NSwagg.KnxGrpObj createdGa)
+        private static void CustomizeSceneGroupAddress(GroupAddress ga, NSwag.KnxGrpObj createdGa)
         {
-            createdGa.Enums = new NSwagg.Enums();
+            createdGa.Enums = new NSwag.Enums();
             var engine = (KnxSceneEngine)SceneDesigner.CreateEngine(ga.Link.Scene);
             createdGa.Enums.AdditionalProperties[(engine.GetNumber() - 1).ToString()] = ga.Link.Scene.Name;
         }
 
-        private static void SetTermostatMinMax(NSwagg.Widgets widgetForHL)
+        private static void SetTermostatMinMax(NSwag.Widgets widgetForHL)
         {
             if (widgetForHL.Type == "se-thermostat" || widgetForHL.Type == "se-thermostat-vdc")
             {
@@ -1498,16 +1498,16 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             }
         }
 
-        private static async Task<NSwagg.TouchAppConfig> GetWidgetsFromInstallation(List<NSwagg.Floors> floors,
+        private static async Task<NSwag.TouchAppConfig> GetWidgetsFromInstallation(List<NSwag.Floors> floors,
             ControllerConfigurator config,
             Installation installation,
-            NSwagg.Api.KnxApi knxApi,
+            NSwag.Api.KnxApi knxApi,
             DeviceViewModel device,
             IDictionary<int, string> groupAddressNames)
         {
             var widgetsFromOmega = config.GetWidgets(true);
 
-            var settings = new NSwagg.Settings{
+            var settings = new NSwag.Settings{
                 Theme = -1,
                 Main_screen = true,
                 Dropdown_rooms_menu = false
@@ -1562,7 +1562,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             }
             await AddWidgetScene(floors, knxApi, device, installation, groupAddressNames);
 
-            return new NSwagg.TouchAppConfig
+            return new NSwag.TouchAppConfig
             {
                 Floors = floors,
                 Title = "eConfigure",
@@ -1572,8 +1572,8 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             };
         }
 
-        private static async Task AddWidgetScene(List<NSwagg.Floors> floors,
-            NSwagg.Api.KnxApi knxApi,
+        private static async Task AddWidgetScene(List<NSwag.Floors> floors,
+            NSwag.Api.KnxApi knxApi,
             DeviceViewModel device,
             Installation installation,
             IDictionary<int, string> groupAddressNames)
@@ -1674,33 +1674,33 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             return domain;
         }
 
-        private static List<NSwagg.Themes> GetThemes()
+        private static List<NSwag.Themes> GetThemes()
         {
-            return new List<NSwagg.Themes>
+            return new List<NSwag.Themes>
             {
-                new NSwagg.Themes{
+                new NSwag.Themes{
                     Name = "Red",
                     Path = "1"
                 },
-                new NSwagg.Themes{
+                new NSwag.Themes{
                     Name = "Black",
                     Path = "2"
                 },
-                new NSwagg.Themes{
+                new NSwag.Themes{
                     Name = "Blue",
                     Path = "3"
                 }
             };
         }
 
-        private static NSwagg.Widgets CreateWidgetForApiFromScene(string name, int sceneId, Dictionary<string, string> objects, int sceneNb)
+        private static NSwag.Widgets CreateWidgetForApiFromScene(string name, int sceneId, Dictionary<string, string> objects, int sceneNb)
         {
             var uuid = GenerateUUID();
             var systemcontrolled = new List<string>{"General"};
             var settings = new Dictionary<string, object>();
             settings.Add("scene-1-value", sceneNb);
             settings.Add("scene-1-name", name);
-            var widget = new NSwagg.Widgets{
+            var widget = new NSwag.Widgets{
                 Title = name,
                 Settings = settings,
                 Systems = systemcontrolled,
@@ -1712,7 +1712,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             return widget;
         }
 
-        private static NSwagg.Widgets CreateWidgetForApi(ControllerWidget widget)
+        private static NSwag.Widgets CreateWidgetForApi(ControllerWidget widget)
         {
             var uuid = GenerateUUID();
             var title = widget.Name;
@@ -1720,7 +1720,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             var type = widget.Type;
             var objects = GetDictionaryForHL(widget.Objects);
             var settings = new Dictionary<string, object>();
-            var widgetForHl = new NSwagg.Widgets{
+            var widgetForHl = new NSwag.Widgets{
                 Title = title,
                 Settings = settings,
                 Systems = systemcontrolled,
@@ -1732,19 +1732,19 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             return widgetForHl;
         }
 
-        private static void AddWidgetToRoom(List<NSwagg.Floors> floors, NSwagg.Widgets widget, string roomName, int roomNb,
+        private static void AddWidgetToRoom(List<NSwag.Floors> floors, NSwag.Widgets widget, string roomName, int roomNb,
             string floorName, int floorNb)
         {
             try
             {
-                var room = new NSwagg.Rooms{
+                var room = new NSwag.Rooms{
                     Title = roomName,
                     Floor = floorNb,
-                    Widgets = new List<NSwagg.Widgets>()
+                    Widgets = new List<NSwag.Widgets>()
                 };
                 room.AdditionalProperties.Add("ecid", roomNb);
-                var floor = new NSwagg.Floors{
-                    Rooms = new List<NSwagg.Rooms>(),
+                var floor = new NSwag.Floors{
+                    Rooms = new List<NSwag.Rooms>(),
                     Title = floorName
                 };
                 floor.AdditionalProperties.Add("ecid", floorNb);
@@ -1833,7 +1833,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             return principal.IsInRole(WindowsBuiltInRole.Administrator);
         }
 
-        private static async Task<bool> ChangeIpBeforeControllerCommissioning(NSwagg.Api.DeviceApi testApi, bool tryDefaultSettings, CancellationToken token, DeviceViewModel device)
+        private static async Task<bool> ChangeIpBeforeControllerCommissioning(NSwag.Api.DeviceApi testApi, bool tryDefaultSettings, CancellationToken token, DeviceViewModel device)
         {
             if (UserIsInAdministrators())
             {
@@ -1849,21 +1849,21 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             return await NetworkConfigurator.TryFindControllerNetworkInterface(testApi, tryDefaultSettings, token, device);
         }
 
-        private static NSwagg.NetworkLanSettings ConfigureHlNetwork(Controller controllerData)
+        private static NSwag.NetworkLanSettings ConfigureHlNetwork(Controller controllerData)
         {
             var ethernetConfiguration = controllerData.EthernetConfiguration;
 
-            var protocol = NSwagg.NetworkLanSettingsProto._0;
+            var protocol = NSwag.NetworkLanSettingsProto._0;
             if (ethernetConfiguration.Protocol == EthernetProtocol.Dhcp)
             {
-                protocol = NSwagg.NetworkLanSettingsProto._0;
+                protocol = NSwag.NetworkLanSettingsProto._0;
             }
             else if (ethernetConfiguration.Protocol == EthernetProtocol.StaticIP)
             {
-                protocol = NSwagg.NetworkLanSettingsProto._1;
+                protocol = NSwag.NetworkLanSettingsProto._1;
             }
 
-            var networkConfig = new NSwagg.NetworkLanSettings{
+            var networkConfig = new NSwag.NetworkLanSettings{
                 Ipaddr = ethernetConfiguration.IPAddress,
                 Dns_alt = ethernetConfiguration.Dns2,
                 Mtu = null,
@@ -1894,7 +1894,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
         {
             var referrerUrl = new Uri("https://" + ipAddress + "/apps/data/cloud-connector/api?a=set_enabled&value=" + enable.ToString().ToLower());
             var url = new Uri("https://" + ipAddress + "/apps/data/cloud-connector/api/?a=set_enabled&value=" + enable.ToString().ToLower());
-            var request = new NSwagg.HttpRequestMessageWithAuth();
+            var request = new NSwag.HttpRequestMessageWithAuth();
             try
             {
                 request.RequestUri = url;
@@ -1931,7 +1931,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             logger.Info($"set APIT3: local={local} enable={enable}");
             var referrerUrl = new Uri("https://" + ipAddress + "/apps/data/apit3/");
             var url = new Uri("https://" + ipAddress + "/apps/data/apit3/api/connector/config.lp");
-            var request = new NSwagg.HttpRequestMessageWithAuth();
+            var request = new NSwag.HttpRequestMessageWithAuth();
             try
             {
                 request.RequestUri = url;
@@ -1973,7 +1973,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             data.Add("action", "setautoupdate");
             if (enable) data.Add("set", "1");
 
-            var request = new NSwagg.HttpRequestMessageWithAuth();
+            var request = new NSwag.HttpRequestMessageWithAuth();
             try
             {
                 request.RequestUri = url;
@@ -2011,7 +2011,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
         {
             var referrerUrl = new Uri("https://" + ipAddress + "/flashsys");
             var url = new Uri("https://" + ipAddress + "/flashsys/sysinfo/main");
-            var request = new NSwagg.HttpRequestMessageWithAuth();
+            var request = new NSwag.HttpRequestMessageWithAuth();
             try
             {
                 request.RequestUri = url;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using NSwagg;
+using NSwag;
 
 namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
 {

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using NLog;
-using NSwagg;
-using NSwagg.Api;
+using NSwag;
+using NSwag.Api;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

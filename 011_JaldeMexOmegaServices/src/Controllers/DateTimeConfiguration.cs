@@ -1,5 +1,5 @@
 using JaldeMex.Omega.Common.Toolkit;
-using NSwagg;
+using NSwag;
 using System.Collections.Generic;
 using System.Linq;
 

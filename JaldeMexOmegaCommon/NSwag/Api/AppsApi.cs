@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 
-namespace NSwagg.Api
+namespace NSwag.Api
 {
     /// <summary>
     /// The applications installed on the controller, each kept by its name.

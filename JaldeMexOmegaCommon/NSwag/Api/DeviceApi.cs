@@ -3,7 +3,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 
-namespace NSwagg.Api
+namespace NSwag.Api
 {
     /// <summary>
     /// The controller itself: API access, admin password, identity, firmware, clock, name,

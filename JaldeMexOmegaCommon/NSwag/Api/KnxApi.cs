@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 
-namespace NSwagg.Api
+namespace NSwag.Api
 {
     /// <summary>
     /// The controller's KNX connection and its group address objects, kept at

@@ -3,7 +3,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 
-namespace NSwagg.Api
+namespace NSwag.Api
 {
     /// <summary>
     /// The controller's Modbus RTU line and its Modbus devices, kept at "/modbus/devices/{id}".

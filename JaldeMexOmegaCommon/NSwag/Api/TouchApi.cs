@@ -1,7 +1,7 @@
 using System.Net.Http;
 using System.Threading.Tasks;
 
-namespace NSwagg.Api
+namespace NSwag.Api
 {
     /// <summary>
     /// The touch application's layout. Reading it before one was saved answers 404.

@@ -1,7 +1,7 @@
 using System.Net.Http;
 using System.Threading.Tasks;
 
-namespace NSwagg.Api
+namespace NSwag.Api
 {
     public class UsersApi
     {
