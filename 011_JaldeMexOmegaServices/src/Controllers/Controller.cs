@@ -311,8 +311,7 @@ namespace JaldeMex.Omega.Services.Controllers
                 {
                     result = true;
                 }
-                var testT0 = Type == EnumControllerType.Homelynk;
-                return result && testT0;
+                return result && Type == EnumControllerType.Homelynk;
             }
         }
 
@@ -367,9 +366,7 @@ namespace JaldeMex.Omega.Services.Controllers
             // throwing, so controller creation carries on without a power supply.
             if (catalogPowerSupply == null)
             {
-                // The id in this message repeats ControllerPowerSupplyProductId; keep the two in
-                // step.
-                logger.Error("Add controller power supply error : MTN693003 not found in catalog.");
+                logger.Error("Add controller power supply error : " + ControllerPowerSupplyProductId + " not found in catalog.");
                 ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, Resources.Resources_Controllers.txtErrorPowerSupply, true, Resources.Resources_Controllers.txtErrorTitle,
                     DialogButtons.OK, DialogIcon.Error, "", "");
                 return;
@@ -388,7 +385,7 @@ namespace JaldeMex.Omega.Services.Controllers
             OnPropertyChanged(sender, e);
 
             var changed = e as PropertyChangedExEventArgs;
-            // attempts to save on invalid trigger #85488#issuecomment-16761
+            // A change to a property that is not stored (marked JsonIgnore) is not saved.
             if (changed?.PropertyType.GetProperty(e.PropertyName)?.IsDefined(typeof(JsonIgnoreAttribute)) == true)
             {
                 return;
