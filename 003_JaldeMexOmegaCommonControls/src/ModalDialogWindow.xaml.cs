@@ -39,8 +39,7 @@ namespace JaldeMex.Omega.Common.Controls
             DataContext = viewModel;
             if (content is string)
             {
-                BitmapImage icolnCase = AddIcon(icon);
-                viewModel.Icon = icolnCase;
+                viewModel.Icon = AddIcon(icon);
                 MainGrid.MaxWidth = 700;
             }
             viewModel.CloseButtonEnabled = closeButtonEnabled;
