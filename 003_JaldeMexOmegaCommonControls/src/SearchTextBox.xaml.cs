@@ -60,7 +60,7 @@ namespace JaldeMex.Omega.Common.Controls
         /// Every key release raises a search with the current text, including keys that leave it
         /// unchanged. Escape clears the search instead.
         /// </summary>
-        private void SearchTextBlock_KeyUp(object sender, KeyEventArgs e)
+        private void SearchTermTextBox_KeyUp(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
             {
