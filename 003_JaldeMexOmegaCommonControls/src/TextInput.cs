@@ -78,7 +78,7 @@ namespace JaldeMex.Omega.Common.Controls
                             return string.Format(JaldeMex.Omega.Common.Controls.Resources.Resources_Controls.txtErrorRangeParam, Min, Max);
                         }
                     }
-                    else if ((double)content.Length < Min || (double)content.Length > Max)
+                    else if (content.Length < Min || content.Length > Max)
                     {
                         return string.Format(JaldeMex.Omega.Common.Controls.Resources.Resources_Controls.txtErrorStringRangeParam, Min, Max);
                     }
