@@ -496,7 +496,6 @@ namespace JaldeMex.Omega.UI.Dali.Knx
       // Reads 64 entries of 4 bytes each: type, subtype, association and index.
       byte[] data = await ReadPropertyAsync(objectIndex, 203, 1, 64, 4, (p) => progress?.Invoke(p.Percentage), token);
 
-      DaliKnxDeviceConfiguration gatewayConfiguration = new DaliKnxDeviceConfiguration(data);
       for (byte d = 0; d < data.Length / 4; d++)
       {
         var knxDeviceType = data[d * 4];
@@ -510,17 +509,17 @@ namespace JaldeMex.Omega.UI.Dali.Knx
           logger.Info($"Device Type: {knxDeviceType}, SubType: {knxDeviceSubType}, Association: {knxDeviceAssociation}, Index: {knxDeviceIndex}");
 
           // When the index byte is 255, the entry position d is used as the address instead.
-          byte individualAddres = 0;
+          byte shortAddress = 0;
           if (knxDeviceIndex != 255)
           {
-            individualAddres = knxDeviceIndex;
+            shortAddress = knxDeviceIndex;
           }
           else
           {
-            individualAddres = d;
+            shortAddress = d;
           }
 
-          result.Add(new DaliDeviceViewModel(gateway, objectIndex, individualAddres, knxDeviceType, knxDeviceSubType, knxDeviceAssociation));
+          result.Add(new DaliDeviceViewModel(gateway, objectIndex, shortAddress, knxDeviceType, knxDeviceSubType, knxDeviceAssociation));
         }
       }
 
