@@ -43,7 +43,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
 
         public object ItemsSource
         {
-            get { return (object)GetValue(ItemsSourceProperty); }
+            get { return GetValue(ItemsSourceProperty); }
             set { SetValue(ItemsSourceProperty, value); }
         }
 

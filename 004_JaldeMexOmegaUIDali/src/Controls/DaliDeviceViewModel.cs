@@ -102,7 +102,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 			} catch (DaliException) {
 				PendingState = DaliDevicePendingState.None;
 				var text = string.Format("An error occured while turning on the light! Please try again later.");
-				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow as Window, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
+				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
 			}
 		}
 
@@ -142,7 +142,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 			} catch (DaliException) {
 				PendingState = DaliDevicePendingState.None;
 				var text = string.Format("An error occured while turning off the light! Please try again later.");
-				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow as Window, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
+				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
 			}
 		}
 
@@ -198,7 +198,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 			} catch (DaliException) {
 				PendingState = DaliDevicePendingState.None;
 				var text = string.Format("An error occured while enabling light blinking! Please try again later.");
-				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow as Window, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
+				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
 			}
 		}
 
@@ -244,7 +244,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 			} catch (DaliException) {
 				PendingState = DaliDevicePendingState.None;
 				var text = string.Format("An error occured while disabling light blinking! Please try again later.");
-				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow as Window, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
+				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
 			}
 		}
 

@@ -542,7 +542,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                         // totalFound grows only when a channel reports done, so the count runs
                         // across channels. For example, 4 found on channel 1 plus 2 so far on
                         // channel 2 shows 6.
-                        ProgressBarDevicesFound = (int)totalFound + found;
+                        ProgressBarDevicesFound = totalFound + found;
                         ProgressBarDescription = $"Channel {index + 1} of {objectIndexes.Count} - Looking for devices...";
                         if (done)
                             totalFound += found;
@@ -563,13 +563,13 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                     await GetDeviceConfiguration(daliKnxHelper, objectIndex, (progress) =>
                     {
                         ProgressBarDescription = $"Channel {index + 1} of {objectIndexes.Count} - Getting device configuration...";
-                        ProgressBarValue = (int)progress / 2;
+                        ProgressBarValue = progress / 2;
                     });
 
                     await daliKnxHelper.GetDevicesStateAsync(objectIndex, this, (progress) =>
                     {
                         ProgressBarDescription = $"Channel {index + 1} of {objectIndexes.Count} - Getting devices state...";
-                        ProgressBarValue = 50 + (int)progress.Percentage / 2;
+                        ProgressBarValue = 50 + progress.Percentage / 2;
                     });
 
                     index++;
@@ -625,7 +625,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                 {
                     await daliKnxHelper.PostInstallationAsync(objectIndex, (done, found) =>
                     {
-                        ProgressBarDevicesFound = (int)totalFound + found;
+                        ProgressBarDevicesFound = totalFound + found;
                         ProgressBarDescription = $"Channel {index + 1} of {objectIndexes.Count} - Looking for devices...";
                         if (done)
                             totalFound += found;
@@ -643,13 +643,13 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                     await GetDeviceConfiguration(daliKnxHelper, objectIndex, (progress) =>
                     {
                         ProgressBarDescription = $"Channel {index + 1} of {objectIndexes.Count} - Getting device configuration...";
-                        ProgressBarValue = (int)progress / 2;
+                        ProgressBarValue = progress / 2;
                     });
 
                     await daliKnxHelper.GetDevicesStateAsync(objectIndex, this, (progress) =>
                     {
                         ProgressBarDescription = $"Channel {index + 1} of {objectIndexes.Count} - Getting devices state...";
-                        ProgressBarValue = 50 + (int)progress.Percentage / 2;
+                        ProgressBarValue = 50 + progress.Percentage / 2;
                     });
 
                     index++;
@@ -702,13 +702,13 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                     await GetDeviceConfiguration(daliKnxHelper, objectIndex, (progress) =>
                     {
                         ProgressBarDescription = $"Channel {index + 1} of {objectIndexes.Count} - Getting device configuration...";
-                        ProgressBarValue = (int)progress / 2;
+                        ProgressBarValue = progress / 2;
                     });
 
                     await daliKnxHelper.GetDevicesStateAsync(objectIndex, this, (progress) =>
                     {
                         ProgressBarDescription = $"Channel {index + 1} of {objectIndexes.Count} - Getting devices state...";
-                        ProgressBarValue = 50 + (int)progress.Percentage / 2;
+                        ProgressBarValue = 50 + progress.Percentage / 2;
                     });
 
                     index++;
