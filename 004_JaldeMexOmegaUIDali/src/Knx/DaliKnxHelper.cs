@@ -542,7 +542,7 @@ namespace JaldeMex.Omega.UI.Dali.Knx
       // most 15 s.
       await Task.Delay(500, token);
       DateTime start = DateTime.Now;
-      byte[] received = await ReadPropertyAsync(objectIndex, 218, (1), (1), (3), null, token);
+      byte[] received = await ReadPropertyAsync(objectIndex, 218, 1, 1, 3, null, token);
       Console.WriteLine($"data[0]={received[0]}, data[1]={received[1]}, data[2]={received[2]}");
 
       while (received[0] == 0x05 && !token.IsCancellationRequested)
@@ -552,7 +552,7 @@ namespace JaldeMex.Omega.UI.Dali.Knx
 
         await Task.Delay(1000, token);
 
-        received = await ReadPropertyAsync(objectIndex, 218, (1), (1), (3), null, token);
+        received = await ReadPropertyAsync(objectIndex, 218, 1, 1, 3, null, token);
         Console.WriteLine($"data[0]={received[0]}, data[1]={received[1]}, data[2]={received[2]}");
       }
     }
@@ -594,7 +594,7 @@ namespace JaldeMex.Omega.UI.Dali.Knx
       await WritePropertyAsync(objectIndex, 218, 1, 1, request, true, null, token);
 
       DateTime start = DateTime.Now;
-      byte[] received = await ReadPropertyAsync(objectIndex, 218, (1), (1), (3), null, token);
+      byte[] received = await ReadPropertyAsync(objectIndex, 218, 1, 1, 3, null, token);
       Console.WriteLine($"data[0]={received[0]}, data[1]={received[1]}, data[2]={received[2]}");
 
       // Polls while byte 0 still reads 24, for at most 60 s from the first read.
@@ -605,7 +605,7 @@ namespace JaldeMex.Omega.UI.Dali.Knx
 
         await Task.Delay(1000, token);
 
-        received = await ReadPropertyAsync(objectIndex, 218, (1), (1), (3), null, token);
+        received = await ReadPropertyAsync(objectIndex, 218, 1, 1, 3, null, token);
         Console.WriteLine($"data[0]={received[0]}, data[1]={received[1]}, data[2]={received[2]}");
       }
     }
@@ -632,7 +632,7 @@ namespace JaldeMex.Omega.UI.Dali.Knx
         var max = result.Item2;
         // Element numbering starts at 1, so short address a is requested as element a + 1. With
         // min = 3 the read starts at element 4.
-        byte[] data = await ReadPropertyAsync(objectIndex, 205, (ushort)(min + 1), (ushort)(max - min + 1), (ushort)(5), progress, token);
+        byte[] data = await ReadPropertyAsync(objectIndex, 205, (ushort)(min + 1), (ushort)(max - min + 1), 5, progress, token);
 
         for (int i = 0; i < data.Length / 5; i++)
         {
