@@ -54,7 +54,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                 daliDeviceGroupViewModel.DevicesConnected.Remove(daliDevice);
                 // Puts the device back into the list it came from.
                 daliDevice.Container.Add(daliDevice);
-                string message = string.Format("An error occured while saving device configuration! Please try again later.");
+                string message = "An error occured while saving device configuration! Please try again later.";
                 ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
                                                   message,
                                                   true,

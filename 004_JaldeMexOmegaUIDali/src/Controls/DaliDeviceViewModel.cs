@@ -101,7 +101,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 					});
 			} catch (DaliException) {
 				PendingState = DaliDevicePendingState.None;
-				var text = string.Format("An error occured while turning on the light! Please try again later.");
+				var text = "An error occured while turning on the light! Please try again later.";
 				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
 			}
 		}
@@ -141,7 +141,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 					});
 			} catch (DaliException) {
 				PendingState = DaliDevicePendingState.None;
-				var text = string.Format("An error occured while turning off the light! Please try again later.");
+				var text = "An error occured while turning off the light! Please try again later.";
 				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
 			}
 		}
@@ -197,7 +197,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 					});
 			} catch (DaliException) {
 				PendingState = DaliDevicePendingState.None;
-				var text = string.Format("An error occured while enabling light blinking! Please try again later.");
+				var text = "An error occured while enabling light blinking! Please try again later.";
 				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
 			}
 		}
@@ -243,7 +243,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 					});
 			} catch (DaliException) {
 				PendingState = DaliDevicePendingState.None;
-				var text = string.Format("An error occured while disabling light blinking! Please try again later.");
+				var text = "An error occured while disabling light blinking! Please try again later.";
 				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
 			}
 		}

@@ -57,7 +57,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                 daliDevice.Container.Add(daliDevice);
 
                 ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
-                    string.Format("An error occured while saving device configuration! Please try again later."),
+                    "An error occured while saving device configuration! Please try again later.",
                     withHeader: true, Resources_Panel.errTitleError, buttons: DialogButtons.Ok, icon: DialogIcon.Error);
             }
             finally

@@ -278,7 +278,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                 PendingState = DaliDevicePendingState.None;
                 foreach (DaliDeviceViewModel d in DevicesConnected) d.PendingState = DaliDevicePendingState.None;
 
-                string message = string.Format("An error occured while turning on the light group! Please try again later.");
+                string message = "An error occured while turning on the light group! Please try again later.";
                 ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, message, true, Resources_Panel.errTitleError, DialogButtons.OK, DialogIcon.Error);
             }
         }
@@ -310,7 +310,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                 PendingState = DaliDevicePendingState.None;
                 foreach (DaliDeviceViewModel d in DevicesConnected) d.PendingState = DaliDevicePendingState.None;
 
-                string message = string.Format("An error occured while turning off the light group! Please try again later.");
+                string message = "An error occured while turning off the light group! Please try again later.";
                 ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, message, true, Resources_Panel.errTitleError, DialogButtons.OK, DialogIcon.Error);
             }
         }
@@ -355,7 +355,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                 PendingState = DaliDevicePendingState.None;
                 foreach (DaliDeviceViewModel d in DevicesConnected) d.StatePropertyChanged();
 
-                string message = string.Format("An error occured while starting light group blinking! Please try again later.");
+                string message = "An error occured while starting light group blinking! Please try again later.";
                 ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, message, true, Resources_Panel.errTitleError, DialogButtons.OK, DialogIcon.Error);
             }
         }
@@ -391,7 +391,7 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                 PendingState = DaliDevicePendingState.None;
                 foreach (DaliDeviceViewModel d in DevicesConnected) d.StatePropertyChanged();
 
-                string message = string.Format("An error occured while stopping light group blinking! Please try again later.");
+                string message = "An error occured while stopping light group blinking! Please try again later.";
                 ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, message, true, Resources_Panel.errTitleError, DialogButtons.OK, DialogIcon.Error);
             }
         }
