@@ -138,7 +138,7 @@ namespace JaldeMex.Omega.Services.Standalone.NetworkInterfaces
 
         private ICommand testConnectionCommand;
 
-        public ICommand TestConnectionCommand => this.testConnectionCommand ?? (this.testConnectionCommand = new DelegateCommand(this.TextConnectionExecute, this.TestConnectionCanExecute));
+        public ICommand TestConnectionCommand => this.testConnectionCommand ?? (this.testConnectionCommand = new DelegateCommand(this.TestConnectionExecute, this.TestConnectionCanExecute));
 
         private bool TestConnectionCanExecute()
         {
@@ -146,7 +146,7 @@ namespace JaldeMex.Omega.Services.Standalone.NetworkInterfaces
             return !IsTesting && IsValid();
         }
 
-        private void TextConnectionExecute()
+        private void TestConnectionExecute()
         {
             TestConnectionAsync();
         }
