@@ -912,7 +912,7 @@ namespace HidLib
                 }else{
                     // Seek Parent uevent for the given hidraw device
                     try{                        
-                        StringBuilder resolved_path = new StringBuilder(4096);
+                        StringBuilder resolved_path = new StringBuilder(LibC.PATH_MAX);
                         if(LibC.realpath("/sys/class/hidraw/" + device, resolved_path) != IntPtr.Zero){
                             string parent = resolved_path.ToString();
                             // Each pass drops the last path segment, e.g. "/sys/devices/x" becomes
