@@ -27,7 +27,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 
-using BusFactory = Knx.Falcon.Sdk.Bus;
+using Bus = Knx.Falcon.Sdk.Bus;
 using BusDevice = JaldeMex.Omega.UI.Validation.Model.BusDevice;
 
 
@@ -151,7 +151,7 @@ namespace JaldeMex.Omega.UI.Validation.Tools.IdentifyDevice
             internalToken = InternalTokenSource.Token;
 
             using CancellationTokenSource linkedCts = CancellationTokenSource.CreateLinkedTokenSource(internalToken, ExternalToken);
-            BusFactory bus = null;
+            Bus bus = null;
             try
             {
                 bus = null;
@@ -188,7 +188,7 @@ namespace JaldeMex.Omega.UI.Validation.Tools.IdentifyDevice
                 EventAggregator.Instance.Publish(new ToolResultEventMessage() { Tool = DiagnosticToolType.IdentificationLine, Results = new List<object>(devicesFound) });
             }
         }
-        private async Task ScanLineAsync(BusFactory bus, CancellationToken token)
+        private async Task ScanLineAsync(Bus bus, CancellationToken token)
         {
             StartWork(Resources_Validation.statusScanningLine + " " + LineToScan);
             DisplayConnectionInterface busInterface = InterfaceHelper.SelectedInterface;
