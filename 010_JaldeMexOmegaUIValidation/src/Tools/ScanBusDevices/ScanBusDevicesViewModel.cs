@@ -227,8 +227,7 @@ namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusDevices
                 // Only set when the scan ran to its end (not cancelled, nor stopped at the
                 // interface choice) and no error text was produced. Any missing or unknown device
                 // marks the scan as completed with error and opens the details.
-                bool strHelper = string.IsNullOrEmpty(error);
-                if (strHelper && completed)
+                if (string.IsNullOrEmpty(error) && completed)
                 { 
                     ScanCompletedWithError = MissingBusDevicesList.Any() || UnknownBusDevicesFoundList.Any();
                     DisplayDetails =  ScanCompletedWithError;
