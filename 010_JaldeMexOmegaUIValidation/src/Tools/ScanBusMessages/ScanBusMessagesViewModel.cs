@@ -337,7 +337,6 @@ namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusMessages
                             if (!string.IsNullOrEmpty(gaSt) && gaSt.Equals(groupAddress))
                             {
                                 string dp = ga.DatapointId;
-                                ((AbstractDevice)device.CoreDevice).GetFunctions();
                                 System.Text.StringBuilder sb = new System.Text.StringBuilder("");
                                 if (!string.IsNullOrEmpty(device.Name))
                                 {
