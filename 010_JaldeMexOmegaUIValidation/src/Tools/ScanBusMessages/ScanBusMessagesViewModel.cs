@@ -203,13 +203,13 @@ namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusMessages
             // Adds a marker row showing when listening stopped. The time is the culture's short
             // date followed by the time with milliseconds, e.g. "… 14:03:07.042".
             var time = DateTime.Now;
-            var infoString = new BusMessage
+            var message = new BusMessage
             {
                 ReceivedTime = $"{time:d} {time:HH:mm:ss.fff}",
                 Service = Resources.Resources_Validation.txtStop,
                 Info = Resources.Resources_Validation.txtStoppedListening
             };
-            infoString.AddOnUi(this.ScanBusMessages);
+            message.AddOnUi(this.ScanBusMessages);
 
             // Null when no connection was made, and then there is nothing to tear down.
             if (bus != null)
@@ -451,22 +451,22 @@ namespace JaldeMex.Omega.UI.Validation.Tools.ScanBusMessages
         private void BusOnStateChanged(Knx.Bus.Common.BusConnectionStatus obj)
         {
             var time = DateTime.Now;
-            var infoString = new BusMessage
+            var message = new BusMessage
             {
                 ReceivedTime = $"{time:d} {time:HH:mm:ss.fff}",
                 Service = obj.ToString(),
             };
-            infoString.AddOnUi(this.ScanBusMessages);
+            message.AddOnUi(this.ScanBusMessages);
         }
 
         private void BusOnLocalInterfaceAddressChanged(Knx.Bus.Common.IndividualAddress obj)
         {
             var time = DateTime.Now;
-            var infoString = new BusMessage()
+            var message = new BusMessage()
             {
                 ReceivedTime = $"{time:d} {time:HH:mm:ss.fff}",
             };
-            infoString.AddOnUi(this.ScanBusMessages);
+            message.AddOnUi(this.ScanBusMessages);
         }
 
         private async Task<bool> GetOrInitialializeInterface()
