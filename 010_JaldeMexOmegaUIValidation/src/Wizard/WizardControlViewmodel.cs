@@ -42,7 +42,7 @@ namespace JaldeMex.Omega.UI.Validation.Wizard
                 OnPropertyChanged(nameof(SelectedStep));
                 // Entering a step can move on by itself. A run of non-interactive steps is passed
                 // through in one assignment and stops at the first interactive step or at null.
-                OnThisFuckingStepChangedOhMyGad();
+                OnSelectedStepChanged();
             }
         }
 
@@ -130,7 +130,7 @@ namespace JaldeMex.Omega.UI.Validation.Wizard
             SelectedStep = selectedStep.NextStep;
         }
 
-        private void OnThisFuckingStepChangedOhMyGad()
+        private void OnSelectedStepChanged()
         {
             if (selectedStep == null)
             {
