@@ -18,7 +18,7 @@ namespace JaldeMex.Omega.UI.Validation.Tools.DPT
 
         public override Byte[] ToDataPoint(String value)
         {
-            return ToDataPoint((object)double.Parse(value, CultureInfo.InvariantCulture));
+            return ToDataPoint(double.Parse(value, CultureInfo.InvariantCulture));
         }
 
         protected byte[] Check(byte[] data)
