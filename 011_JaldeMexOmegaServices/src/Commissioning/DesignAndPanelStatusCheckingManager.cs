@@ -43,8 +43,8 @@ namespace JaldeMex.Omega.Services.Commissioning
             foreach (int unlinkedLoadId in InstallationDesigner.CheckPowerLinked(installation))
             {
                 // When the id is not among the loads, the tuple holds a null device.
-                var loadError = loads.FirstOrDefault(l => l.Id.Equals(unlinkedLoadId));
-                result.Add(new Tuple<AbstractDevice, DesignAndPanelError>(loadError, UnlinkedLoadError));
+                var load = loads.FirstOrDefault(l => l.Id.Equals(unlinkedLoadId));
+                result.Add(new Tuple<AbstractDevice, DesignAndPanelError>(load, UnlinkedLoadError));
             }
 
             foreach (BusDevice device in devices)
@@ -59,8 +59,8 @@ namespace JaldeMex.Omega.Services.Commissioning
 
             foreach (int unconnectedLoadId in InstallationDesigner.CheckPowerConnected(installation))
             {
-                var loadError = loads.FirstOrDefault(l => l.Id.Equals(unconnectedLoadId));
-                result.Add(new Tuple<AbstractDevice, DesignAndPanelError>(loadError, UnconnectedLoadError));
+                var load = loads.FirstOrDefault(l => l.Id.Equals(unconnectedLoadId));
+                result.Add(new Tuple<AbstractDevice, DesignAndPanelError>(load, UnconnectedLoadError));
             }
 
             return result;
