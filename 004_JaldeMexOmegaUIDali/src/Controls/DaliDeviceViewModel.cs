@@ -101,8 +101,8 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 					});
 			} catch (DaliException) {
 				PendingState = DaliDevicePendingState.None;
-				var text = string.Format("An error occured while turning on the light! Please try again later.");
-				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow as Window, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
+				var text = "An error occured while turning on the light! Please try again later.";
+				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
 			}
 		}
 
@@ -141,8 +141,8 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 					});
 			} catch (DaliException) {
 				PendingState = DaliDevicePendingState.None;
-				var text = string.Format("An error occured while turning off the light! Please try again later.");
-				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow as Window, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
+				var text = "An error occured while turning off the light! Please try again later.";
+				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
 			}
 		}
 
@@ -197,8 +197,8 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 					});
 			} catch (DaliException) {
 				PendingState = DaliDevicePendingState.None;
-				var text = string.Format("An error occured while enabling light blinking! Please try again later.");
-				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow as Window, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
+				var text = "An error occured while enabling light blinking! Please try again later.";
+				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
 			}
 		}
 
@@ -243,8 +243,8 @@ namespace JaldeMex.Omega.UI.Dali.Controls {
 					});
 			} catch (DaliException) {
 				PendingState = DaliDevicePendingState.None;
-				var text = string.Format("An error occured while disabling light blinking! Please try again later.");
-				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow as Window, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
+				var text = "An error occured while disabling light blinking! Please try again later.";
+				ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, text, true, Resources_Panel.errTitleError, DialogButtons.Ok, DialogIcon.Error);
 			}
 		}
 
