@@ -218,7 +218,7 @@ namespace JaldeMex.Omega.UI.Design
             double area = communiqueArgs.Width * communiqueArgs.Height;
             // Uses the same zoom-scaled minimum area as rectangle creation. Example: at Zoom 2
             // anything under 2000 is rejected.
-            if (double.IsNaN(communiqueArgs.Width) || double.IsNaN(communiqueArgs.Height) || area < 1000 * this.DesignOptions.Zoom)
+            if (double.IsNaN(communiqueArgs.Width) || double.IsNaN(communiqueArgs.Height) || area < minZoneSurface * this.DesignOptions.Zoom)
             {
                 canResize = false;
             }
@@ -599,7 +599,7 @@ namespace JaldeMex.Omega.UI.Design
                     toasterWindow.NewToast(Criticity.Error, Resources_Design.txtCreationZoneExplanation, Resources_Design.titleAddingImpossible);
                     return;
                 }
-                else if (double.IsNaN(this.selectedRectangle.Width) || double.IsNaN(this.selectedRectangle.Height) || area < 1000 * this.DesignOptions.Zoom)
+                else if (double.IsNaN(this.selectedRectangle.Width) || double.IsNaN(this.selectedRectangle.Height) || area < minZoneSurface * this.DesignOptions.Zoom)
                 {
                     DesignCanvas.Children.Remove(selectedRectangle);
                     if (!double.IsNaN(area)) toasterWindow.NewToast(Criticity.Error, Resources_Design.txtZoneTooSmall, Resources_Design.titleAddingImpossible);

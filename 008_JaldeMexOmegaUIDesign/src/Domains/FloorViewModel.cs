@@ -2155,8 +2155,8 @@ namespace JaldeMex.Omega.UI.Design.Domains
                 if (isZoomOut)
                 {
                     // Zoomed-out views use 16 by 16 icons.
-                    productVM.IconRepresentation.Width = 16;
-                    productVM.IconRepresentation.Height = 16;
+                    productVM.IconRepresentation.Width = ProductIconRepresentation.XSmallWidth;
+                    productVM.IconRepresentation.Height = ProductIconRepresentation.XSmallHeight;
                 }
 
                 stopwatchInner.Stop();
@@ -2222,8 +2222,8 @@ namespace JaldeMex.Omega.UI.Design.Domains
                 productVM.IconRepresentation.IconSource = ProductImageHelper.LoadIcon(productVM.Load.Product.Channels.First().Type.Presets.First(p => p.Id == productVM.Load.PresetId).Icon.ImageMedium, true);
                 if (isZoomOut)
                 {
-                    productVM.IconRepresentation.Width = 16;
-                    productVM.IconRepresentation.Height = 16;
+                    productVM.IconRepresentation.Width = ProductIconRepresentation.XSmallWidth;
+                    productVM.IconRepresentation.Height = ProductIconRepresentation.XSmallHeight;
                 }
 
                 var channelVM = new ChannelViewModel(powDevice, productVM) { CanShow = !isEyeChecked };
@@ -2273,8 +2273,8 @@ namespace JaldeMex.Omega.UI.Design.Domains
 
             if (isZoomOut)
             {
-                productModel.IconRepresentation.Width = 16;
-                productModel.IconRepresentation.Height = 16;
+                productModel.IconRepresentation.Width = ProductIconRepresentation.XSmallWidth;
+                productModel.IconRepresentation.Height = ProductIconRepresentation.XSmallHeight;
             }
 
             //affect the device/load informations
