@@ -176,7 +176,7 @@ namespace JaldeMex.Omega.UI.Design
                         // Published whether or not an error message came back.
                         Services.Events.EventAggregator.Instance.Publish<UpdateBomDevicesCountEventMessage>(new
                         UpdateBomDevicesCountEventMessage());
-                        if (!string.IsNullOrEmpty((string)errMsg))
+                        if (!string.IsNullOrEmpty(errMsg))
                     {
                             ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
                         errMsg, true, Resources_Design.errorModalTitle);
@@ -464,7 +464,7 @@ namespace JaldeMex.Omega.UI.Design
                 // selection unchanged.
                 if (clickedProduct.Device != null || clickedProduct.Load != null)
                 {
-                    UpdateSelectedItem((SelectableItem)clickedProduct, null, null);
+                    UpdateSelectedItem(clickedProduct, null, null);
                     return;
                 }
             }
@@ -624,14 +624,14 @@ namespace JaldeMex.Omega.UI.Design
                     {
                         if (hitConnector is Rectangle)
                         {
-                            if (((Rectangle)hitConnector).DataContext is MultifloorChannelViewModel)
+                            if (hitConnector.DataContext is MultifloorChannelViewModel)
                             {
                                 // Multi-floor targets leave the normal flow here, with newLine and
                                 // firstMember still set.
                                 this.CreateMultifloorLink_step1();
                                 return;
                             }
-                            else if (((Rectangle)hitConnector).DataContext is ChannelViewModel)
+                            else if (hitConnector.DataContext is ChannelViewModel)
                             {
                                 secondLinkMember = hitConnector.DataContext as ChannelViewModel;
                             }

@@ -299,7 +299,7 @@ namespace JaldeMex.Omega.UI.Design
 					else if (((Rectangle)hit).DataContext is ChannelViewModel)
 					{
 						hitConnector = hit as Rectangle;
-						ProductViewModel parentDevice = ((ChannelViewModel)hitConnector.DataContext).ParentDevice as ProductViewModel;
+						ProductViewModel parentDevice = ((ChannelViewModel)hitConnector.DataContext).ParentDevice;
 						LinkHelper.CheckLinkMemberCompatibility(firstMember, parentDevice, null, designViewModel.SelectedFloor.Links);
 					}
 				}
@@ -359,7 +359,7 @@ namespace JaldeMex.Omega.UI.Design
 				{
 					if (hitConnector is Rectangle)
 					{
-						if (((Rectangle)hitConnector).DataContext is MultifloorChannelViewModel)
+						if (hitConnector.DataContext is MultifloorChannelViewModel)
 						{
 							//It's not possible to create link from another floor to the multifloor channel
 							//This check is also done on channel level => no need for other workflow management
@@ -369,7 +369,7 @@ namespace JaldeMex.Omega.UI.Design
 							// another target.
 							return;
 						}
-						else if (((Rectangle)hitConnector).DataContext is ChannelViewModel)
+						else if (hitConnector.DataContext is ChannelViewModel)
 						{
 							cvm = hitConnector.DataContext as ChannelViewModel;
 						}

@@ -66,7 +66,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
             {
                 ColumnDefinition column = new ColumnDefinition
                 {
-                    Width = (GridLength)((GridChannel)sender).glc.ConvertFromString("Auto")
+                    Width = (GridLength)grid.glc.ConvertFromString("Auto")
                 };
 
                 grid.ColumnDefinitions.Add(column);

@@ -109,8 +109,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
                 {
                     // One matching channel is enough to pass. Once result is true, nothing in the
                     // loop sets it back to false.
-                    if (selectedFilters.Cast<string>()
-                        .Contains(member.BusinessCat))
+                    if (selectedFilters.Contains(member.BusinessCat))
                     {
                         result = true;
                     }
