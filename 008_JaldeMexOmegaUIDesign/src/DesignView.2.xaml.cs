@@ -349,29 +349,29 @@ namespace JaldeMex.Omega.UI.Design
             double previewRectangleMaxX = -10000;
             double previewRectangleMaxY = -10000;
 
-            foreach (var product in sels)
+            foreach (var item in sels)
             {
                 // For products
-                if (product is ProductViewModel)
+                if (item is ProductViewModel)
                 {
-                    double productWidth = product.DisplayWidth / DesignOptions.Zoom / 2;
-                    double productHeight = product.DisplayHeight / DesignOptions.Zoom / 2;
+                    double productWidth = item.DisplayWidth / DesignOptions.Zoom / 2;
+                    double productHeight = item.DisplayHeight / DesignOptions.Zoom / 2;
 
-                    if (product.X - productWidth < previewRectangleMinX)
-                        previewRectangleMinX = product.X - productWidth;
+                    if (item.X - productWidth < previewRectangleMinX)
+                        previewRectangleMinX = item.X - productWidth;
 
-                    if (product.Y - productHeight < previewRectangleMinY)
-                        previewRectangleMinY = product.Y - productHeight;
+                    if (item.Y - productHeight < previewRectangleMinY)
+                        previewRectangleMinY = item.Y - productHeight;
 
-                    if (product.X + productWidth > previewRectangleMaxX)
-                        previewRectangleMaxX = product.X + productWidth;
+                    if (item.X + productWidth > previewRectangleMaxX)
+                        previewRectangleMaxX = item.X + productWidth;
 
-                    if (product.Y + productHeight > previewRectangleMaxY)
-                        previewRectangleMaxY = product.Y + productHeight;
+                    if (item.Y + productHeight > previewRectangleMaxY)
+                        previewRectangleMaxY = item.Y + productHeight;
                 }
-                if (product is ZoneViewModel)
+                if (item is ZoneViewModel)
                 {
-                    var zone = product as ZoneViewModel;
+                    var zone = item as ZoneViewModel;
                     if (zone.X < previewRectangleMinX)
                         previewRectangleMinX = zone.X;
 
@@ -769,19 +769,19 @@ namespace JaldeMex.Omega.UI.Design
             // The new top-left is the pointer in plan units plus this zone's offset from the block
             // minimum. For example, a pointer at 300 px at zoom 1.5 is 200; a zone at X 120 with a
             // minimum of 90 lands at 230.
-            double differenceMouseXpastedItemsMinXforZoneX = (mouseX / DesignOptions.Zoom) + zoneForCopy.X - minX;
-            double differenceMouseXpastedItemsMinXforZoneY = (mouseY / DesignOptions.Zoom) + zoneForCopy.Y - minY;
+            double pastedZoneX = (mouseX / DesignOptions.Zoom) + zoneForCopy.X - minX;
+            double pastedZoneY = (mouseY / DesignOptions.Zoom) + zoneForCopy.Y - minY;
 
             IList<Point> newRectanglePoints = new List<Point>
             {
-                new Point(differenceMouseXpastedItemsMinXforZoneX, differenceMouseXpastedItemsMinXforZoneY),
-                new Point(differenceMouseXpastedItemsMinXforZoneX + zoneForCopy.Width, differenceMouseXpastedItemsMinXforZoneY),
-                new Point(differenceMouseXpastedItemsMinXforZoneX + zoneForCopy.Width,
-                    differenceMouseXpastedItemsMinXforZoneY + zoneForCopy.Height),
-                new Point(differenceMouseXpastedItemsMinXforZoneX, differenceMouseXpastedItemsMinXforZoneY + zoneForCopy.Height)
+                new Point(pastedZoneX, pastedZoneY),
+                new Point(pastedZoneX + zoneForCopy.Width, pastedZoneY),
+                new Point(pastedZoneX + zoneForCopy.Width,
+                    pastedZoneY + zoneForCopy.Height),
+                new Point(pastedZoneX, pastedZoneY + zoneForCopy.Height)
             };
 
-            return PasteZone(zoneForCopy, differenceMouseXpastedItemsMinXforZoneX, differenceMouseXpastedItemsMinXforZoneY, newRectanglePoints);
+            return PasteZone(zoneForCopy, pastedZoneX, pastedZoneY, newRectanglePoints);
         }
 
         private bool PastePolygonZone(ZoneViewModel zoneForCopy, double mouseX, double mouseY, double minX, double minY)
@@ -789,9 +789,9 @@ namespace JaldeMex.Omega.UI.Design
             PointCollection newPolygonPoints = new PointCollection();
             foreach (var point in zoneForCopy.Points)
             {
-                double differenceMouseXpastedItemsMinXforZoneX = (mouseX / DesignOptions.Zoom) + point.X - minX;
-                double differenceMouseXpastedItemsMinXforZoneY = (mouseY / DesignOptions.Zoom) + point.Y - minY;
-                Point newPoint = new Point(differenceMouseXpastedItemsMinXforZoneX, differenceMouseXpastedItemsMinXforZoneY);
+                double pastedPointX = (mouseX / DesignOptions.Zoom) + point.X - minX;
+                double pastedPointY = (mouseY / DesignOptions.Zoom) + point.Y - minY;
+                Point newPoint = new Point(pastedPointX, pastedPointY);
                 newPolygonPoints.Add(newPoint);
             }
 

@@ -27,7 +27,7 @@ namespace JaldeMex.Omega.UI.Design
     public partial class DesignView : UserControl, IDragDropAdornerSupport
     {
 
-        private bool PasteZone(ZoneViewModel zoneForCopy, double zoneCenterX, double zoneCenterY, IList<Point> points)
+        private bool PasteZone(ZoneViewModel zoneForCopy, double zoneLeft, double zoneTop, IList<Point> points)
         {
             //Check if all points inside floor plan
             bool zoneCanCopy= CheckPointsInsideFloorPlan(points);
@@ -40,12 +40,12 @@ namespace JaldeMex.Omega.UI.Design
                 if (zoneForCopy.ShapeType == ZoneShapeType.Polygon)
                 {
                     // Polygons are pasted from their translated points; other shapes from the
-                    // center and the copied width and height.
+                    // top-left corner and the copied width and height.
                     pastedItem = designViewModel.SelectedFloor.AddNewZone(points.ToList());
                 }
                 else
                 {
-                    pastedItem = designViewModel.SelectedFloor.AddNewZone(zoneCenterX, zoneCenterY, zoneForCopy.Width, zoneForCopy.Height);
+                    pastedItem = designViewModel.SelectedFloor.AddNewZone(zoneLeft, zoneTop, zoneForCopy.Width, zoneForCopy.Height);
                 }
             }
             // Null means a point fell outside the floor plan or AddNewZone refused the zone; both
@@ -68,7 +68,7 @@ namespace JaldeMex.Omega.UI.Design
         /// <summary>
         /// Stores plan-unit coordinates, already divided by Zoom.
         /// </summary>
-        private void SetDoubleClickPosition(double x, double y)
+        private void SetLastDropPosition(double x, double y)
         {
             designViewModel.FloorXPosition = x;
             designViewModel.FloorYPosition = y;
@@ -153,7 +153,7 @@ namespace JaldeMex.Omega.UI.Design
                             {
                                 List<SelectableItem> items;
                                 errMsg = designViewModel.SelectedFloor.CreateZoneForSolution(product, out items, zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y, designViewModel.IsZoomOut, designViewModel.IsEyeChecked);
-                                SetDoubleClickPosition(zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
+                                SetLastDropPosition(zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
                                 // Only solutions that produce more than one item enter the group
                                 // resize preview.
                                 if (items.Count > 1)
@@ -170,7 +170,7 @@ namespace JaldeMex.Omega.UI.Design
                                                 zoomadjustedDropPosition.X,
                                                 zoomadjustedDropPosition.Y,
                                                 designViewModel.IsZoomOut, designViewModel.IsEyeChecked);
-                            SetDoubleClickPosition(zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
+                            SetLastDropPosition(zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
 
                         }
                         // Published whether or not an error message came back.
@@ -188,7 +188,7 @@ namespace JaldeMex.Omega.UI.Design
                         // Device comes from the DataObject built in HandleProductMouseMove, which
                         // drags an item already on the plan.
                         designViewModel.SelectedFloor.MoveDevice(device, zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
-                        SetDoubleClickPosition(zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
+                        SetLastDropPosition(zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
 
                     }
                 }
@@ -628,7 +628,7 @@ namespace JaldeMex.Omega.UI.Design
                             {
                                 // Multi-floor targets leave the normal flow here, with newLine and
                                 // firstMember still set.
-                                this.CreateMultifloorLink_step1();
+                                this.StartMultifloorLinkCreation();
                                 return;
                             }
                             else if (hitConnector.DataContext is ChannelViewModel)

@@ -137,7 +137,7 @@ namespace JaldeMex.Omega.UI.Design
 		/// <summary>
 		/// Create a multifloor link
 		/// </summary>
-		private void CreateMultifloorLink_step1()
+		private void StartMultifloorLinkCreation()
 		{
 			if (designViewModel.Floors.Count < 2)
 			{

@@ -145,7 +145,7 @@ namespace JaldeMex.Omega.UI.Design
         }
 
         #endregion
-        #region <<<<<<<<<<<<<<<<< Visibilite Overzone <<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<
+        #region Project version
         private bool IsOldZoomVersion()
         {
             System.Version version;
@@ -218,7 +218,7 @@ namespace JaldeMex.Omega.UI.Design
         /// </summary>
         private void CancelSelectionResize()
         {
-            Window content2 = Application.Current.MainWindow;
+            Window mainWindow = Application.Current.MainWindow;
             string dialogText = Resources_Design.txtSolutionCancel;
             bool isModal = true;
             string title = Resources_Design.txtSolutionCancelTitle;
@@ -226,7 +226,7 @@ namespace JaldeMex.Omega.UI.Design
             DialogIcon dialogType = DialogIcon.Warning;
             string okText = "";
             string closeText = "";
-            DialogButtonResult dialogResult = ModalDialogWindow.ShowModalDialog(content2, dialogText, isModal, title, dialogButton, dialogType, okText, closeText);
+            DialogButtonResult dialogResult = ModalDialogWindow.ShowModalDialog(mainWindow, dialogText, isModal, title, dialogButton, dialogType, okText, closeText);
 
             // Only Yes deletes the items; No, or closing the dialog otherwise, keeps them.
             if (dialogResult != DialogButtonResult.Yes)
@@ -246,11 +246,11 @@ namespace JaldeMex.Omega.UI.Design
 
         private void HandleSelectionResize(object sender, RoutedEventArgs e)
         {
-            Point TempNew;
-            TempNew = Mouse.GetPosition(ContainerGrid);
+            Point position;
+            position = Mouse.GetPosition(ContainerGrid);
             // The position is taken relative to ContainerGrid, which is the frame AutoScroll works
             // in.
-            AutoScroll(TempNew.X, TempNew.Y);
+            AutoScroll(position.X, position.Y);
         }
 
         private void HandleSelectionMoved(object sender, RoutedEventArgs e)
@@ -258,7 +258,7 @@ namespace JaldeMex.Omega.UI.Design
             SelectionMovedEventArgs te = e as SelectionMovedEventArgs;
             if (te != null)
             {
-                SetDoubleClickPosition(te.X, te.Y);
+                SetLastDropPosition(te.X, te.Y);
             }
         }
 
@@ -389,10 +389,10 @@ namespace JaldeMex.Omega.UI.Design
 
         private void ToggleButton_OnUnchecked(object sender, RoutedEventArgs e)
         {
-            CheckBox radioButton = sender as CheckBox;
+            CheckBox checkBox = sender as CheckBox;
             // Categories are refreshed on uncheck only while the box is visible. Checking always
             // refreshes.
-            if (radioButton.IsVisible)
+            if (checkBox.IsVisible)
                 this.designViewModel?.CategoriesChanged();
         }
 
@@ -424,7 +424,7 @@ namespace JaldeMex.Omega.UI.Design
             FilterButton.IsChecked = false;
         }
 
-        private void OzMenu_Closed(object sender, RoutedEventArgs e)
+        private void ViewOptionsMenu_Closed(object sender, RoutedEventArgs e)
         {
             ViewOptionsButton.IsChecked = false;
         }
