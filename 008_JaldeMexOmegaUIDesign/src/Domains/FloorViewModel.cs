@@ -702,9 +702,9 @@ namespace JaldeMex.Omega.UI.Design.Domains
             {
                 if (p.Name != null)
                 {
-                    if (p.Name.StartsWith(category) && int.TryParse(p.Name.Split(' ').Last(), out int narrow) && narrow >= num)
+                    if (p.Name.StartsWith(category) && int.TryParse(p.Name.Split(' ').Last(), out int number) && number >= num)
                     {
-                        num = narrow + 1;
+                        num = number + 1;
                         name = category + " " + num;
                     }
                 }
@@ -1714,7 +1714,7 @@ namespace JaldeMex.Omega.UI.Design.Domains
                 }
             }
 
-            // Applies only when zones exist and the floor holds no products. noDeviceInAnyZone
+            // Applies only when zones exist and the floor holds no products. deviceInSomeZone
             // becomes true when some zone or subzone already holds a product; the flag is then
             // cleared silently and the product goes to the floor. Otherwise the warning is shown
             // once, the flag cleared, and this drop abandoned.
@@ -1722,13 +1722,13 @@ namespace JaldeMex.Omega.UI.Design.Domains
             {
                 if (omegaProject.Project.CreateDeviceInZoneWarning)
                 {
-                    var noDeviceInAnyZone = false;
+                    var deviceInSomeZone = false;
 
                     foreach (var zone in Zones)
                     {
                         if (zone.Products.Any())
                         {
-                            noDeviceInAnyZone = true;
+                            deviceInSomeZone = true;
                             omegaProject.Project.CreateDeviceInZoneWarning = false;
                             break;
                         }
@@ -1737,14 +1737,14 @@ namespace JaldeMex.Omega.UI.Design.Domains
                         {
                             if (subZone.Products.Any())
                             {
-                                noDeviceInAnyZone = true;
+                                deviceInSomeZone = true;
                                 omegaProject.Project.CreateDeviceInZoneWarning = false;
                                 break;
                             }
                         }
                     }
 
-                    if (!noDeviceInAnyZone)
+                    if (!deviceInSomeZone)
                     {
                         ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow, Resources_Design.msgCreateDeviceInZone, true, Resources_Design.titleCreateDeviceInZone, DialogButtons.Ok, DialogIcon.UserWarning);
                         omegaProject.Project.CreateDeviceInZoneWarning = false;
@@ -2094,12 +2094,12 @@ namespace JaldeMex.Omega.UI.Design.Domains
 
                 var processor = new ActivationProcessor(device);
 
-                foreach (var prod in serializedDevice.Parameters)
+                foreach (var savedParameter in serializedDevice.Parameters)
                 {
-                    ProcessingParameter parameter = processor.GetProcessingParameter(null, prod.Id);
+                    ProcessingParameter parameter = processor.GetProcessingParameter(null, savedParameter.Id);
                     if (parameter != null)
                     {
-                        parameter.Value = prod.Value;
+                        parameter.Value = savedParameter.Value;
                         processor.AddUpdatedParameter(parameter, false);
                     }
                 }
@@ -2195,12 +2195,12 @@ namespace JaldeMex.Omega.UI.Design.Domains
                 var processor = new ActivationProcessor(powDevice);
                 // The serialized load must have at least one power function. Its parameters are
                 // applied to the load's channel.
-                foreach (var prod in serializedDevice.PowerFunctions.First().Parameters)
+                foreach (var savedParameter in serializedDevice.PowerFunctions.First().Parameters)
                 {
-                    ProcessingParameter parameter = processor.GetProcessingParameter(powDevice.Channel.Id, prod.Id);
+                    ProcessingParameter parameter = processor.GetProcessingParameter(powDevice.Channel.Id, savedParameter.Id);
                     if (parameter != null)
                     {
-                        parameter.Value = prod.Value;
+                        parameter.Value = savedParameter.Value;
                         processor.AddUpdatedParameter(parameter, false);
                     }
                 }
@@ -2265,7 +2265,7 @@ namespace JaldeMex.Omega.UI.Design.Domains
         {
             var warning = string.Empty;
 
-            var productModel = new ProductViewModel
+            var newProduct = new ProductViewModel
             {
                 IconRepresentation = { IconSource = product.IconMediumSource },
                 ShowName = ShowNames
@@ -2273,26 +2273,26 @@ namespace JaldeMex.Omega.UI.Design.Domains
 
             if (isZoomOut)
             {
-                productModel.IconRepresentation.Width = ProductIconRepresentation.XSmallWidth;
-                productModel.IconRepresentation.Height = ProductIconRepresentation.XSmallHeight;
+                newProduct.IconRepresentation.Width = ProductIconRepresentation.XSmallWidth;
+                newProduct.IconRepresentation.Height = ProductIconRepresentation.XSmallHeight;
             }
 
             //affect the device/load informations
             if (product.DeviceModel != null)
             {
-                productModel.Type = ProductType.DeviceProduct;
-                productModel.ProductModel = product.DeviceModel;
-                productModel.ProductId = product.DeviceModel.ProductId;
+                newProduct.Type = ProductType.DeviceProduct;
+                newProduct.ProductModel = product.DeviceModel;
+                newProduct.ProductId = product.DeviceModel.ProductId;
             }
             // When both models are set, the load wins because its assignments run last.
             if (product.LoadModel != null)
             {
-                productModel.Type = ProductType.LoadProduct;
-                productModel.LoadModel = product.LoadModel;
-                productModel.ProductId = product.LoadModel.Id;
+                newProduct.Type = ProductType.LoadProduct;
+                newProduct.LoadModel = product.LoadModel;
+                newProduct.ProductId = product.LoadModel.Id;
             }
 
-            AddDeviceToMap(projectType, productModel, X, Y, isZoomOut, isEyeChecked);
+            AddDeviceToMap(projectType, newProduct, X, Y, isZoomOut, isEyeChecked);
             return warning;
         }
 

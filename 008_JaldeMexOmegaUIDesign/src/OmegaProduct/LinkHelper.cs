@@ -653,7 +653,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
         private static Tuple<bool?, ChannelViewModel, bool> AutoPresetWork(ChannelViewModel sourceChannel, ChannelViewModel destChannel, LinkViewModel destLink,
                                                                            IList<LinkViewModel> links, bool isLinkToNode)
         {
-            var hasMultiplePresets = false;
+            var singlePresetApplied = false;
             var hasAutoPreset = HasAutoPresetsAndNotLinked(sourceChannel.Function);
             var presets = new List<ChannelTypePreset>();
             IFunction function = null;
@@ -720,8 +720,8 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
             }
 
             // With no candidate or no function, the caller goes on without anything applied.
-            if (presets.Count == 0) return new Tuple<bool?, ChannelViewModel, bool>(true, null, hasMultiplePresets); //should never happen (AssertLinkCanBeCreated)
-            if (function == null) return new Tuple<bool?, ChannelViewModel, bool>(true, null, hasMultiplePresets); //should never happen (Debug Assert)
+            if (presets.Count == 0) return new Tuple<bool?, ChannelViewModel, bool>(true, null, singlePresetApplied); //should never happen (AssertLinkCanBeCreated)
+            if (function == null) return new Tuple<bool?, ChannelViewModel, bool>(true, null, singlePresetApplied); //should never happen (Debug Assert)
 
             ChannelTypePreset preset;
             if (presets.Count == 1)
@@ -729,7 +729,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
                 preset = presets.First();
                 // Set for a single candidate applied silently, which drives the warning in
                 // AddOrUpdateLink. The multi-choice branch leaves it false.
-                hasMultiplePresets = true;
+                singlePresetApplied = true;
             }
             else
             {
@@ -737,7 +737,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
                 // Both null (closed) and false (skipped) stop here. The caller tells them apart by
                 // Item1.
                 if (!r.GetValueOrDefault())
-                    return new Tuple<bool?, ChannelViewModel, bool>(r, null, hasMultiplePresets);
+                    return new Tuple<bool?, ChannelViewModel, bool>(r, null, singlePresetApplied);
             }
 
             // Choosing the preset the function already has is a no-op and is reported as no
@@ -752,7 +752,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
             // Refreshes the channel view models of the parent device after the preset changed the
             // function.
             ChannelHelper.TryUpdateChannels(function.FunctionType == FunctionType.Power, channel.ParentDevice, processor);
-            return new Tuple<bool?, ChannelViewModel, bool>(true, channel, hasMultiplePresets);
+            return new Tuple<bool?, ChannelViewModel, bool>(true, channel, singlePresetApplied);
         }
 
         /// <summary>

@@ -254,7 +254,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
             // window allows at most 750 px.
             groupAddressManagementView.MaxHeight = screenHeight - (screenHeight / 6);
 
-            Comp.ModalDialogWindow channelDescriptionWindow = new Comp.ModalDialogWindow(
+            Comp.ModalDialogWindow groupAddressManagementWindow = new Comp.ModalDialogWindow(
                 System.Windows.Application.Current.MainWindow,
                 groupAddressManagementView,
                 true,
@@ -263,8 +263,8 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
 
             // ShowDialog blocks until the dialog closes, so the window is passed to
             // ProjectManagerService only after it has been closed.
-            channelDescriptionWindow.ShowDialog();
-            ProjectManagerService.AddWindow(channelDescriptionWindow, this);
+            groupAddressManagementWindow.ShowDialog();
+            ProjectManagerService.AddWindow(groupAddressManagementWindow, this);
         }
 
         private void EditProjectGroupAddressesExecute()

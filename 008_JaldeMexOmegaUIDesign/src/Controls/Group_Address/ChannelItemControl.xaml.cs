@@ -56,10 +56,10 @@ namespace JaldeMex.Omega.UI.Design.Controls.Group_Address
             FunctionGroupAddresses = parent.InstallationGroupAddresses.Where(ga => ga.FunctionId == function.Id).ToList();
             DatapointsViewModels = new ObservableCollection<DatapointViewModel>();
             // Create a vm for each datapoint.
-            var generalDatapointOffset = "In" + (datapoints.All(c => !c.IsOutput) ? "" : "   ");
+            var inputLabel = "In" + (datapoints.All(c => !c.IsOutput) ? "" : "   ");
             foreach (var datapoint in datapoints)
             {
-                DatapointsViewModels.Add(new DatapointViewModel(datapoint, this, generalDatapointOffset));
+                DatapointsViewModels.Add(new DatapointViewModel(datapoint, this, inputLabel));
             }
 
             // ChannelLabel is set last, after the datapoint view models have been built.
@@ -108,11 +108,11 @@ namespace JaldeMex.Omega.UI.Design.Controls.Group_Address
             set { channelLabel = value; OnPropertyChanged(nameof(ChannelLabel)); }
         }
 
-        private ObservableCollection<DatapointViewModel> gaViewModels;
+        private ObservableCollection<DatapointViewModel> datapointsViewModels;
         public ObservableCollection<DatapointViewModel> DatapointsViewModels
         {
-            get => gaViewModels;
-            set { gaViewModels = value; OnPropertyChanged(nameof(DatapointsViewModels)); }
+            get => datapointsViewModels;
+            set { datapointsViewModels = value; OnPropertyChanged(nameof(DatapointsViewModels)); }
         }
     }
 }
