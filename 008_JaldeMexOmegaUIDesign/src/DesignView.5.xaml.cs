@@ -57,12 +57,11 @@ namespace JaldeMex.Omega.UI.Design
             {
                 string fileName = project.ProjectName + "_" + designViewModel.SelectedFloor.Name + ".jpg";
                 string filePath = reportFolder + "\\" + fileName;
-                bool isPathOk = filePath != null;
                 // IsFileLocked opens the file with OpenOrCreate, so an empty file exists at this
                 // path after the check even if the capture later fails.
                 bool isUsed = IsFileLocked(filePath);
 
-                if (isPathOk && !isUsed)
+                if (!isUsed)
                 {
                     UIElement uiElement = (UIElement)Workspace.Content;
 

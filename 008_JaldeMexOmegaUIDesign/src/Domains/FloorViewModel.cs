@@ -2263,8 +2263,6 @@ namespace JaldeMex.Omega.UI.Design.Domains
         /// <param name="y">Y coordinate</param>
         public string AddNewDeviceToMap(ProjectTypeEnum projectType, CatalogProductViewModel product, double X, double Y, bool isZoomOut, bool isEyeChecked)
         {
-            var warning = string.Empty;
-
             var newProduct = new ProductViewModel
             {
                 IconRepresentation = { IconSource = product.IconMediumSource },
@@ -2293,7 +2291,7 @@ namespace JaldeMex.Omega.UI.Design.Domains
             }
 
             AddDeviceToMap(projectType, newProduct, X, Y, isZoomOut, isEyeChecked);
-            return warning;
+            return string.Empty;
         }
 
         public static BusDevice AddBusDevice(Domain domain, CatalogProduct productModel, double x, double y, Line line)

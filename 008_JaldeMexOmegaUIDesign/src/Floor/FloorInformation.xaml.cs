@@ -242,8 +242,6 @@ namespace JaldeMex.Omega.UI.Design.Floor
 				this.floorNames = floorNames;
 				this.currentProjectPath = currentProjectPath;
 
-				var errorMessage = string.Empty;
-
 				// The relative path is tried against the working directory first, then against the
 				// executing assembly's folder.
 				var defaultFloorFile = Path.Combine(@"Floor/Images/", "defaultFloorPlan.jpg");
@@ -287,7 +285,7 @@ namespace JaldeMex.Omega.UI.Design.Floor
 				else
 				{
 					editedFloorName = string.Empty;
-					Name = errorMessage;
+					Name = string.Empty;
 					Description = string.Empty;
 					Plan = defaultPlan;
 					CurrentFloorSize = defaultPlanSize;
