@@ -109,8 +109,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
                 {
                     // One matching channel is enough to pass. Once result is true, nothing in the
                     // loop sets it back to false.
-                    if (selectedFilters.Cast<string>()
-                        .Contains(member.BusinessCat))
+                    if (selectedFilters.Contains(member.BusinessCat))
                     {
                         result = true;
                     }
@@ -255,7 +254,7 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
             // window allows at most 750 px.
             groupAddressManagementView.MaxHeight = screenHeight - (screenHeight / 6);
 
-            Comp.ModalDialogWindow channelDescriptionWindow = new Comp.ModalDialogWindow(
+            Comp.ModalDialogWindow groupAddressManagementWindow = new Comp.ModalDialogWindow(
                 System.Windows.Application.Current.MainWindow,
                 groupAddressManagementView,
                 true,
@@ -264,8 +263,8 @@ namespace JaldeMex.Omega.UI.Design.OmegaProduct
 
             // ShowDialog blocks until the dialog closes, so the window is passed to
             // ProjectManagerService only after it has been closed.
-            channelDescriptionWindow.ShowDialog();
-            ProjectManagerService.AddWindow(channelDescriptionWindow, this);
+            groupAddressManagementWindow.ShowDialog();
+            ProjectManagerService.AddWindow(groupAddressManagementWindow, this);
         }
 
         private void EditProjectGroupAddressesExecute()

@@ -27,7 +27,7 @@ namespace JaldeMex.Omega.UI.Design
     public partial class DesignView : UserControl, IDragDropAdornerSupport
     {
 
-        private bool PasteZone(ZoneViewModel zoneForCopy, double zoneCenterX, double zoneCenterY, IList<Point> points)
+        private bool PasteZone(ZoneViewModel zoneForCopy, double zoneLeft, double zoneTop, IList<Point> points)
         {
             //Check if all points inside floor plan
             bool zoneCanCopy= CheckPointsInsideFloorPlan(points);
@@ -40,12 +40,12 @@ namespace JaldeMex.Omega.UI.Design
                 if (zoneForCopy.ShapeType == ZoneShapeType.Polygon)
                 {
                     // Polygons are pasted from their translated points; other shapes from the
-                    // center and the copied width and height.
+                    // top-left corner and the copied width and height.
                     pastedItem = designViewModel.SelectedFloor.AddNewZone(points.ToList());
                 }
                 else
                 {
-                    pastedItem = designViewModel.SelectedFloor.AddNewZone(zoneCenterX, zoneCenterY, zoneForCopy.Width, zoneForCopy.Height);
+                    pastedItem = designViewModel.SelectedFloor.AddNewZone(zoneLeft, zoneTop, zoneForCopy.Width, zoneForCopy.Height);
                 }
             }
             // Null means a point fell outside the floor plan or AddNewZone refused the zone; both
@@ -68,7 +68,7 @@ namespace JaldeMex.Omega.UI.Design
         /// <summary>
         /// Stores plan-unit coordinates, already divided by Zoom.
         /// </summary>
-        private void SetDoubleClickPosition(double x, double y)
+        private void SetLastDropPosition(double x, double y)
         {
             designViewModel.FloorXPosition = x;
             designViewModel.FloorYPosition = y;
@@ -153,7 +153,7 @@ namespace JaldeMex.Omega.UI.Design
                             {
                                 List<SelectableItem> items;
                                 errMsg = designViewModel.SelectedFloor.CreateZoneForSolution(product, out items, zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y, designViewModel.IsZoomOut, designViewModel.IsEyeChecked);
-                                SetDoubleClickPosition(zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
+                                SetLastDropPosition(zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
                                 // Only solutions that produce more than one item enter the group
                                 // resize preview.
                                 if (items.Count > 1)
@@ -170,13 +170,13 @@ namespace JaldeMex.Omega.UI.Design
                                                 zoomadjustedDropPosition.X,
                                                 zoomadjustedDropPosition.Y,
                                                 designViewModel.IsZoomOut, designViewModel.IsEyeChecked);
-                            SetDoubleClickPosition(zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
+                            SetLastDropPosition(zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
 
                         }
                         // Published whether or not an error message came back.
                         Services.Events.EventAggregator.Instance.Publish<UpdateBomDevicesCountEventMessage>(new
                         UpdateBomDevicesCountEventMessage());
-                        if (!string.IsNullOrEmpty((string)errMsg))
+                        if (!string.IsNullOrEmpty(errMsg))
                     {
                             ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
                         errMsg, true, Resources_Design.errorModalTitle);
@@ -188,7 +188,7 @@ namespace JaldeMex.Omega.UI.Design
                         // Device comes from the DataObject built in HandleProductMouseMove, which
                         // drags an item already on the plan.
                         designViewModel.SelectedFloor.MoveDevice(device, zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
-                        SetDoubleClickPosition(zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
+                        SetLastDropPosition(zoomadjustedDropPosition.X, zoomadjustedDropPosition.Y);
 
                     }
                 }
@@ -464,7 +464,7 @@ namespace JaldeMex.Omega.UI.Design
                 // selection unchanged.
                 if (clickedProduct.Device != null || clickedProduct.Load != null)
                 {
-                    UpdateSelectedItem((SelectableItem)clickedProduct, null, null);
+                    UpdateSelectedItem(clickedProduct, null, null);
                     return;
                 }
             }
@@ -624,14 +624,14 @@ namespace JaldeMex.Omega.UI.Design
                     {
                         if (hitConnector is Rectangle)
                         {
-                            if (((Rectangle)hitConnector).DataContext is MultifloorChannelViewModel)
+                            if (hitConnector.DataContext is MultifloorChannelViewModel)
                             {
                                 // Multi-floor targets leave the normal flow here, with newLine and
                                 // firstMember still set.
-                                this.CreateMultifloorLink_step1();
+                                this.StartMultifloorLinkCreation();
                                 return;
                             }
-                            else if (((Rectangle)hitConnector).DataContext is ChannelViewModel)
+                            else if (hitConnector.DataContext is ChannelViewModel)
                             {
                                 secondLinkMember = hitConnector.DataContext as ChannelViewModel;
                             }
