@@ -225,7 +225,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             }
             set
             {
-                actuatorsExpanded = !value;
+                actuatorsExpanded = value;
                 OnPropertyChanged("ActuatorsExpanded");
             }
         }
@@ -483,7 +483,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
                 p.LoadsToConnect.Clear();
             }
 
-            LoadsCatalog.InitializeProducts();
+            LoadsCatalog?.InitializeProducts();
             IsActuatorsLoading = false;
             Mouse.OverrideCursor = null;
             ActuatorsExpandInitState();
@@ -901,33 +901,35 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
                     }
                 }
             }
-            else if (actuator.Actuator.BusType == BusType.Optimus
-                && actuator.Actuator.GetExtensions().Count > 0)
-            {
-                // The index advances only when nothing was removed. After RemoveAt(i), the next
-                // item has slid into slot i and must be checked before i moves on. Every extension
-                // whose MasterId equals this master's DeviceId is dropped from the view list.
-                for (int i = 0; i < SelectedPanel.Actuators.Count;)
-                {
-                    ActuatorViewModel actBuffer = SelectedPanel.Actuators.ElementAt(i);
-                    if (actBuffer.Actuator != null && actBuffer.Actuator.BusType == BusType.Extension)
-                    {
-                        ExtensionDevice ext = (ExtensionDevice)actBuffer.Actuator.PhysicalDevice;
-                        if (actuator.Actuator.PhysicalDevice.DeviceId == ext.MasterId)
-                        {
-                            SelectedPanel.Actuators.RemoveAt(i);
-                            continue;
-                        }
-                    }
-                    i++;
-                }
-            }
             if (canDelete)
             {
                 if (ModalDialogWindow.ShowModalDialog(Application.Current.MainWindow,
                     Resources_Panel.txtDeleteActuator, true, Resources_Panel.titleDeleteActuator, DialogButtons.YesNo,
                     DialogIcon.Info, "", "") == DialogButtonResult.Yes)
                 {
+                    if (actuator.Actuator.BusType == BusType.Optimus
+                        && actuator.Actuator.GetExtensions().Count > 0)
+                    {
+                        // The index advances only when nothing was removed. After RemoveAt(i),
+                        // the next item has slid into slot i and must be checked before i moves
+                        // on. Every extension whose MasterId equals this master's DeviceId is
+                        // dropped from the view list.
+                        for (int i = 0; i < SelectedPanel.Actuators.Count;)
+                        {
+                            ActuatorViewModel actBuffer = SelectedPanel.Actuators.ElementAt(i);
+                            if (actBuffer.Actuator != null && actBuffer.Actuator.BusType == BusType.Extension)
+                            {
+                                ExtensionDevice ext = (ExtensionDevice)actBuffer.Actuator.PhysicalDevice;
+                                if (actuator.Actuator.PhysicalDevice.DeviceId == ext.MasterId)
+                                {
+                                    SelectedPanel.Actuators.RemoveAt(i);
+                                    continue;
+                                }
+                            }
+                            i++;
+                        }
+                    }
+
                     // Loads wired to the actuator being deleted go back to the catalog and their
                     // connectors are removed before the device itself is deleted.
                     foreach (var channel in actuator.ChannelList)
@@ -1066,6 +1068,7 @@ namespace JaldeMex.Omega.UI.Panels.Actuators
             foreach (OmegaFloor floor in Floors)
             {
                 AddPanelExecute();
+                SelectedPanel.Floor = floor;
                 var floorLoads = new List<LoadsProductViewModel>();
                 LoadsCatalogViewModel.GetAllLoadsInDomain(floorLoads, floor.Floor);
                 foreach (var load in floorLoads)
