@@ -86,7 +86,7 @@ namespace JaldeMexOmega.Tests
 				(() => helper.SetLightAsync(DaliObject, 5, 255), new byte[] { 11, 5, 255 }),
 				(() => helper.SetLightBlinkingAsync(DaliObject, 5, true), new byte[] { 4, 0x45, 0 }),
 				(() => helper.SetLightGroupAsync(DaliObject, 2, false), new byte[] { 8, 2, 0 }),
-				(() => helper.SetLightGroupBlinkingAsync(DaliObject, 2, true), new byte[] { 4, 2, 0 }),
+				(() => helper.SetLightGroupBlinkingAsync(DaliObject, 2, true), new byte[] { 4, 2, 255 }),
 				(() => helper.SetLightGroupBlinkingAsync(DaliObject, 2, false), new byte[] { 4, 2, 0 }),
 			};
 
@@ -95,6 +95,9 @@ namespace JaldeMexOmega.Tests
 				await send();
 				Assert.Equal(bytes, Read(218, 1, PropertyDataType.Generic03));
 			}
+
+			// Commands sent at once share the gateway's device, each in turn.
+			await Task.WhenAll(Enumerable.Range(0, 20).Select(i => helper.SetLightAsync(DaliObject, (byte)i, 255)));
 		}
 
 		[Fact]

@@ -397,8 +397,8 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                             if (connector != null)
                             {
                                 powerDevice = connector.GetPowerDevices(true).FirstOrDefault();
-                                System.Console.WriteLine("powerDevice= " + powerDevice.Name);
-                                if (powerDevice.CatalogEntry.Id != "power.dali-rgb-group" && powerDevice.CatalogEntry.Id != "power.dali-group")
+                                System.Console.WriteLine("powerDevice= " + powerDevice?.Name);
+                                if (powerDevice?.CatalogEntry.Id != "power.dali-rgb-group" && powerDevice?.CatalogEntry.Id != "power.dali-group")
                                     continue;
                                 System.Console.WriteLine($"Panel == null ? {powerDevice.Panel == null}");
                                 if (powerDevice.Panel == null)
@@ -843,6 +843,8 @@ namespace JaldeMex.Omega.UI.Dali.Controls
         /// </summary>
         private void ClearDevices()
         {
+            // Upload stays off until a read completes again, so cleared lamps are never written.
+            ConfigurationValid = false;
             this.DevicesToConnect.Clear();
             foreach (var group in this.DaliGatewayDeviceGroups)
             {

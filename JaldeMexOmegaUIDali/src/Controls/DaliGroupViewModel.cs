@@ -335,7 +335,6 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                     {
                         PendingState = DaliDevicePendingState.None;
                         BlinkingState = DaliDeviceBlinkingState.On;
-                        foreach (DaliDeviceViewModel d in DevicesConnected) d.StartBlinking();
                         // Only one blinking target is kept: everything else on the gateway stops
                         // blinking.
                         foreach (DaliDeviceViewModel d in gateway.DevicesToConnect) d.StopBlinking();
@@ -345,7 +344,8 @@ namespace JaldeMex.Omega.UI.Dali.Controls
                             foreach (DaliDeviceViewModel d in g.DevicesConnected) d.StopBlinking();
                         }
                         // This must stay last. If this group is among the gateway's groups, the
-                        // loop above has just stopped it.
+                        // loop above has just stopped it and its devices.
+                        foreach (DaliDeviceViewModel d in DevicesConnected) d.StartBlinking();
                         StartBlinking();
                     }
                 });

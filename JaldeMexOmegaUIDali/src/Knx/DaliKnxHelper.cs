@@ -38,6 +38,12 @@ namespace JaldeMex.Omega.UI.Dali.Knx
     /// </summary>
     private SemaphoreSlim semaphoreSlimDevice;
     private SemaphoreSlim semaphoreSlimSetSingleDevice;
+
+    /// <summary>
+    /// Held from OpenAsync to DeviceCloseAsync, so one operation cannot close the device another
+    /// is still using.
+    /// </summary>
+    private SemaphoreSlim semaphoreSlimOperation;
     protected Bus bus;
 
     protected Device dev;
@@ -90,6 +96,7 @@ namespace JaldeMex.Omega.UI.Dali.Knx
       semaphoreSlim = new SemaphoreSlim(1, 1);
       semaphoreSlimDevice = new SemaphoreSlim(1, 1);
       semaphoreSlimSetSingleDevice = new SemaphoreSlim(1, 1);
+      semaphoreSlimOperation = new SemaphoreSlim(1, 1);
     }
 
     public async Task ConfigureInterface()
@@ -805,7 +812,7 @@ namespace JaldeMex.Omega.UI.Dali.Knx
         {
           0x04,
           groupNumber,
-          byte.MinValue
+          byte.MaxValue
         };
       }
       else
@@ -873,6 +880,7 @@ namespace JaldeMex.Omega.UI.Dali.Knx
     /// </summary>
     private async Task OpenAsync(CancellationToken token)
     {
+      await semaphoreSlimOperation.WaitAsync().ConfigureAwait(false);
       await BusOpenAsync(token).ConfigureAwait(false);
       await DeviceOpenAsync(token).ConfigureAwait(false);
     }
@@ -941,6 +949,7 @@ namespace JaldeMex.Omega.UI.Dali.Knx
       finally
       {
         semaphoreSlimDevice.Release();
+        semaphoreSlimOperation.Release();
       }
     }
 
