@@ -84,11 +84,11 @@ namespace JaldeMex.Omega.UI.Design
 
         private void CopyObjects()
         {
-            // A copy request while a paste is pending only clears the flag. The copy lists stay as
-            // they were.
+            // A copy request while a paste is pending ends that paste. The copy lists stay as they
+            // were.
             if (pasteInProgress)
             {
-                pasteInProgress = false;
+                EndPaste();
                 return;
             }
 
@@ -713,11 +713,11 @@ namespace JaldeMex.Omega.UI.Design
                         {
                             if (subZone.ShapeType == ZoneShapeType.Rectangle)
                             {
-                                noErrorWhenPastingZone = PasteRectangleZone(subZone, mousePosX, mousePosY, pastedItemsMinX, pastedItemsMinY);
+                                noErrorWhenPastingZone &= PasteRectangleZone(subZone, mousePosX, mousePosY, pastedItemsMinX, pastedItemsMinY);
                             }
                             else
                             {
-                                noErrorWhenPastingZone = PastePolygonZone(subZone, mousePosX, mousePosY, pastedItemsMinX, pastedItemsMinY);
+                                noErrorWhenPastingZone &= PastePolygonZone(subZone, mousePosX, mousePosY, pastedItemsMinX, pastedItemsMinY);
                             }
                         }
                     }

@@ -337,9 +337,10 @@ namespace JaldeMex.Omega.UI.Design.Floor
 					else
 					{
 						image = System.Drawing.Image.FromFile(floorPlanFile);
-						// Records the image's pixel size for the minimum-size check.
-						FloorSize = image.Size;
 					}
+
+					// Records the image's pixel size for the minimum-size check.
+					FloorSize = image.Size;
 
 					// The preview and the thumbnail are both built from these same bytes, so Plan
 					// must be set first.
