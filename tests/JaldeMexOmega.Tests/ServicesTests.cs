@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using JaldeMex.Omega.AppPreferences.AppSettings;
+using JaldeMex.Omega.Configuration;
 using JaldeMex.Omega.Modules.AESEncrypteDecrypte;
 using JaldeMex.Omega.Services.AppSettings;
 using JaldeMex.Omega.Services.Commissioning;
@@ -194,6 +195,31 @@ namespace JaldeMexOmega.Tests
 
 			Assert.Equal("{\"FR\":[\"MTN693003\"]}", AESEncrypteDecrypte.DecrypteStringWithPassword(encrypted, "right"));
 			Assert.Throws<CryptographicException>(() => AESEncrypteDecrypte.DecrypteStringWithPassword(encrypted, "wrong"));
+		}
+
+		[Fact]
+		public void AThirdPartyPackageIsFoundAndDeletedByItsFileNameOnly()
+		{
+			string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+			string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+			try
+			{
+				string package = Path.Combine(Directory.CreateDirectory(ConfigSettings.ThirdPartyDevicesFolderPath).FullName, "dimmer-12.zip");
+				File.WriteAllBytes(package, new byte[0]);
+
+				// "Devices" stands in the folder's path only, in no package's name.
+				Assert.Null(ThirdPartyCatalog.GetThirdPartyDeviceZipFile("Devices"));
+				Assert.False(ThirdPartyCatalog.DeleteThirdPartyDevice("Devices"));
+				Assert.Equal(package, ThirdPartyCatalog.GetThirdPartyDeviceZipFile("dimmer-12"));
+				Assert.True(ThirdPartyCatalog.DeleteThirdPartyDevice("dimmer-12"));
+				Assert.False(File.Exists(package));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+				Directory.Delete(home, true);
+			}
 		}
 	}
 }

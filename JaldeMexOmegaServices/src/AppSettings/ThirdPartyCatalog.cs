@@ -71,10 +71,10 @@ namespace JaldeMex.Omega.Services.AppSettings
 			string[] files = Directory.GetFiles(thirdPartyDevicesFolderPath, "*.zip");
 			foreach (var file in files)
 			{
-				// Matching is by substring of the full path. An empty id matches the first file,
+				// Matching is by substring of the file name. An empty id matches the first file,
 				// and a null id throws. If a delete fails, the next matching file is tried, and
 				// the method stops after the first successful delete.
-				if (file.Contains(deviceId))
+				if (Path.GetFileName(file).Contains(deviceId))
 				{
 					try
 					{
@@ -101,7 +101,7 @@ namespace JaldeMex.Omega.Services.AppSettings
 			string[] files = Directory.GetFiles(thirdPartyDevicesFolderPath, "*.zip");
 			// Same substring rule as the delete above. Returns null when the folder is missing or
 			// nothing matches.
-			return files.FirstOrDefault(zipFile => zipFile.Contains(deviceId));
+			return files.FirstOrDefault(zipFile => Path.GetFileName(zipFile).Contains(deviceId));
 		}
 
 		public static void DeleteDrafts()
