@@ -161,6 +161,13 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                         {
                             await deviceApi.DeviceUserAdminPatch(device.ControllerData.Password, device.ControllerData.PasswordNew);
                             report.ReportAddSuccess(Resources_Commissioning.txtAdminPasswordSet);
+
+                            password = device.ControllerData.PasswordNew;
+                            device.ControllerData.Password = device.ControllerData.PasswordNew;
+                            device.ControllerData.PasswordNew = string.Empty;
+                            device.ControllerData.PasswordNewRepeat = string.Empty;
+                            device.ControllerData.PasswordIsChanging = false;
+                            NSwag.HttpRequestMessageWithAuth.Password = password;
                         }
                         catch (NSwag.ApiException ex)
                         {
@@ -174,13 +181,6 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                             report.ReportAddError(Resources_Commissioning.txtAdminPasswordSet, "");
                             errorUsingAPi = true;
                         }
-
-                        password = device.ControllerData.PasswordNew;
-                        device.ControllerData.Password = device.ControllerData.PasswordNew;
-                        device.ControllerData.PasswordNew = string.Empty;
-                        device.ControllerData.PasswordNewRepeat = string.Empty;
-                        device.ControllerData.PasswordIsChanging = false;
-                        NSwag.HttpRequestMessageWithAuth.Password = password;
                     }
                     else
                     {
@@ -1303,7 +1303,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
             }
         }
 
-        private static async void CustomizeAddressForScheduler(GroupAddress groupAddress, NSwag.Api.KnxApi knxApi, IDictionary<int, string> groupAddressNames)
+        private static async Task CustomizeAddressForScheduler(GroupAddress groupAddress, NSwag.Api.KnxApi knxApi, IDictionary<int, string> groupAddressNames)
         {
             var knxObjCreate = new NSwag.KnxGrpObj{
                 Address = Strings.GaToString(groupAddress.Address),
@@ -1361,7 +1361,7 @@ namespace JaldeMex.Omega.UI.Commissioning.CommissionHelpers
                     {
                         if (grpaddrInDevice.DatapointId == "HM")
                         {
-                            CustomizeAddressForScheduler(grpaddrInDevice, knxApi, groupAddressNames);
+                            await CustomizeAddressForScheduler(grpaddrInDevice, knxApi, groupAddressNames);
                         }
 
                         var scheduler = new NSwag.Scheduler{
